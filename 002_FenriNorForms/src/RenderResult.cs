@@ -1,0 +1,16 @@
+/*
+ * Completed is 3, with both bits set. Failed is 0, so it tests as no flags.
+ */
+namespace FenriNor.Forms
+{
+	using System;
+
+	[Flags]
+	public enum RenderResult
+	{
+		Failed = 0,
+		ControllerCreated = 1,
+		Skipped = 2,
+		Completed = Skipped | ControllerCreated
+	}
+}

@@ -1,0 +1,177 @@
+/*
+ * Validates one column of a DataGridView. Cells whose column Name equals ColumnName are checked
+ * when their value changes, when an edit ends, and before an edited value is accepted. Values go
+ * through the inherited Validate(string), which calls this class's UpdateIndicator to put the
+ * error icon at the right end of the current cell. The grid is also stored as m_control, so
+ * inherited members work on it.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace FenriNor.Forms.Validation
+{
+    public class DataGridValidatorProxy : ValidatorProxy
+    {
+        private DataGridView m_grid;
+        public string ColumnName { get; set; }
+        public int ColumnIndex { get; set; }
+
+        /// <summary>
+        /// Gets or sets the control to validate as well as visually mark.
+        /// </summary>
+        /// <returns>The control to validate as well as visually mark.</returns>
+        new public Control ControlToValidate
+        {
+            get { return m_grid; }
+            set
+            {
+                // Inside this class, ControlToDisplay means the grid version below, which adds no
+                // Layout handler.
+                if (m_displayControl == null || (m_control != null && (object)m_control == (object)m_displayControl))
+                    ControlToDisplay = value;
+
+                if (m_grid != null)
+                {
+                    m_grid.CellValidating -= Grid_CellValidating;
+                    m_grid.CellValueChanged -= Grid_CellValueChanged;
+                    m_grid.CellEndEdit -= Grid_CellEndEdit;
+                }
+
+                // A control that is not a DataGridView leaves both m_grid and m_control null.
+                m_grid = value as DataGridView;
+
+                if (m_grid != null)
+                {
+                    m_grid.CellValidating += Grid_CellValidating;
+                    m_grid.CellValueChanged += Grid_CellValueChanged;
+                    m_grid.CellEndEdit += Grid_CellEndEdit;
+                }
+
+                m_control = m_grid;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the control where the DataGridValidatorProxy should display its icon.
+        /// </summary>
+        /// <value>The control where the DataGridValidatorProxy should display its icon.</value>
+        public new Control ControlToDisplay
+        {
+            get { return m_displayControl; }
+            set
+            {
+                if (m_displayControl != null)
+                {
+                    if (m_indicator.Parent != null)
+                        m_indicator.Parent.Controls.Remove(m_indicator);
+                }
+
+                m_displayControl = value;
+
+                // There is no Layout handler here, because the icon's position depends on the
+                // current cell and is computed in UpdateIndicator.
+                if (m_displayControl != null)
+                {
+                    m_displayControl.Parent.Controls.Add(m_indicator);
+                    m_indicator.BringToFront();
+                }
+            }
+        }
+
+        void Grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+        {
+            if (m_grid.Columns[e.ColumnIndex].Name.Equals(ColumnName, StringComparison.Ordinal))
+                Validate(m_grid[e.ColumnIndex, e.RowIndex].FormattedValue.ToString());
+            // The grid's Text becomes the column and row index run together; for example, column
+            // 2, row 13 gives "213".
+            m_grid.Text = e.ColumnIndex.ToString() + e.RowIndex.ToString();
+        }
+
+        protected void Grid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            if (m_grid.Columns[e.ColumnIndex].Name.Equals(ColumnName, StringComparison.Ordinal))
+                Validate(m_grid[e.ColumnIndex, e.RowIndex].FormattedValue.ToString());
+            m_grid.Text = e.ColumnIndex.ToString() + e.RowIndex.ToString();
+        }
+
+        protected void Grid_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
+        {
+            if (m_grid.Columns[e.ColumnIndex].Name.Equals(ColumnName, StringComparison.Ordinal))
+            {
+                // FormattedValue here is the value about to be committed, so the check runs before
+                // the cell keeps it, and cancelling keeps the user in the cell.
+                m_grid.Text = e.FormattedValue.ToString();
+                var isValid = Validate(e.FormattedValue.ToString());
+                e.Cancel = !isValid;
+            }
+        }
+
+        /// <summary>
+        /// Adds up the widths of the columns whose Index is below columnIndex: with widths 50, 60
+        /// and 70, getLeft(2) is 110.
+        /// </summary>
+        private int getLeft(int columnIndex)
+        {
+            int left = 0;
+            foreach (DataGridViewColumn col in m_grid.Columns)
+            {
+                if (col.Index < columnIndex)
+                    left += col.Width;
+            }
+            return left;
+        }
+
+        /// <summary>
+        /// Starts at the grid's Top plus the header height and adds the heights of the rows above:
+        /// Top 20, header 25 and rows of 22 make getTop(3) 20 + 25 + 66 = 111.
+        /// </summary>
+        private int getTop(int rowIndex)
+        {
+            int top = m_grid.Top + m_grid.TopLeftHeaderCell.Size.Height;
+            foreach (DataGridViewRow row in m_grid.Rows)
+            {
+                if (row.Index < rowIndex)
+                    top += row.Height;
+            }
+            return top;
+        }
+
+        /// <summary>
+        /// Updates the indicator icon on the UI.
+        /// </summary>
+        /// <param name="visible">Whether the indicator is valid.</param>
+        public override void UpdateIndicator(bool visible)
+        {
+            // Without a current cell there is nothing to point at, so the icon is hidden.
+            if (visible && m_grid.CurrentCell != null)
+            {
+                m_indicator.Visible = true;
+
+                // Passing the next column index gives the right edge of the current column; past
+                // the grid's width that edge is held 10 pixels inside.
+                int iLeft = getLeft(m_grid.CurrentCell.ColumnIndex + 1);
+                if (iLeft > m_grid.Width)
+                    iLeft = m_grid.Width - 10;
+
+                iLeft -= SystemInformation.VerticalScrollBarWidth;
+
+                int iTop = getTop(m_grid.CurrentCell.RowIndex);
+                // Subtracting the scroll offset keeps the icon on the cell's row after the grid
+                // scrolls.
+                iTop -= m_grid.VerticalScrollingOffset;
+
+                // Example: a right edge of 110, a scrollbar 13 wide and an icon 16 wide give Left
+                // 110 - 13 - 16 = 81.
+                m_indicator.Left = iLeft - m_indicator.Width;
+                m_indicator.Top = iTop + 2;
+            }
+            else
+            {
+                m_indicator.Visible = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ValmeVel.Barcode.SyncProfiles
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class ResourceUploadsDAL
+    {
+    }
+}

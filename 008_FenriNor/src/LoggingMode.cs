@@ -1,0 +1,12 @@
+/*
+ * Logging levels: nothing, only exceptions, or everything.
+ */
+namespace FenriNor
+{
+    public enum LoggingMode
+    {
+        None,
+        ExceptionsOnly,
+        All
+    }
+}
