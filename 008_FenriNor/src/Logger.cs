@@ -4,7 +4,7 @@
  * total would pass MaxLogSizeKb. The current number and the file list are kept in index.xml, which
  * is loaded on the first write and rewritten at each rollover. All state is static, WriteEvent
  * serializes writers with a single lock, and PhysicalPath must be set before anything is written.
- * Mode Off drops everything, ExceptionsOnly keeps only exception writes, and All also keeps text
+ * Mode None drops everything, ExceptionsOnly keeps only exception writes, and All also keeps text
  * and byte writes.
  */
 using System;
@@ -169,7 +169,7 @@ namespace FenriNor
         public static void Write(string category, Exception exception, string text)
         {
             // Exceptions are written in both ExceptionsOnly and All modes.
-            if (Mode != LoggingMode.Off)
+            if (Mode != LoggingMode.None)
             {
                 StringBuilder builder = new StringBuilder();
 

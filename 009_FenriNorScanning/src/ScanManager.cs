@@ -254,7 +254,7 @@ namespace FenriNor.Scanning
 					// untouched.
 					if (! this.m_bAllowUnsafeCharacters)
 					{
-						e.Data.Id = e.Data.Id.ToSafeString();
+						e.Data.Id = StringHelper.ToSafeString(e.Data.Id);
 					}
 					handler(sender, e);
 				}
