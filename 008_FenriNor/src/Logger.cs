@@ -363,7 +363,8 @@ namespace FenriNor
         {
             string fileName = GetIndexFile();
 
-            CreateOrUpdateIndexFile(true);
+            if (!File.Exists(fileName))
+                CreateOrUpdateIndexFile(true);
 
             m_currentIndex = 0;
             m_logFiles.Clear();
@@ -442,11 +443,11 @@ namespace FenriNor
                     writer.WriteAttributeString("current", m_currentIndex.ToString());
 
                     // With no listed files, a single entry named by the padded number, such as
-                    // "00000", is written without its extension.
+                    // "00000.log", is written.
                     if (m_logFiles == null || m_logFiles.Count == 0)
                     {
                         writer.WriteStartElement("file");
-                        writer.WriteAttributeString("name", m_currentIndex.ToString(LOG_FILE_STRING_FORMAT));
+                        writer.WriteAttributeString("name", m_currentIndex.ToString(LOG_FILE_STRING_FORMAT) + LOG_FILE_EXTENSION);
                         writer.WriteEndElement();
                     }
                     else
