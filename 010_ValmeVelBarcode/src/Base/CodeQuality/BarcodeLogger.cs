@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using Brareza.NS.Logging;
 using Brareza.NS.Utilities;
+using EventLog = Brareza.NS.Logging.EventLog;
 
 namespace ValmeVel.Barcode.Base.CodeQuality
 {
