@@ -1,6 +1,6 @@
 /*
  * Flag set for stretching: Auto combines both auto bits as 3, and the uniform flags take the bits
- * 4 and 8.
+ * 4 and 8. WidthSlave and HeightSlave are the names Panel uses for them.
  */
 namespace FenriNor.Forms
 {
@@ -15,6 +15,8 @@ namespace FenriNor.Forms
 		Auto = AutoWidth | AutoHeight,
 
 		UniformWidth = 1 << 2,
-		UniformHeight = UniformWidth << 1
+		UniformHeight = UniformWidth << 1,
+		WidthSlave = UniformWidth,
+		HeightSlave = UniformHeight
 	}
 }

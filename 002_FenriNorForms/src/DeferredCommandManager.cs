@@ -3,7 +3,8 @@
  * instance. Add puts a command in a FIFO queue and posts one private message to a hidden native
  * window. When the loop dispatches that message, WndProc raises RunCommand and Run executes
  * exactly one queued command. Because each Add posts one message, every command gets its own turn
- * after the messages already waiting in the loop.
+ * after the messages already waiting in the loop. Mono has no user32 PostMessage, so there the
+ * window's companion control takes the turn through BeginInvoke, which queues the same way.
  */
 using FenriNor.Interop;
 using System;
@@ -113,9 +114,20 @@ namespace FenriNor.Forms
             private const Int32 RunDeferredCommandMessage = 0x401;
 
             private bool m_isDisposed = false;
+            /// <summary>
+            /// Mono only: a hidden control made on the creating thread, whose BeginInvoke stands in
+            /// for PostMessage. The window itself gets no handle there.
+            /// </summary>
+            private readonly Control m_monoInvoker = Type.GetType("Mono.Runtime") != null ? new Control() : null;
 
             public DeferredCommandMessageWindow()
             {
+                if (m_monoInvoker != null)
+                {
+                    m_monoInvoker.CreateControl();
+                    return;
+                }
+
                 var cp = new CreateParams();
                 cp.Caption = "FenriNor.Forms.DeferredCommandMessageWindow";
 
@@ -148,7 +160,10 @@ namespace FenriNor.Forms
 
             internal void EnqueueToMessagePump()
             {
-                WinApi.PostMessage(Handle, RunDeferredCommandMessage, 0, (int)CustomMessageParam);
+                if (m_monoInvoker != null)
+                    m_monoInvoker.BeginInvoke(new MethodInvoker(OnRunCommand));
+                else
+                    WinApi.PostMessage(Handle, RunDeferredCommandMessage, 0, (int)CustomMessageParam);
             }
 
             private void Dispose(bool disposing)
@@ -158,6 +173,8 @@ namespace FenriNor.Forms
                     if (disposing)
                     {
                         RunCommand = null;
+                        if (m_monoInvoker != null)
+                            m_monoInvoker.Dispose();
                     }
 
                     DestroyHandle();

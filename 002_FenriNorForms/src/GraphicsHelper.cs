@@ -4,7 +4,8 @@
  * width. MeasureText drives the breaker. It calls FitString once per line, starting each call at
  * the index where the previous line stopped, and stacks lines until the box height is used up. At
  * that point it either clips with an ellipsis, clips silently in single-line mode, or keeps adding
- * lines past the bottom. The GetScale methods report DpiX as a whole multiple of 96.
+ * lines past the bottom. The GetScale methods report DpiX as a whole multiple of 96. Mono has no
+ * GDI DrawText, so there the managed TextRenderer measures with the same wrapping and pads.
  */
 using System;
 using System.Collections.Generic;
@@ -62,6 +63,8 @@ namespace FenriNor.Forms
                 return Size.Empty;
             if (control == null)
                 throw new ArgumentNullException("control");
+            if (IsMono)
+                return MeasureStringManaged(control.Font, text, rectangle, control is TextBox);
 
             Size sz = Size.Empty;
 
@@ -91,6 +94,8 @@ namespace FenriNor.Forms
                 return Size.Empty;
             if (font == null)
                 throw new ArgumentNullException("font");
+            if (IsMono)
+                return MeasureStringManaged(font, text, rectangle, false);
 
             Size sz = Size.Empty;
 
@@ -136,6 +141,25 @@ namespace FenriNor.Forms
                 throw new InvalidOperationException("DrawText Failed: " + WinApi.GetErrorMessage());
 
             return new Size(rc.Right - rc.Left + offset.X, rc.Bottom - rc.Top + offset.Y);
+        }
+
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
+        /// The DrawText measure above in managed form, with the same word wrapping and pads.
+        /// </summary>
+        private static Size MeasureStringManaged(Font font, string text, Rectangle rectangle, bool textboxControl)
+        {
+            TextFormatFlags flags = TextFormatFlags.WordBreak;
+            Point offset = new Point(0, 2);
+            if (textboxControl)
+            {
+                flags |= TextFormatFlags.TextBoxControl;
+                offset.Y = 6;
+            }
+
+            Size size = TextRenderer.MeasureText(text, font, rectangle.Size, flags);
+            return new Size(size.Width + offset.X, size.Height + offset.Y);
         }
 
         #region FormatterServices Methods

@@ -34,9 +34,9 @@ namespace FenriNor.Forms
 						int indexOf;
 						object retVal;
 						
-						// The resource key is everything after the caret; a missing resource is
-						// returned as null without walking any path.
-						if ((retVal = context.Display.Resources[value.Substring(1)]) != null)
+						// The resource key runs from the caret to the first dot; a missing key
+						// throws, and a null resource is returned without walking any path.
+						if ((retVal = context.Display.Resources[value.Substring(1).Split(PROPERTY_DELIMITER)[0]]) != null)
 						{
 							// A dot after the prefix means the text after the first dot is read
 							// from the resource's public instance members.

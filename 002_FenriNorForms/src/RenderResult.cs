@@ -1,5 +1,6 @@
 /*
- * Completed is 3, with both bits set. Failed is 0, so it tests as no flags.
+ * Completed is 3, with both bits set. Failed is 0, so it tests as no flags. Canceled takes its own
+ * bit 4.
  */
 namespace FenriNor.Forms
 {
@@ -11,6 +12,7 @@ namespace FenriNor.Forms
 		Failed = 0,
 		ControllerCreated = 1,
 		Skipped = 2,
-		Completed = Skipped | ControllerCreated
+		Completed = Skipped | ControllerCreated,
+		Canceled = 1 << 2
 	}
 }

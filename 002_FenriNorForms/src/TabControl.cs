@@ -42,7 +42,7 @@ namespace FenriNor.Forms
 				InitializeContextMenu();
 			}
 
-			MenuItem item = new MenuItem();
+			System.Windows.Forms.MenuItem item = new System.Windows.Forms.MenuItem();
 			item.Text = value.Text;
 			item.Click += new EventHandler(MenuItem_Click);
 			m_menu.MenuItems.Add(item);
@@ -64,7 +64,7 @@ namespace FenriNor.Forms
 			// handler is detached before the item goes.
 			if (index > -1 && index < m_menu.MenuItems.Count)
 			{
-				MenuItem item = m_menu.MenuItems[index];
+				System.Windows.Forms.MenuItem item = m_menu.MenuItems[index];
 				item.Click -= new EventHandler(MenuItem_Click);
 				m_menu.MenuItems.RemoveAt(index);
 			}
@@ -80,7 +80,7 @@ namespace FenriNor.Forms
 		private void MenuItem_Click(object sender, EventArgs e)
 		{
 			// Relies on menu item order matching tab page order.
-			int index = m_menu.MenuItems.IndexOf((MenuItem)sender);
+			int index = m_menu.MenuItems.IndexOf((System.Windows.Forms.MenuItem)sender);
 			SelectedIndex = index;
 		}
 

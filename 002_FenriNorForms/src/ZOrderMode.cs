@@ -1,5 +1,5 @@
 /*
- * Front is 1 and Back is 4, since Back is shifted by two bits.
+ * Front is 1 and Back is 4, since Back is shifted by two bits; ByDesign takes the bit between.
  */
 using System;
 
@@ -10,6 +10,7 @@ namespace FenriNor.Forms
 	{
 		None = 0,
 		Front = 1 << 0,
+		ByDesign = 1 << 1,
 		Back = 1 << 2
 	}
 }

@@ -206,11 +206,12 @@ namespace FenriNor.Forms.Application
 		private void Dispose(bool disposing)
 		{
 			// Runs once; Exit(true) asks every remaining manager to shut down with force before
-			// the handle is closed.
+			// the handle, if one was ever opened, is closed.
 			if (!m_isDisposed)
 			{
 				Exit(true);
-				WinApi.CloseHandle(m_hMutex);
+				if (m_hMutex != IntPtr.Zero)
+					WinApi.CloseHandle(m_hMutex);
 				m_hMutex = IntPtr.Zero;
 				m_isDisposed = true;
 			}

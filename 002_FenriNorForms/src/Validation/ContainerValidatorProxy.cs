@@ -269,14 +269,14 @@ namespace FenriNor.Forms.Validation
 		#endregion
 
 		/// <summary>
-		/// With Shallow, only the child's immediate Parent counts. Otherwise the walk starts at the
-		/// child itself and climbs the Parent links, so a container also contains itself. For
+		/// With ContainerOnly, only the child's immediate Parent counts. Otherwise the walk starts at
+		/// the child itself and climbs the Parent links, so a container also contains itself. For
 		/// example, a TextBox in a GroupBox on a Form, tested against the Form, gives false for
-		/// Shallow and true for All.
+		/// ContainerOnly and true for All.
 		/// </summary>
 		static private bool IsParent(Control parent,Control child,ValidationDepth validationDepth)
 		{
-			if(validationDepth == ValidationDepth.Shallow)
+			if(validationDepth == ValidationDepth.ContainerOnly)
 			{
 				return child.Parent == parent;
 			}

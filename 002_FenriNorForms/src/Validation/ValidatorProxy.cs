@@ -228,8 +228,9 @@ namespace FenriNor.Forms.Validation
             m_indicator.SizeMode = ImageButtonSizeMode.StretchImage;
             m_indicator.Click += new EventHandler(Indicator_Click);
             // Loads the error icon embedded in the ErrorProvider type; the Icon setter then sizes
-            // the indicator and fills it with this image.
-            Icon = new Icon(typeof(ErrorProvider), "Error.ico").ToBitmap();
+            // the indicator and fills it with this image. Mono keeps that icon as errorProvider.ico.
+            Icon = (Type.GetType("Mono.Runtime") == null ? new Icon(typeof(ErrorProvider), "Error.ico")
+                : new Icon(typeof(ErrorProvider).Assembly.GetManifestResourceStream("errorProvider.ico"))).ToBitmap();
         }
 
         protected void Control_ValueChanged(object sender, EventArgs e)
@@ -325,10 +326,14 @@ namespace FenriNor.Forms.Validation
                 ValidatorProxyManager.DeRegisterValidatorProxy(this);
 
                 // Setting ControlToValidate to null unhooks the control's events, so the control
-                // no longer calls into this proxy.
-                ControlToValidate = null;
+                // no longer calls into this proxy. A finalizer leaves the controls alone, since
+                // they may already be finalized themselves.
+                if (disposing)
+                {
+                    ControlToValidate = null;
 
-                m_indicator = null;
+                    m_indicator = null;
+                }
 
                 base.Dispose(disposing);
             }
