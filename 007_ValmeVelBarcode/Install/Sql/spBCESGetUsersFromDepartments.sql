@@ -1,0 +1,13 @@
+-- Procedure spBCESGetUsersFromDepartments: the users associated with the listed departments (CommonUtilities.GetUsersFromDepartments, for SyncProfileModel.FromXml's usersDepartments list).
+CREATE PROCEDURE dbo.spBCESGetUsersFromDepartments
+    @DepartmentGuids nvarchar(max)
+AS
+SET NOCOUNT ON
+DECLARE @User uniqueidentifier
+SET @User = '5173a255-d5e3-4541-ba4a-1f6b631b6b3b' -- GeneralConstants.constUserTypeGuid
+
+SELECT DISTINCT u.Guid
+FROM dbo.ResourceAssociation a
+JOIN dbo.fnBCESGuidList(@DepartmentGuids) d ON d.Guid IN (a.ParentResourceGuid, a.ChildResourceGuid)
+JOIN dbo.vResource u ON u.Guid = CASE WHEN a.ParentResourceGuid = d.Guid THEN a.ChildResourceGuid ELSE a.ParentResourceGuid END
+WHERE u.ResourceTypeGuid = @User
