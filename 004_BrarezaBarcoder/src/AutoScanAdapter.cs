@@ -160,7 +160,7 @@ namespace Brareza.Barcoder
                // and reported as an update failure.
                if(!this.SkipAuditingUnknown)
                   Program.DataManager.WriteUnknownScanId(m_scanDataReceivedEventArgs.Data.Id,
-                     (m_scanner == null) ? ScannerType.Unknown : m_scanner.Type);
+                     (m_scanner == null) ? ScannerType.None : m_scanner.Type);
                if (unknownDataReceived != null)
                {
                   AutoScanUnknownDataReceivedEventArgs unknownEventArgs = new AutoScanUnknownDataReceivedEventArgs(m_scanDataReceivedEventArgs.Data);

@@ -8,7 +8,6 @@
  */
 using System;
 using FenriNor.Application;
-using FenriNor.Components;
 using FenriNor.Data;
 using FenriNor.Forms.Application;
 using FenriNor.Forms;
@@ -16,6 +15,7 @@ using Brareza.Barcoder.Properties;
 using   Brareza.Barcoder;
 
 using System.Windows.Forms;
+using Label = FenriNor.Forms.Label;
 
 namespace Brareza.Barcoder
 {

@@ -29,7 +29,6 @@ using Brareza.Barcoder.Controls;
 using Brareza.Barcoder.CYDETORDeviceLicenseServiceReference;
 using Brareza.Barcoder.Synchronization;
 using FenriNor.Application;
-using FenriNor.Commons;
 using FenriNor.Forms;
 using FenriNor.Scanning;
 

@@ -18,7 +18,6 @@ using System.Data.SqlServerCe;
 using FenriNor.Data;
 using FenriNor.Forms;
 using FenriNor.Application;
-using BasisUtility = FenriNor.Application.Utility;
 
 using ConfigurationManager = FenriNor.Configuration.ConfigurationManager;
 

@@ -9,7 +9,6 @@ using System.IO.Compression;
 using System.Text;
 using System.Xml;
 using FenriNor.Forms;
-using FenriNor.Core;
 using FenriNor.Data;
 using System.Runtime.InteropServices;
 using FenriNor.Scanning;

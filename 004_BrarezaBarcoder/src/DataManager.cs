@@ -479,7 +479,7 @@ WHERE T.Id = @Id";
             m_DataStoreFullName = Path.Combine(path, name + ".sdf");              
 
             string connectionString = FenriNor.Data.SqlDbHelper.CreateConnectionString(path, name, null,
-                FenriNor.Data.SqlDbAccessMode.None, maxSize, maxBufferSize, lockTimeout);
+                FenriNor.Data.SqlDbAccessMode.ReadWrite, maxSize, maxBufferSize, lockTimeout);
 
             this.m_dbConnection = FenriNor.Data.SqlDbHelper.Open(connectionString);
         }
@@ -913,7 +913,7 @@ WHERE T.Id = @Id";
                     {
                         // Logged on the same connection before Commit, inside the open
                         // transaction.
-                        FenriNor.Data.Synchronization.ChangeLog.LogItemChanged(m_dbConnection, RESOURCE_TABLE, resourceId, FenriNor.Data.Synchronization.ChangeType.Modified);
+                        FenriNor.Data.Synchronization.ChangeLog.LogItemChanged(m_dbConnection, RESOURCE_TABLE, resourceId, FenriNor.Data.Synchronization.ChangeType.Changed);
                         transaction.Commit();
                     }
                     else
@@ -1054,12 +1054,12 @@ WHERE T.Id = @Id";
 
             if (update)
             {
-                changeType = FenriNor.Data.Synchronization.ChangeType.Modified;
+                changeType = FenriNor.Data.Synchronization.ChangeType.Changed;
                 sql = DataManager.SQL_UPDATE_RESOURCE;
             }
             else
             {
-                changeType = FenriNor.Data.Synchronization.ChangeType.New;
+                changeType = FenriNor.Data.Synchronization.ChangeType.Created;
                 sql = DataManager.SQL_INSERT_RESOURCE;
             }           
 

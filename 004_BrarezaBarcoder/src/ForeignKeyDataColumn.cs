@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using FenriNor.Application;
 using FenriNor.Forms;
-using FenriNor.Commons;
 using FenriNor.Scanning;
 using Brareza.Barcoder.Controls;
 

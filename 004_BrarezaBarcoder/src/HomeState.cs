@@ -14,12 +14,12 @@ using System.Drawing;
 using System.Windows.Forms;
 using FenriNor.Application;
 using Brareza.Barcoder.Synchronization;
-using Brareza.Barcoder.Util;
-using Brareza.Barcoder.Scanning;
 using FenriNor.Scanning;
 using FenriNor.Forms;
 using System.Data;
 using Brareza.Barcoder.Properties;
+using Label = FenriNor.Forms.Label;
+using Panel = FenriNor.Forms.Panel;
 
 namespace Brareza.Barcoder
 {
@@ -88,8 +88,8 @@ namespace Brareza.Barcoder
             Panel p = (Panel)this["pnlSync"];
             Label l=(Label)p.Controls[1].Controls[2];
             l.Text = Program.Profile.IsAuthorized
-                ? Resources.TemplateMenu_Sync
-                : Resources.SyncLogin_Title_Unlock;
+                ? Properties.Resources.TemplateMenu_Sync
+                : Properties.Resources.SyncLogin_Title_Unlock;
         }
 
 

@@ -13,12 +13,12 @@ using System.Web.Services;
 using System.Windows.Forms;
 
 using FenriNor.Application;
-using FenriNor.Core;
 using FenriNor.Forms;
 using FenriNor.Scanning;
 
 using Brareza.Barcoder.Controls;
 using Brareza.Barcoder.Properties;
+using Label = FenriNor.Forms.Label;
 
 namespace Brareza.Barcoder
 {
@@ -197,7 +197,7 @@ namespace Brareza.Barcoder
 			// written.
 			if (m_pickerLocation.Items.Count == 0)
 			{
-				Program.ShowErrorDialog(Resources.LocationAudit_Error_NoLocationSelected);
+				Program.ShowErrorDialog(Properties.Resources.LocationAudit_Error_NoLocationSelected);
 
 				return;
 			}
@@ -219,7 +219,7 @@ namespace Brareza.Barcoder
 			{
 				LogFile.Write(Name, ex);
 
-				Program.ShowErrorDialog(Resources.LocationAudit_Error_LocationAuditUpdateFailed);
+				Program.ShowErrorDialog(Properties.Resources.LocationAudit_Error_LocationAuditUpdateFailed);
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace Brareza.Barcoder
 				// non-asset caption, and no audit row is written.
 				m_barcodeTextBox.Text = e.Data.Id;
 				m_resourceName.Text = e.Resource.Name;
-				lblResourceTypeValue.Text = string.Format(Resources.QuickView_Caption_NonAssetType, e.Resource.TypeName);
+				lblResourceTypeValue.Text = string.Format(Properties.Resources.QuickView_Caption_NonAssetType, e.Resource.TypeName);
 			}
 		}
 
@@ -261,13 +261,13 @@ namespace Brareza.Barcoder
 
 			if (m_pickerLocation.Items.Count == 0)
 			{
-				Program.ShowErrorDialog(Resources.LocationAudit_Error_NoLocationSelected);
+				Program.ShowErrorDialog(Properties.Resources.LocationAudit_Error_NoLocationSelected);
 
 				return;
 			}
 
 			// Both labels show the unknown-resource text.
-			lblResourceTypeValue.Text = m_resourceName.Text = Resources.Scanning_Value_UnknownResourceName;
+			lblResourceTypeValue.Text = m_resourceName.Text = Properties.Resources.Scanning_Value_UnknownResourceName;
 
 			ScannerType scannerType = (sender is Scanner) ? ((Scanner)sender).Type : 0;
 
@@ -282,7 +282,7 @@ namespace Brareza.Barcoder
 			{
 				LogFile.Write(Name, ex);
 
-				Program.ShowErrorDialog(Resources.LocationAudit_Error_LocationAuditUpdateFailed);
+				Program.ShowErrorDialog(Properties.Resources.LocationAudit_Error_LocationAuditUpdateFailed);
 			}
 		}
 

@@ -8,7 +8,6 @@
 using System;
 using FenriNor.Application;
 using FenriNor.Forms;
-using FenriNor.Core.Serialization;
 using System.Windows.Forms;
 using Brareza.Barcoder.Properties;
 using System.Data;
@@ -87,7 +86,7 @@ namespace Brareza.Barcoder
          // runs.
          if ( dtAssetTypes.Rows.Count == 0 )
          {
-            Program.ShowMessageDialog( Resources.Receiving_Message_NoAssetTypesAvailable );
+            Program.ShowMessageDialog( Properties.Resources.Receiving_Message_NoAssetTypesAvailable );
             Manager.Return();
             return;
          }
@@ -158,7 +157,7 @@ namespace Brareza.Barcoder
                   // A failure while registering or entering the edit state is logged and shown as
                   // a general error, and the user stays on this screen.
                   LogFile.Write( "NewState", ex );
-                  Program.ShowErrorDialog( Resources.POReceiving_ERR_General );
+                  Program.ShowErrorDialog( Properties.Resources.POReceiving_ERR_General );
                }
             }
          }

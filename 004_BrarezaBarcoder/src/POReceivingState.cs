@@ -16,14 +16,14 @@ using FenriNor.Data;
 using FenriNor.Forms;
 using FenriNor.Application;
 using FenriNor.Scanning;
-using FenriNor.Environments;
-using FenriNor.Core;
 using FenriNor.Forms.Validation;
 
 using Brareza.Barcoder;
 using Brareza.Barcoder.Controls;
 
 using CheckBox = FenriNor.Forms.CheckBox;
+using Panel = FenriNor.Forms.Panel;
+using TextBox = FenriNor.Forms.TextBox;
 
 namespace Brareza.Barcoder
 {
@@ -190,9 +190,9 @@ namespace Brareza.Barcoder
 		{
 			CheckBox chkBarcodeSerial = (CheckBox)this["BS_chkSerialBarcode"]; 
 			chkBarcodeSerial.Text = checkBoxLabel; 
-			Template.DataClasses[fromDataClassId].Columns["c1"].Selected = chkBarcodeSerial.Checked; 
+			((DataClassColumn)Template.DataClasses[fromDataClassId].Columns["c1"]).Selected = chkBarcodeSerial.Checked; 
 			Template.DataClasses[fromDataClassId].Rows[0]["c1"] = ((TextBox)this["txtSerialBarcode"]).Text; 
-			Template.DataClasses[toDataClassId].Columns["c1"].Selected = true; 
+			((DataClassColumn)Template.DataClasses[toDataClassId].Columns["c1"]).Selected = true; 
 			Template.DataClasses[toDataClassId].Rows[0]["c1"] = ((ScanControl)this["txtScan"]).Text; 
 		}
         
@@ -1264,7 +1264,7 @@ namespace Brareza.Barcoder
 						case "DC":
 							DataClass dc = Template.DataClasses[new Guid(controlTypes[1])];
 							dc.Selected = cbSender.Checked;
-							dc.Columns[controlTypes[2]].Selected = cbSender.Checked;
+							((DataClassColumn)dc.Columns[controlTypes[2]]).Selected = cbSender.Checked;
 							break;
 						case "A":
 							Template.Associations[new Guid(controlTypes[1])].Selected = cbSender.Checked;
@@ -1278,7 +1278,7 @@ namespace Brareza.Barcoder
 							{
 								dataClassId = DataClass.ID_BARCODE;
 							}
-							Template.DataClasses[dataClassId].Columns["c1"].Selected = cbSender.Checked;
+							((DataClassColumn)Template.DataClasses[dataClassId].Columns["c1"]).Selected = cbSender.Checked;
 							break;
 						case "OR":
 							Template.Owners.Selected = cbSender.Checked;

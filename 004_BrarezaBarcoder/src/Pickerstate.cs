@@ -16,6 +16,7 @@ using System.Data;
 using FenriNor.Scanning;
 using FenriNor.Forms;
 using Brareza.Barcoder.Properties;
+using Label = FenriNor.Forms.Label;
 
 namespace Brareza.Barcoder
 {
@@ -212,7 +213,7 @@ namespace Brareza.Barcoder
                 }
                 else
                 {
-                    m_lblTitle.Text = Resources.OwnerPicker_Title;
+                    m_lblTitle.Text = Properties.Resources.OwnerPicker_Title;
                 }
             }
         }
@@ -565,7 +566,7 @@ namespace Brareza.Barcoder
             {
                 // Unavailable items are recognised only by the name prefix. Stored items without
                 // it are not added here and appear only if the source table contains them.
-                if (item.Name.StartsWith(Resources.Scanning_Value_ResourceUnavailable))
+                if (item.Name.StartsWith(Properties.Resources.Scanning_Value_ResourceUnavailable))
                 {
                     // Values are positional and must follow the cloned schema's column order: row
                     // id, item id, item name, then itemGuid, itemName and itemGuid again in the
@@ -786,7 +787,7 @@ namespace Brareza.Barcoder
                 // Rows are split by the unavailable name prefix. Example: selected rows X
                 // (unavailable), A, B are stored as A, B, X, with the relative order inside each
                 // group kept.
-                if (row["Name"].ToString().StartsWith(Resources.Scanning_Value_ResourceUnavailable))
+                if (row["Name"].ToString().StartsWith(Properties.Resources.Scanning_Value_ResourceUnavailable))
                     unavailableProxies.Add(temp);
                 else
                     reference.Add(temp);

@@ -17,10 +17,6 @@ using FenriNor;
 using FenriNor.Forms.Application;
 using FenriNor.Configuration;
 using FenriNor.Scanning;
-using FenriNor.ComponentModel;
-using FenriNor.Unofficial;
-using FenriNor.Logging;
-using Brareza.Barcoder.Data;
 using System.ComponentModel;
 using System.Xml.XPath;
 using Brareza.Barcoder.Synchronization;
@@ -217,7 +213,7 @@ namespace Brareza.Barcoder
 
                 s_appManager.Run("HomeState", null, "#Brareza.Barcoder.States.HomeState.xpd");
             }
-            catch (LicenseException ex)
+            catch (FenriNor.Security.LicenseException ex)
             {
                 // Each step runs inside RunSafely, so a failure while reporting the error cannot
                 // throw out of Main.
@@ -517,15 +513,15 @@ namespace Brareza.Barcoder
             // Calls GetDataPath a second time, which repeats the folder and file checks and yields
             // the same folder, so the log file is written next to the database.
             Logger.PhysicalPath = GetDataPath();
-            // A callee must assign its out arguments, so these -1 starting values are replaced by
-            // whatever TryGetValue writes. DataMaxBufferSize and DataLockTimeout get no default in
+            // TryGetValue leaves a value untouched when its key is missing, so these keep -1 then.
+            // DataMaxBufferSize and DataLockTimeout get no default in
             // InitializeConfigurationSettings.
             int maxSize = -1;
-            s_configManager.TryGetValue("DataMaxSize", out maxSize);
+            s_configManager.TryGetValue("DataMaxSize", ref maxSize);
             int maxBufferSize = -1;
-            s_configManager.TryGetValue("DataMaxBufferSize", out maxBufferSize);
+            s_configManager.TryGetValue("DataMaxBufferSize", ref maxBufferSize);
             int lockTimeout = -1;
-            s_configManager.TryGetValue("DataLockTimeout", out lockTimeout);
+            s_configManager.TryGetValue("DataLockTimeout", ref lockTimeout);
 
             try
             {
@@ -586,17 +582,17 @@ namespace Brareza.Barcoder
                 deviceRoot = deviceRoot.TrimEnd('\\');
             }
 
-            // add in the closing backslash
-            deviceRoot = deviceRoot + @"\";
+            // add in the closing folder separator, once
+            deviceRoot = deviceRoot.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             // if no config was saved, use the default config path
             if (pathToDataFiles == string.Empty)
             {
-                // Everything before the first backslash, meaning the drive, is cut off, so the
-                // default folder can be placed under whichever device root was chosen.
+                // Everything before the first folder separator, meaning the drive, is cut off, so
+                // the default folder can be placed under whichever device root was chosen.
                 pathToDataFiles = GetDefaultPathToDataFiles();
                 // strip the device out of this prefered location
-                pathToDataFiles = pathToDataFiles.Substring(pathToDataFiles.IndexOf('\\'));
+                pathToDataFiles = pathToDataFiles.Substring(pathToDataFiles.IndexOf(Path.DirectorySeparatorChar));
             }
 
             // combine the device and configuration paths to the suggested directory in question

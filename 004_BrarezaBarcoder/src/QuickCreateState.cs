@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using Brareza.Barcoder;
-using Brareza.Barcoder.Data;
 using Resource = Brareza.Barcoder.Resource;
 using FenriNor.Application;
 using FenriNor.Forms;
@@ -61,6 +60,8 @@ namespace Brareza.Barcoder
 		private DataTable m_dataTable;
 		private ResourceCopyValueFlags m_applyToFlags = ResourceCopyValueFlags.Replace;
 		private Brareza.Barcoder.Controls.ScanControl txtScan;
+		private Brareza.Barcoder.Controls.DirectScanTextBox txtSerialBarcode;
+		private Control chkSerialBC;
 		/// <summary>
 		/// Last stored resource, which Edit and View open. It keeps its value after a later
 		/// rejected scan, but the menu items are disabled then.
@@ -111,7 +112,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_Initialize);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_Initialize);
 				LogFile.Write(Text, ex, "Error Occured in Constructor");
 			}
 		}
@@ -195,7 +196,7 @@ namespace Brareza.Barcoder
 					}
 					else
 					{
-						Program.ShowMessageDialog(Resources.Receiving_Message_NoAssetTypesAvailable);
+						Program.ShowMessageDialog(Properties.Resources.Receiving_Message_NoAssetTypesAvailable);
 						// Cancelling and skipping base.Enter keeps the screen from opening when no
 						// asset type can be created.
 						args.Cancel = true;
@@ -210,7 +211,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				LogFile.Write(Text, ex, "Error Occured in Enter");
 			}
 		}
@@ -246,7 +247,7 @@ namespace Brareza.Barcoder
 					this.m_template.Name.Value = "";
 					if (cbAssetType.Items.Count > 0)
 					{
-						this.m_template.Name.Value = String.Format(Resources.Resource_NewAssetResourceName, cbAssetType.Text);
+						this.m_template.Name.Value = String.Format(Properties.Resources.Resource_NewAssetResourceName, cbAssetType.Text);
 					}
 				}
 
@@ -269,7 +270,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_Render);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_Render);
 				LogFile.Write(Text, ex, "Error Occured in POReceivingState_Rendered");
 			}
 		}
@@ -312,7 +313,7 @@ namespace Brareza.Barcoder
 		/// </summary>
 		private void cbAssetType_SelectedIndexChanged(Object sender, EventArgs e)
 		{
-			this.m_template.Name.Value = String.Format(Resources.Resource_NewAssetResourceName, cbAssetType.Text);
+			this.m_template.Name.Value = String.Format(Properties.Resources.Resource_NewAssetResourceName, cbAssetType.Text);
 		}
 
 		protected override void Leave(StateLeaveArgs args)
@@ -334,7 +335,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				LogFile.Write(Text, ex, "Error Occured in Leave");
 			}
 		}
@@ -397,8 +398,8 @@ namespace Brareza.Barcoder
 			//take first asset from the resources collection to avoid a misleading report from people where the
 			//ambiguous data would contradict with the inventory
 			String existingassetname = e.Resources[0].Name;
-			String errormessage = String.Format(Resources.AssignBarcode_Message_UniqueFieldValueInUseErrorWithCount, 
-				AutoScanAdapter.DefaultSearchFields == ResourceSearchFields.Barcode ? Resources.POReceiving_LBL_Barcode : Resources.POReceiving_LBL_Serial, e.Data.Id,
+			String errormessage = String.Format(Properties.Resources.AssignBarcode_Message_UniqueFieldValueInUseErrorWithCount, 
+				AutoScanAdapter.DefaultSearchFields == ResourceSearchFields.Barcode ? Properties.Resources.POReceiving_LBL_Barcode : Properties.Resources.POReceiving_LBL_Serial, e.Data.Id,
 				existingassetname, (e.Resources.Count - 1));//The count -1 is because we used one if the resources count for the msg so we don't display that one
 			Program.ShowErrorDialog(errormessage);
 		}
@@ -423,7 +424,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				SetEnabledEditView(false);
 				LogFile.Write(Text, ex, "Error Occured in AutoScanAdapter_NonTargetResourceDataReceived");
 			}
@@ -440,8 +441,8 @@ namespace Brareza.Barcoder
 			{
 				txtScan.Text = e.Data.Id;
 
-				string errormessage = string.Format(Resources.AssignBarcode_Message_UniqueFieldValueInUseError, 
-					AutoScanAdapter.DefaultSearchFields == ResourceSearchFields.Barcode ? Resources.POReceiving_LBL_Barcode : Resources.POReceiving_LBL_Serial,
+				string errormessage = string.Format(Properties.Resources.AssignBarcode_Message_UniqueFieldValueInUseError, 
+					AutoScanAdapter.DefaultSearchFields == ResourceSearchFields.Barcode ? Properties.Resources.POReceiving_LBL_Barcode : Properties.Resources.POReceiving_LBL_Serial,
 					e.Data.Id, e.Resource.Name);
 				Program.ShowErrorDialog(errormessage);
 				SetEnabledEditView(false);
@@ -449,7 +450,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				SetEnabledEditView(false);
 				LogFile.Write(Text, ex, "Error Occured in AutoScanAdapter_TargetResourceDataReceived");
 			}
@@ -524,7 +525,7 @@ namespace Brareza.Barcoder
 				txtScan.Text = e.Data.Id;
 				if (CreateableResourceTypes.Rows.Count == 0)
 				{
-					Program.ShowErrorDialog(Resources.Receiving_Error_NoCreateableAssetsFound);
+					Program.ShowErrorDialog(Properties.Resources.Receiving_Error_NoCreateableAssetsFound);
 					SetEnabledEditView(false);
 					return;
 				}
@@ -545,7 +546,7 @@ namespace Brareza.Barcoder
 							if(resource != null)
 							{
 								Program.ShowErrorDialog(
-									String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_Serial, txtSerialBarcode.Text));
+									String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_Serial, txtSerialBarcode.Text));
 								return;
 							}
 						}
@@ -568,7 +569,7 @@ namespace Brareza.Barcoder
 							if(resource != null)
 							{
 								Program.ShowErrorDialog(
-									String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_Barcode, txtSerialBarcode.Text));
+									String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_Barcode, txtSerialBarcode.Text));
 								SetEnabledEditView(false);
 								return;
 							}
@@ -614,7 +615,7 @@ namespace Brareza.Barcoder
 					if(Program.DataManager.GetSingleResourceBySearchFields(sysnum.Text, ResourceSearchFields.SystemNumber) != null)
 					{
 						Program.ShowErrorDialog(
-							String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_SysNum, sysnum.Text));
+							String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_SysNum, sysnum.Text));
 						return;
 					}
 
@@ -673,7 +674,7 @@ namespace Brareza.Barcoder
 						if (resource != null)
 						{
 							Program.ShowErrorDialog(
-								String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_SysNum, barcode));
+								String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_SysNum, barcode));
 							SetEnabledEditView(false);
 							return;
 						}
@@ -693,7 +694,7 @@ namespace Brareza.Barcoder
 						if (resource != null)
 						{
 							Program.ShowErrorDialog(
-								String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_Barcode, autopopulate));
+								String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_Barcode, autopopulate));
 							return;
 						}
 
@@ -724,7 +725,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				SetEnabledEditView(false);
 				LogFile.Write(Text, ex, "Error Occured in AutoScanAdapter_UnknownDataReceived");
 			}
@@ -757,7 +758,7 @@ namespace Brareza.Barcoder
 				RadioButton controlRadio = (RadioButton)sender;
 				if (controlRadio != null && controlRadio.Checked)
 				{
-					String scanFieldCaption = Resources.Receiving_Caption_SerialNumberWithColon;
+					String scanFieldCaption = Properties.Resources.Receiving_Caption_SerialNumberWithColon;
 
 					Guid fromControlDataClass = DataClass.ID_SERIALNUMBER;
 					Guid toControlDataClass = DataClass.ID_BARCODE;
@@ -768,7 +769,7 @@ namespace Brareza.Barcoder
 					if (controlRadio.Name.EndsWith("Serial"))
 					{
 						EnableBarcodeValidator = true;
-						scanFieldCaption = Resources.Receiving_Caption_BarcodeWithColon;
+						scanFieldCaption = Properties.Resources.Receiving_Caption_BarcodeWithColon;
 						fromControlDataClass = DataClass.ID_BARCODE;
 						toControlDataClass = DataClass.ID_SERIALNUMBER;
 
@@ -787,7 +788,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				LogFile.Write(Text, ex, "Error Occured in ScanField_Changed");
 			}
 		}
@@ -818,7 +819,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				LogFile.Write(Text, ex, "Error Occured in New_Click");
 			}
 		}
@@ -841,7 +842,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				LogFile.Write(Text, ex, "Error Occured in SerialBarcode_ColumnChanged");
 			}
 		}
@@ -891,7 +892,7 @@ namespace Brareza.Barcoder
 			}
 			catch (Exception ex)
 			{
-				Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+				Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
 				LogFile.Write(Text, ex, "Error Occured in Control_CheckStateChanged");
 			}
 		}

@@ -65,6 +65,10 @@ namespace Brareza.Barcoder
 
         private CheckBox chkCreateOnUnknown;
 
+        private DirectScanTextBox txtSerialBarcode;
+
+        private Control BS_chkSerialBarcode;
+
         /// <summary>
         /// Set when the state is entered with ReturnByExternal. It chooses the restore path in
         /// UIInstantiated and UILayoutCompleted.
@@ -222,7 +226,7 @@ namespace Brareza.Barcoder
                 // On return the scanned code is cleared and the name label falls back to its none
                 // placeholder.
                 txtBarcode.Text = "";
-                lblName.Text = Resources.Scanning_Value_ResourceNameNone;
+                lblName.Text = Properties.Resources.Scanning_Value_ResourceNameNone;
             }
         }
 
@@ -241,7 +245,7 @@ namespace Brareza.Barcoder
             catch (Exception ex)
             {
                 LogFile.Write("QuickUpdateState", ex);
-                Program.ShowErrorDialog(Resources.Error_General);
+                Program.ShowErrorDialog(Properties.Resources.Error_General);
             }
         }
 
@@ -282,12 +286,12 @@ namespace Brareza.Barcoder
                     // serial field is cleared. Choosing Barcode does the reverse.
                     if (rb.Name.EndsWith("Serial"))
                     {
-                        SetActiveScanField(DataClass.ID_BARCODE, DataClass.ID_SERIALNUMBER, Resources.Receiving_Caption_BarcodeWithColon);
+                        SetActiveScanField(DataClass.ID_BARCODE, DataClass.ID_SERIALNUMBER, Properties.Resources.Receiving_Caption_BarcodeWithColon);
                         AutoScanAdapter.DefaultSearchFields = ResourceSearchFields.SerialNumber;
                     }
                     else
                     {
-                        SetActiveScanField(DataClass.ID_SERIALNUMBER, DataClass.ID_BARCODE, Resources.Receiving_Caption_SerialNumberWithColon);
+                        SetActiveScanField(DataClass.ID_SERIALNUMBER, DataClass.ID_BARCODE, Properties.Resources.Receiving_Caption_SerialNumberWithColon);
                         AutoScanAdapter.DefaultSearchFields = ResourceSearchFields.Barcode;
                     }
                 }
@@ -297,7 +301,7 @@ namespace Brareza.Barcoder
 
                 // Errors are shown and logged instead of thrown, so a failed switch leaves the
                 // screen usable.
-                Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+                Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
                 LogFile.Write(this.Text, ex, "Error Occured in ScanField_Changed");
             }
         }
@@ -376,7 +380,7 @@ namespace Brareza.Barcoder
             }
             catch (Exception ex)
             {
-                Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+                Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
                 LogFile.Write(this.Text, ex, "Error Occured in SerialBarcode_ColumnChanged");
             }
         }
@@ -444,7 +448,7 @@ namespace Brareza.Barcoder
             }
             catch (Exception ex)
             {
-                Program.ShowErrorDialog(Resources.POReceiving_ERR_General);
+                Program.ShowErrorDialog(Properties.Resources.POReceiving_ERR_General);
                 LogFile.Write(this.Text, ex, "Error Occured in Control_CheckStateChanged");
             }
         }
@@ -465,7 +469,7 @@ namespace Brareza.Barcoder
             {
                 if (m_template.Associations[Association.Location].Count == 0)
                 {
-                    Program.ShowErrorDialog(Resources.QuickUpdate_Error_Location);
+                    Program.ShowErrorDialog(Properties.Resources.QuickUpdate_Error_Location);
                     return true;
                 }
             }
@@ -473,7 +477,7 @@ namespace Brareza.Barcoder
             {
                 if (m_template.Owners.Association.Count == 0)
                 {
-                    Program.ShowErrorDialog(Resources.QuickUpdate_Error_Owner);
+                    Program.ShowErrorDialog(Properties.Resources.QuickUpdate_Error_Owner);
                     return true;
                 }
             }
@@ -529,7 +533,7 @@ namespace Brareza.Barcoder
                         // is saved.
                         if (HasBarcodeValueOrEmptyValueWithCheckedInAlternateField() && m_asset.GetSerialNumber() != txtSerialBarcode.Text && Program.DataManager.GetSingleResourceBySearchFields(txtSerialBarcode.Text, ResourceSearchFields.SerialNumber) != null)
                         {
-                            Program.ShowErrorDialog(String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_Serial, txtSerialBarcode.Text));
+                            Program.ShowErrorDialog(String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_Serial, txtSerialBarcode.Text));
                             return;
                         }
                     }
@@ -537,7 +541,7 @@ namespace Brareza.Barcoder
                     {
                         if (m_asset.GetBarcode() != txtSerialBarcode.Text && Program.DataManager.GetSingleResourceByBarcode(txtSerialBarcode.Text) != null)
                         {
-                            Program.ShowErrorDialog(String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_Barcode, txtSerialBarcode.Text));
+                            Program.ShowErrorDialog(String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_Barcode, txtSerialBarcode.Text));
                             return;
                         }
                         else //if the barcode has changed, and not overwritten by system no
@@ -564,7 +568,7 @@ namespace Brareza.Barcoder
                     ResourceProxy resourceAlreadyHasDuplicateBarcode = Program.DataManager.GetSingleResourceBySearchFields(barcodeToApply, ResourceSearchFields.SystemNumber, m_asset.Id);
                     if (resourceAlreadyHasDuplicateBarcode != null)
                     {
-                        Program.ShowErrorDialog(String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_SysNum, barcodeToApply));
+                        Program.ShowErrorDialog(String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_SysNum, barcodeToApply));
                         return;
                     }
 
@@ -582,7 +586,7 @@ namespace Brareza.Barcoder
                     // A duplicate system number stops the whole scan before anything is saved.
                     if (Program.DataManager.GetSingleResourceBySearchFields(TemplateSystemNumberValue.Text, ResourceSearchFields.SystemNumber, m_asset.Id) != null)
                     {
-                        Program.ShowErrorDialog(String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_SysNum, TemplateSystemNumberValue.Text));
+                        Program.ShowErrorDialog(String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_SysNum, TemplateSystemNumberValue.Text));
                         return;
                     }
 
@@ -619,7 +623,7 @@ namespace Brareza.Barcoder
                 {
                     if(Program.DataManager.GetSingleResourceByBarcode(systemNumberToApply) != null)
                     {
-                        Program.ShowErrorDialog(String.Format(Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Resources.POReceiving_LBL_Barcode, systemNumberToApply));
+                        Program.ShowErrorDialog(String.Format(Properties.Resources.Receiving_Error_DuplicateBarcodeSerial_Format, Properties.Resources.POReceiving_LBL_Barcode, systemNumberToApply));
                         return;
                     }
                     
@@ -645,13 +649,13 @@ namespace Brareza.Barcoder
                 {
                     // Only ApplicationException is handled here. Any other failure reaches the
                     // outer catch and shows the apply-failed message.
-                    Program.ShowErrorDialog(Resources.General_Error_SaveResourceFailed);
+                    Program.ShowErrorDialog(Properties.Resources.General_Error_SaveResourceFailed);
                     LogFile.Write(this.Text, ex, "Error Occured in AutoScanAdapter_TargetResourceDataReceived while saving resource.");
                 }
             }
             catch (Exception ex)
             {
-                Program.ShowErrorDialog(Resources.QuickUpdate_Error_ApplyPropertiesFailed);
+                Program.ShowErrorDialog(Properties.Resources.QuickUpdate_Error_ApplyPropertiesFailed);
                 LogFile.Write(this.Text, ex, "Error Occured in AutoScanAdapter_TargetResourceDataReceived");
             }
         }
@@ -691,11 +695,11 @@ namespace Brareza.Barcoder
                 if (lblResourceTypeValue != null)
                 {
                     lblName.Text = e.Resource.Name;
-                    lblResourceTypeValue.Text = string.Format(Resources.QuickView_Caption_NonAssetType, e.Resource.TypeName);
+                    lblResourceTypeValue.Text = string.Format(Properties.Resources.QuickView_Caption_NonAssetType, e.Resource.TypeName);
                 }
                 else
                 {
-                    lblName.Text = Resources.Scanning_Value_UnknownResourceName;
+                    lblName.Text = Properties.Resources.Scanning_Value_UnknownResourceName;
                 }
             }
         }
@@ -716,11 +720,11 @@ namespace Brareza.Barcoder
             if (ValidateLocationAndOwnerScanFields())
                 return;
 
-            lblName.Text = Resources.Scanning_Value_UnknownResourceName;
+            lblName.Text = Properties.Resources.Scanning_Value_UnknownResourceName;
 
             if (lblResourceTypeValue != null)
             {
-                lblResourceTypeValue.Text = Resources.Scanning_Value_UnknownResourceName;
+                lblResourceTypeValue.Text = Properties.Resources.Scanning_Value_UnknownResourceName;
             }
 
             txtBarcode.Text = m_scanID;
@@ -761,7 +765,7 @@ namespace Brareza.Barcoder
             // name.
             bool hasNameAuxLabel = this.Resources.ContainsKey("N_ResourceName_label");
             if(hasNameAuxLabel)
-                nameLabel.Text = Resources.QuickUpdate_Caption_OriginalName;
+                nameLabel.Text = Properties.Resources.QuickUpdate_Caption_OriginalName;
             
             this.txtBarcode = (ScanControl)this["txtBarcode"];
 

@@ -143,8 +143,8 @@ namespace Brareza.Barcoder
             if (isReturning)
             {
                 txtBarcode.Text = "";
-                lblResourceTypeValue.Text = Resources.AssetScan_Value_Name;
-                lblResourceNameValue.Text = Resources.AssetScan_Value_Name;
+                lblResourceTypeValue.Text = Properties.Resources.AssetScan_Value_Name;
+                lblResourceNameValue.Text = Properties.Resources.AssetScan_Value_Name;
                 if (m_asset != null)
                 {
                     using (new WaitCursor())
@@ -197,7 +197,7 @@ namespace Brareza.Barcoder
             m_scannedItem.Name = e.Resource.Name;
             // The type name goes through the QuickView_Caption_NonAssetType format, so non-asset
             // resources are labelled differently from assets.
-            m_scannedItem.TypeName = string.Format(Resources.QuickView_Caption_NonAssetType, e.Resource.TypeName);
+            m_scannedItem.TypeName = string.Format(Properties.Resources.QuickView_Caption_NonAssetType, e.Resource.TypeName);
 
             // The resource is still loaded and held. The detail panel is cleared and Edit and View
             // are disabled, because the panel shows asset fields.
@@ -216,8 +216,8 @@ namespace Brareza.Barcoder
         public override void AutoScanAdapter_UnknownDataReceived(object sender, AutoScanUnknownDataReceivedEventArgs e)
         {
             m_scannedItem = new ScannedItemSummary(e.Data);
-            m_scannedItem.Name = Resources.Scanning_Value_UnknownResourceName;
-            m_scannedItem.TypeName = Resources.Scanning_Value_UnknownResourceName;
+            m_scannedItem.Name = Properties.Resources.Scanning_Value_UnknownResourceName;
+            m_scannedItem.TypeName = Properties.Resources.Scanning_Value_UnknownResourceName;
 
             // Clearing the asset makes Edit_Click do nothing and keeps an earlier asset from
             // reappearing when the UI is rebuilt.

@@ -15,8 +15,6 @@ namespace Brareza.Barcoder {
     using System.Globalization;
     using System.IO;
     using System.Xml;
-    using FenriNor.Common;
-    using FenriNor.Common.Consts;
     using FenriNor.Forms;
     using FenriNor.Data;
     using Brareza.Barcoder.Properties;

@@ -11,8 +11,8 @@ using System.ComponentModel;
 using FenriNor.Application;
 using FenriNor.Forms;
 using Brareza.Barcoder.Properties;
-using FenriNor.Conduit.Data;
 using System.Data.SqlServerCe;
+using Label = FenriNor.Forms.Label;
 
 namespace Brareza.Barcoder
 {

@@ -15,7 +15,6 @@ using Brareza.Barcoder.Controls;
 using System.Windows.Forms;
 using FenriNor.Forms;
 using System.Data;
-using Brareza.Barcoder.Preferences;
 
 namespace Brareza.Barcoder
 {
@@ -513,7 +512,7 @@ namespace Brareza.Barcoder
 		{
 			// If association is single item or associations are autoscanned
 			// replace items. If item can be added, add it.
-			if (Program.Preferences.PickerAutoScanMode == PickerAutoScanMode.Replace || !reference.IsMultiItem)
+			if (Program.Preferences.PickerAutoScanMode == PickerScanMode.Replace || !reference.IsMultiItem)
 			{
 				reference.Clear();
 			}
@@ -544,7 +543,7 @@ namespace Brareza.Barcoder
 		{
 			// If association is single item or associations are autoscanned
 			// replace items. If item can be added, add it.
-			if (Program.Preferences.PickerAutoScanMode == PickerAutoScanMode.Replace || !reference.IsMultiItem)
+			if (Program.Preferences.PickerAutoScanMode == PickerScanMode.Replace || !reference.IsMultiItem)
 			{
 				reference.Clear();
 			}
@@ -573,7 +572,7 @@ namespace Brareza.Barcoder
 		{
 			// If association is single item or associations are autoscanned
 			// replace items. If item can be added, add it.
-			if (Program.Preferences.PickerAutoScanMode == PickerAutoScanMode.Replace || !reference.IsMultiItem)
+			if (Program.Preferences.PickerAutoScanMode == PickerScanMode.Replace || !reference.IsMultiItem)
 			{
 				reference.Clear();
 			}

@@ -15,7 +15,6 @@ using System.Data;
 using Brareza.Barcoder.Properties;
 using FenriNor.Application;
 using FenriNor.Forms;
-using FenriNor.Conduit.Data;
 using System.ComponentModel;
 
 namespace Brareza.Barcoder
@@ -211,7 +210,7 @@ namespace Brareza.Barcoder
             // First, some UI validation
             if (cmbType == null || cmbType.SelectedValue == null)
             {
-                Program.ShowErrorDialog(Resources.Search_Error_SelectAsset);
+                Program.ShowErrorDialog(Properties.Resources.Search_Error_SelectAsset);
                 return;
             }
 
@@ -244,7 +243,7 @@ namespace Brareza.Barcoder
             // The count is taken from the result set's view. Exactly one match opens directly.
             // Zero or several matches go to ResultsState, which keeps the open result set and
             // closes it when left by going back or returning.
-            int count = results.ResultSetView.Count;
+            int count = ((System.Collections.ICollection)results.ResultSetView).Count;
             if (count == 1)
             {
                 // Automatically show the resource edit screen.

@@ -67,7 +67,9 @@ namespace Brareza.Barcoder
             var rule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
             var security = new MutexSecurity();
             security.AddAccessRule(rule);
-            mutex.SetAccessControl(security);
+            // Hosts without mutex access control (Mono) keep the mutex's default security.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                mutex.SetAccessControl(security);
 
             mutex.WaitOne(-1, false);
         }

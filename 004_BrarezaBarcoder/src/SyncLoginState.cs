@@ -18,6 +18,7 @@ using FenriNor.Forms;
 using System.ComponentModel;
 using Brareza.Barcoder.Synchronization;
 using TextBox = FenriNor.Forms.TextBox;
+using CheckBox = FenriNor.Forms.CheckBox;
 
 namespace Brareza.Barcoder {
 	/// <summary>

@@ -10,14 +10,13 @@
 using System;
 using System.Windows.Forms;
 using FenriNor.Application;
-using FenriNor.Core.Serialization;
 using FenriNor.Forms;
-using FenriNor.Core.Data;
 using FenriNor.Configuration;
 using System.Threading;
 using Brareza.Barcoder.Properties;
 using Brareza.Barcoder.Synchronization;
 using Label=FenriNor.Forms.Label;
+using Panel = FenriNor.Forms.Panel;
 
 namespace Brareza.Barcoder
 {
@@ -393,7 +392,7 @@ namespace Brareza.Barcoder
          // depends on the menu's order.
          if ( HasCredentials )
          {
-            FenriNor.Forms.MenuItem firstMenuItem = ((NavigationMenu)sender).MenuItems[0];
+            FenriNor.Forms.MenuItem firstMenuItem = (FenriNor.Forms.MenuItem)((NavigationMenu)sender).MenuItems[0];
             firstMenuItem.Enabled = false;
          }
       }

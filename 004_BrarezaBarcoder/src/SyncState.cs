@@ -8,14 +8,8 @@ using System.Windows.Forms;
 using FenriNor.Forms;
 using FenriNor.Application;
 using Brareza.Barcoder.Synchronization;
-using Brareza.Barcoder.Scanning;
 using Brareza.Barcoder.Properties;
 using Brareza.Barcoder;
-using FenriNor.Components;
-using FenriNor.Device;
-using FenriNor.Device.Media;
-using FenriNor.Device.Power;
-using FenriNor.Device.Input;
 
 
 namespace Brareza.Barcoder

@@ -16,7 +16,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using Brareza.Barcoder;
 using Brareza.Barcoder.Synchronization;
-using FenriNor.Core;
 using System.Net;
 using FenriNor.Forms;
 using System.Threading;

@@ -49,6 +49,14 @@ namespace FenriNor
 
                 SecurityIdentifier wsid = null;
 
+                // Hosts without the WinNT directory (Mono on Linux) take the machine id instead.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    s_deviceId = File.ReadAllText("/etc/machine-id").Trim();
+                    isInitialized = true;
+                    return;
+                }
+
                 // use directory services to resolve the SID of the first local account
                 DirectoryEntry de = new DirectoryEntry("WinNT://" + Name + ",Computer");
                 foreach (DirectoryEntry d in de.Children)

@@ -26,6 +26,11 @@ namespace System.Data.SqlServerCe
         private SqliteTransaction m_resultSetTransaction;
         private int m_resultSetCount;
 
+        static SqlCeConnection()
+        {
+            SqliteFunction.RegisterFunction(typeof(SqlCeNewId));
+        }
+
         public SqlCeConnection()
         {
         }

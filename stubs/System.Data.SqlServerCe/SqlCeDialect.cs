@@ -7,13 +7,25 @@
  * (B JOIN C ON x). A bare name in ORDER BY that is a qualified column of the select list (T.X,
  * ORDER BY X) is qualified the same way, as Transact-SQL takes the select list's column where
  * SQLite finds the name ambiguous. String literals and bracketed names are left as they are.
+ * NEWID(), as in a column's DEFAULT (NEWID()), is a function of every connection: a new GUID in
+ * the lower-case text form the stand-in stores GUIDs in.
  */
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
+    [SqliteFunction(Name = "NEWID", Arguments = 0, FuncType = FunctionType.Scalar)]
+    internal sealed class SqlCeNewId : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            return Guid.NewGuid().ToString();
+        }
+    }
+
     internal static class SqlCeDialect
     {
         private const string EmptyGuid = "'00000000-0000-0000-0000-000000000000'";

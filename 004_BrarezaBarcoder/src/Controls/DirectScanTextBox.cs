@@ -11,7 +11,6 @@ using System.Linq;
 
 using FenriNor.Forms;
 using FenriNor.Scanning;
-using FenriNor.Core.Common;
 
 namespace Brareza.Barcoder.Controls
 {

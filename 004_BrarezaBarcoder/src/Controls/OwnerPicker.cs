@@ -2,7 +2,6 @@
  * A picker that accepts only OwnerReferences as its data source and registers itself as their
  * PickerControl; any other value, including null, throws an ArgumentException.
  */
-using FenriNor.Core;
 using FenriNor.Forms;
 using System;
 using System.Windows.Forms;

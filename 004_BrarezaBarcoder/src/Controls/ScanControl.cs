@@ -150,7 +150,7 @@ namespace Brareza.Barcoder.Controls
                 // Fire the event to bubble the user input up as if it was scanned.
                 this.OnScanDataReceived(this,
                     new ScanDataReceivedEventArgs(
-                        new ScanData(this.Text, ScanDataTypes.Normal)
+                        new ScanData(this.Text, ScanDataTypes.Unknown)
                        )
                    );
             }

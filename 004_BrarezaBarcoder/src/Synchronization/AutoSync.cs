@@ -14,7 +14,6 @@ using System.Xml.XPath;
 using System.IO;
 using FenriNor.Configuration;
 using System.Text;
-using Brareza.Barcoder.Synchronization.TaskValidations;
 
 namespace Brareza.Barcoder.Synchronization
 {

@@ -5,9 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using FenriNor.Infrastructure.Processing;
-using FenriNor.Collections;
-using Brareza.Barcoder.Util;
 
 namespace Brareza.Barcoder.Synchronization
 {

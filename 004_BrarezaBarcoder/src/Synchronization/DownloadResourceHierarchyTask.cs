@@ -5,11 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using FenriNor.Infrastructure.Processing;
-using FenriNor.Collections;
 using System.Web.Services.Protocols;
 using Brareza.Barcoder.CYDETORLicensing;
-using FenriNor.Infrastructure;
 
 namespace Brareza.Barcoder.Synchronization
 {

@@ -8,8 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using FenriNor.Conduit.Data;
-using Brareza.Barcoder.Data.FileStore;
 using Brareza.Barcoder.Properties;
 using Brareza.Barcoder;
 

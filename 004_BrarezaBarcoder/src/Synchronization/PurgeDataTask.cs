@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using Brareza.Barcoder;
 using Brareza.Barcoder.Synchronization;
 using Brareza.Barcoder.CYDETORLicensing;
-using Brareza.Barcoder.Util;
 using FenriNor.Scanning;
 using System.Web.Services.Protocols;
-using FenriNor.Security.Cryptography;
 using Brareza.Barcoder.Properties;
 
 namespace Brareza.Barcoder.Synchronization

@@ -44,7 +44,7 @@ namespace Brareza.Barcoder.Synchronization
          // The raw problem code is cast only for the comparison and the log; a code with no enum
          // name is logged as its number.
          CertificateProblem problem = (CertificateProblem) certificateProblem;
-         if ( problem == CertificateProblem.NoError )
+         if ( problem == CertificateProblem.None )
             return true;
 
          // request may be null, so the URI is read conditionally and can appear empty in the log.

@@ -229,7 +229,7 @@ namespace Brareza.Barcoder.Synchronization {
 
             // SyncOperations is tested as bit flags, and the upload phase runs only when the Up
             // bit is present in operation.
-            if (!m_isCancelled && ((int) operation & (int) SyncOperations.Up) > 0) {
+            if (!m_isCancelled && ((int) operation & (int) SyncOperations.Upload) > 0) {
                 SyncUp();
 
                 if (m_isCancelled) {
@@ -249,7 +249,7 @@ namespace Brareza.Barcoder.Synchronization {
             m_parameters["ProfileName"] = m_downloadProfile.Name;
             m_parameters["DownloadBatchSize"] = m_iDownloadBatchSize;
 
-            if (!m_isCancelled && ((int) operation & (int) SyncOperations.Down) > 0) {
+            if (!m_isCancelled && ((int) operation & (int) SyncOperations.Download) > 0) {
                 // A delta download is chosen only when the target profile has the same id on the
                 // same server as the previous sync. A change of either forces the full path
                 // through PurgeDataTask and DownloadResourceManifestTask.

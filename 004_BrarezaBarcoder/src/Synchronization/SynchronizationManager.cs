@@ -138,7 +138,7 @@ namespace Brareza.Barcoder.Synchronization
 
                     if (this.isCancelled)
                     {
-                        m_threadPool.Flush(ref rejectedItems);
+                        m_threadPool.Flush(out rejectedItems);
 
                         iWorkLoad -= rejectedItems.Length + 1;
                     }
