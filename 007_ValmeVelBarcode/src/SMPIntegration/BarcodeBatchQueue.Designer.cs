@@ -1,9 +1,9 @@
 namespace ValmeVel.Barcode.SMPIntegration
 {
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeBatchQueue")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeBatchQueue")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public class BarcodeBatchQueue : global::System.Data.Objects.DataClasses.EntityObject
+    public class BarcodeBatchQueue : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         /// <summary>
         /// Create a new BarcodeBatchQueue object.
@@ -16,7 +16,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             return barcodeBatchQueue;
         }
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         public global::System.Guid Guid
         {
             get
@@ -28,7 +28,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._Guid != value)
                 {
                     this.ReportPropertyChanging("Guid");
-                    this._Guid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Guid");
+                    this._Guid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Guid");
                     this.ReportPropertyChanged("Guid");
                 }
             }

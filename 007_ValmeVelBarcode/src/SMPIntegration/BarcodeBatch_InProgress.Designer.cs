@@ -1,9 +1,9 @@
 namespace ValmeVel.Barcode.SMPIntegration
 {
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeBatch_InProgress")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeBatch_InProgress")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public class BarcodeBatch_InProgress : global::System.Data.Objects.DataClasses.EntityObject
+    public class BarcodeBatch_InProgress : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         /// <summary>
         /// Create a new BarcodeBatch_InProgress object.
@@ -21,7 +21,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             barcodeBatch_InProgress.UserId = userId;
             return barcodeBatch_InProgress;
         }
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid Guid
         {
@@ -34,14 +34,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._Guid != value)
                 {
                     this.ReportPropertyChanging("Guid");
-                    this._Guid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Guid");
+                    this._Guid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Guid");
                     this.ReportPropertyChanged("Guid");
                 }
             }
         }
         private global::System.Guid _Guid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.DateTime DateUploaded
         {
@@ -52,13 +52,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("DateUploaded");
-                this._DateUploaded = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "DateUploaded");
+                this._DateUploaded = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "DateUploaded");
                 this.ReportPropertyChanged("DateUploaded");
             }
         }
         private global::System.DateTime _DateUploaded;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String DeviceId
         {
@@ -69,13 +69,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("DeviceId");
-                this._DeviceId = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "DeviceId");
+                this._DeviceId = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "DeviceId");
                 this.ReportPropertyChanged("DeviceId");
             }
         }
         private global::System.String _DeviceId;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String DeviceName
         {
@@ -86,13 +86,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("DeviceName");
-                this._DeviceName = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "DeviceName");
+                this._DeviceName = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "DeviceName");
                 this.ReportPropertyChanged("DeviceName");
             }
         }
         private global::System.String _DeviceName;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String UserId
         {
@@ -103,13 +103,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("UserId");
-                this._UserId = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "UserId");
+                this._UserId = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "UserId");
                 this.ReportPropertyChanged("UserId");
             }
         }
         private global::System.String _UserId;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> ProfileGuid
         {
@@ -120,7 +120,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("ProfileGuid");
-                this._ProfileGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ProfileGuid");
+                this._ProfileGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ProfileGuid");
                 this.ReportPropertyChanged("ProfileGuid");
             }
         }

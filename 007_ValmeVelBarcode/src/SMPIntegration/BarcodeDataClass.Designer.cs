@@ -1,9 +1,9 @@
 namespace ValmeVel.Barcode.SMPIntegration
 {
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDataClass")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDataClass")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public class BarcodeDataClass : global::System.Data.Objects.DataClasses.EntityObject
+    public class BarcodeDataClass : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         /// <summary>
         /// Create a new BarcodeDataClass object.
@@ -26,7 +26,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             return barcodeDataClass;
         }
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         public global::System.Int64 InstanceId
         {
             get
@@ -38,14 +38,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._InstanceId != value)
                 {
                     this.ReportPropertyChanging("InstanceId");
-                    this._InstanceId = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "InstanceId");
+                    this._InstanceId = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "InstanceId");
                     this.ReportPropertyChanged("InstanceId");
                 }
             }
         }
         private global::System.Int64 _InstanceId;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid BatchGuid
         {
@@ -56,13 +56,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("BatchGuid");
-                this._BatchGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
+                this._BatchGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
                 this.ReportPropertyChanged("BatchGuid");
             }
         }
         private global::System.Guid _BatchGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceGuid
         {
@@ -73,13 +73,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("ResourceGuid");
-                this._ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
+                this._ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
                 this.ReportPropertyChanged("ResourceGuid");
             }
         }
         private global::System.Guid _ResourceGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid DataClassGuid
         {
@@ -90,13 +90,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("DataClassGuid");
-                this._DataClassGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassGuid");
+                this._DataClassGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassGuid");
                 this.ReportPropertyChanged("DataClassGuid");
             }
         }
         private global::System.Guid _DataClassGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Byte> Action
         {
@@ -107,13 +107,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("Action");
-                this._Action = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
+                this._Action = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
                 this.ReportPropertyChanged("Action");
             }
         }
         private global::System.Nullable<global::System.Byte> _Action;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Byte Conflict
         {
@@ -124,13 +124,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("Conflict");
-                this._Conflict = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Conflict");
+                this._Conflict = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Conflict");
                 this.ReportPropertyChanged("Conflict");
             }
         }
         private global::System.Byte _Conflict;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Boolean Exists
         {
@@ -141,7 +141,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("Exists");
-                this._Exists = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Exists");
+                this._Exists = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Exists");
                 this.ReportPropertyChanged("Exists");
             }
         }

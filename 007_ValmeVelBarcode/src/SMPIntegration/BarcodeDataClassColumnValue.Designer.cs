@@ -1,9 +1,9 @@
 namespace ValmeVel.Barcode.SMPIntegration
 {
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDataClassColumnValue")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDataClassColumnValue")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public class BarcodeDataClassColumnValue : global::System.Data.Objects.DataClasses.EntityObject
+    public class BarcodeDataClassColumnValue : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         /// <summary>
         /// Create a new BarcodeDataClassColumnValue object.
@@ -17,7 +17,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             barcodeDataClassColumnValue.ShortName = shortName;
             return barcodeDataClassColumnValue;
         }
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int64 DataClassInstanceId
         {
@@ -30,14 +30,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._DataClassInstanceId != value)
                 {
                     this.ReportPropertyChanging("DataClassInstanceId");
-                    this._DataClassInstanceId = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassInstanceId");
+                    this._DataClassInstanceId = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassInstanceId");
                     this.ReportPropertyChanged("DataClassInstanceId");
                 }
             }
         }
         private global::System.Int64 _DataClassInstanceId;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String ShortName
         {
@@ -50,14 +50,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._ShortName != value)
                 {
                     this.ReportPropertyChanging("ShortName");
-                    this._ShortName = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "ShortName");
+                    this._ShortName = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "ShortName");
                     this.ReportPropertyChanged("ShortName");
                 }
             }
         }
         private global::System.String _ShortName;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Value
         {
@@ -68,13 +68,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("Value");
-                this._Value = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Value");
+                this._Value = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Value");
                 this.ReportPropertyChanged("Value");
             }
         }
         private global::System.String _Value;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Int32> Hash
         {
@@ -85,7 +85,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("Hash");
-                this._Hash = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Hash");
+                this._Hash = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Hash");
                 this.ReportPropertyChanged("Hash");
             }
         }

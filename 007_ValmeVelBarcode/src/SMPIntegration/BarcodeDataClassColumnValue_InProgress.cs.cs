@@ -1,6 +1,6 @@
 namespace ValmeVel.Barcode.SMPIntegration {
     using System;
-    using System.Data.Objects.DataClasses;
+    using System.Data.Entity.Core.Objects.DataClasses;
     using System.Runtime.Serialization;
     
     
@@ -38,7 +38,7 @@ namespace ValmeVel.Barcode.SMPIntegration {
                     this.ReportPropertyChanging("DataClassInstanceId");
                     // The ID and ShortName together form the entity key, so changing either on an
                     // attached entity changes its identity.
-                    this._DataClassInstanceId = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassInstanceId");
+                    this._DataClassInstanceId = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassInstanceId");
                     this.ReportPropertyChanged("DataClassInstanceId");
                     this.OnDataClassInstanceIdChanged();
                 }
@@ -65,7 +65,7 @@ namespace ValmeVel.Barcode.SMPIntegration {
                     this.ReportPropertyChanging("ShortName");
                     // The false argument rejects null, because ShortName is a non-nullable key
                     // column; SetValidValue throws instead of storing it.
-                    this._ShortName = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "ShortName");
+                    this._ShortName = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, false, "ShortName");
                     this.ReportPropertyChanged("ShortName");
                     this.OnShortNameChanged();
                 }
@@ -91,7 +91,7 @@ namespace ValmeVel.Barcode.SMPIntegration {
                 this.OnValueChanging(value);
                 this.ReportPropertyChanging("Value");
                 // The true argument allows null, matching the nullable column.
-                this._Value = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Value");
+                this._Value = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Value");
                 this.ReportPropertyChanged("Value");
                 this.OnValueChanged();
             }
@@ -114,7 +114,7 @@ namespace ValmeVel.Barcode.SMPIntegration {
                 // meaning no hash.
                 this.OnHashChanging(value);
                 this.ReportPropertyChanging("Hash");
-                this._Hash = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Hash");
+                this._Hash = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Hash");
                 this.ReportPropertyChanged("Hash");
                 this.OnHashChanged();
             }

@@ -1,9 +1,9 @@
 namespace ValmeVel.Barcode.SMPIntegration
 {
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDataClass_InProgress")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDataClass_InProgress")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public class BarcodeDataClass_InProgress : global::System.Data.Objects.DataClasses.EntityObject
+    public class BarcodeDataClass_InProgress : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         /// <summary>
         /// Create a new BarcodeDataClass_InProgress object.
@@ -22,7 +22,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             return barcodeDataClass_InProgress;
         }
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         public global::System.Int64 InstanceId
         {
             get
@@ -34,14 +34,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._InstanceId != value)
                 {
                     this.ReportPropertyChanging("InstanceId");
-                    this._InstanceId = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "InstanceId");
+                    this._InstanceId = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "InstanceId");
                     this.ReportPropertyChanged("InstanceId");
                 }
             }
         }
         private global::System.Int64 _InstanceId;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid BatchGuid
         {
@@ -52,13 +52,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("BatchGuid");
-                this._BatchGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
+                this._BatchGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
                 this.ReportPropertyChanged("BatchGuid");
             }
         }
         private global::System.Guid _BatchGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceGuid
         {
@@ -69,13 +69,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("ResourceGuid");
-                this._ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
+                this._ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
                 this.ReportPropertyChanged("ResourceGuid");
             }
         }
         private global::System.Guid _ResourceGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid DataClassGuid
         {
@@ -86,13 +86,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("DataClassGuid");
-                this._DataClassGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassGuid");
+                this._DataClassGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "DataClassGuid");
                 this.ReportPropertyChanged("DataClassGuid");
             }
         }
         private global::System.Guid _DataClassGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Byte> Action
         {
@@ -103,7 +103,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("Action");
-                this._Action = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
+                this._Action = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
                 this.ReportPropertyChanged("Action");
             }
         }

@@ -1,9 +1,9 @@
 namespace ValmeVel.Barcode.SMPIntegration
 {
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDeviceManifest")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeDeviceManifest")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public class BarcodeDeviceManifest : global::System.Data.Objects.DataClasses.EntityObject
+    public class BarcodeDeviceManifest : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         /// <summary>
         /// Create a new BarcodeDeviceManifest object.
@@ -21,7 +21,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             barcodeDeviceManifest.ResourceTypeGuid = resourceTypeGuid;
             return barcodeDeviceManifest;
         }
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ProcessGuid
         {
@@ -34,14 +34,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._ProcessGuid != value)
                 {
                     this.ReportPropertyChanging("ProcessGuid");
-                    this._ProcessGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ProcessGuid");
+                    this._ProcessGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ProcessGuid");
                     this.ReportPropertyChanged("ProcessGuid");
                 }
             }
         }
         private global::System.Guid _ProcessGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid BatchGuid
         {
@@ -52,13 +52,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("BatchGuid");
-                this._BatchGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
+                this._BatchGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
                 this.ReportPropertyChanged("BatchGuid");
             }
         }
         private global::System.Guid _BatchGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceGuid
         {
@@ -71,14 +71,14 @@ namespace ValmeVel.Barcode.SMPIntegration
                 if (this._ResourceGuid != value)
                 {
                     this.ReportPropertyChanging("ResourceGuid");
-                    this._ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
+                    this._ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
                     this.ReportPropertyChanged("ResourceGuid");
                 }
             }
         }
         private global::System.Guid _ResourceGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceTypeGuid
         {
@@ -89,13 +89,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("ResourceTypeGuid");
-                this._ResourceTypeGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceTypeGuid");
+                this._ResourceTypeGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceTypeGuid");
                 this.ReportPropertyChanged("ResourceTypeGuid");
             }
         }
         private global::System.Guid _ResourceTypeGuid;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String DeviceMD5
         {
@@ -106,13 +106,13 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("DeviceMD5");
-                this._DeviceMD5 = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "DeviceMD5");
+                this._DeviceMD5 = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "DeviceMD5");
                 this.ReportPropertyChanged("DeviceMD5");
             }
         }
         private global::System.String _DeviceMD5;
     
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String ServerMD5
         {
@@ -123,7 +123,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             set
             {
                 this.ReportPropertyChanging("ServerMD5");
-                this._ServerMD5 = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "ServerMD5");
+                this._ServerMD5 = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "ServerMD5");
                 this.ReportPropertyChanged("ServerMD5");
             }
         }

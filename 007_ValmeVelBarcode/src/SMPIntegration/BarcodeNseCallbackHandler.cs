@@ -11,7 +11,7 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.StandardItems.Messaging;
-using ValmeVel.Barcode.Base.SharedData.Guids;
+using static ValmeVel.Barcode.Base.SharedData.Guids;
 using CodeQualityLogger = ValmeVel.Barcode.Base.CodeQuality.Logger;
 using ValmeVel.Barcode.Common;
 using System.Linq;

@@ -5,10 +5,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// No Metadata Documentation available.
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeResource")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeResource")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public partial class BarcodeResource : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class BarcodeResource : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
 
@@ -37,7 +37,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid BatchGuid
         {
@@ -51,7 +51,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnBatchGuidChanging(value);
                     ReportPropertyChanging("BatchGuid");
-                    _BatchGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
+                    _BatchGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
                     ReportPropertyChanged("BatchGuid");
                     OnBatchGuidChanged();
                 }
@@ -64,7 +64,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceGuid
         {
@@ -78,7 +78,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnResourceGuidChanging(value);
                     ReportPropertyChanging("ResourceGuid");
-                    _ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
+                    _ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
                     ReportPropertyChanged("ResourceGuid");
                     OnResourceGuidChanged();
                 }
@@ -91,7 +91,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceTypeGuid
         {
@@ -103,7 +103,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnResourceTypeGuidChanging(value);
                 ReportPropertyChanging("ResourceTypeGuid");
-                _ResourceTypeGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceTypeGuid");
+                _ResourceTypeGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceTypeGuid");
                 ReportPropertyChanged("ResourceTypeGuid");
                 OnResourceTypeGuidChanged();
             }
@@ -115,7 +115,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> OwnerNS
         {
@@ -127,7 +127,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnOwnerNSChanging(value);
                 ReportPropertyChanging("OwnerNS");
-                _OwnerNS = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "OwnerNS");
+                _OwnerNS = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "OwnerNS");
                 ReportPropertyChanged("OwnerNS");
                 OnOwnerNSChanged();
             }
@@ -139,7 +139,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Version
         {
@@ -151,7 +151,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnVersionChanging(value);
                 ReportPropertyChanging("Version");
-                _Version = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Version");
+                _Version = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Version");
                 ReportPropertyChanged("Version");
                 OnVersionChanged();
             }
@@ -163,7 +163,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Name
         {
@@ -175,7 +175,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnNameChanging(value);
                 ReportPropertyChanging("Name");
-                _Name = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Name");
+                _Name = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Name");
                 ReportPropertyChanged("Name");
                 OnNameChanged();
             }
@@ -187,7 +187,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Byte> Action
         {
@@ -199,7 +199,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnActionChanging(value);
                 ReportPropertyChanging("Action");
-                _Action = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
+                _Action = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
                 ReportPropertyChanged("Action");
                 OnActionChanged();
             }
@@ -211,7 +211,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Byte Conflict
         {
@@ -223,7 +223,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnConflictChanging(value);
                 ReportPropertyChanging("Conflict");
-                _Conflict = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Conflict");
+                _Conflict = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Conflict");
                 ReportPropertyChanged("Conflict");
                 OnConflictChanged();
             }
@@ -235,7 +235,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Boolean Exists
         {
@@ -247,7 +247,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnExistsChanging(value);
                 ReportPropertyChanging("Exists");
-                _Exists = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Exists");
+                _Exists = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Exists");
                 ReportPropertyChanged("Exists");
                 OnExistsChanged();
             }
@@ -265,10 +265,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// No Metadata Documentation available.
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public partial class Inv_Barcode : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class Inv_Barcode : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
 
@@ -291,7 +291,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int64 C_id
         {
@@ -305,7 +305,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_idChanging(value);
                     ReportPropertyChanging("C_id");
-                    _C_id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
+                    _C_id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
                     ReportPropertyChanged("C_id");
                     OnC_idChanged();
                 }
@@ -318,7 +318,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid C_ResourceGuid
         {
@@ -332,7 +332,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_ResourceGuidChanging(value);
                     ReportPropertyChanging("C_ResourceGuid");
-                    _C_ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
+                    _C_ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
                     ReportPropertyChanged("C_ResourceGuid");
                     OnC_ResourceGuidChanged();
                 }
@@ -345,7 +345,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Barcode
         {
@@ -357,7 +357,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnBarcodeChanging(value);
                 ReportPropertyChanging("Barcode");
-                _Barcode = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Barcode");
+                _Barcode = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Barcode");
                 ReportPropertyChanged("Barcode");
                 OnBarcodeChanged();
             }
@@ -369,7 +369,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.DateTime> Last_Barcode_Scan
         {
@@ -381,7 +381,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnLast_Barcode_ScanChanging(value);
                 ReportPropertyChanging("Last_Barcode_Scan");
-                _Last_Barcode_Scan = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Last_Barcode_Scan");
+                _Last_Barcode_Scan = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Last_Barcode_Scan");
                 ReportPropertyChanged("Last_Barcode_Scan");
                 OnLast_Barcode_ScanChanged();
             }
@@ -399,10 +399,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// No Metadata Documentation available.
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Audit")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Audit")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public partial class Inv_Barcode_Audit : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class Inv_Barcode_Audit : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
 
@@ -425,7 +425,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int64 C_id
         {
@@ -439,7 +439,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_idChanging(value);
                     ReportPropertyChanging("C_id");
-                    _C_id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
+                    _C_id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
                     ReportPropertyChanged("C_id");
                     OnC_idChanged();
                 }
@@ -452,7 +452,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid C_ResourceGuid
         {
@@ -466,7 +466,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_ResourceGuidChanging(value);
                     ReportPropertyChanging("C_ResourceGuid");
-                    _C_ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
+                    _C_ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
                     ReportPropertyChanged("C_ResourceGuid");
                     OnC_ResourceGuidChanged();
                 }
@@ -479,7 +479,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> LocationGuid
         {
@@ -491,7 +491,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnLocationGuidChanging(value);
                 ReportPropertyChanging("LocationGuid");
-                _LocationGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "LocationGuid");
+                _LocationGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "LocationGuid");
                 ReportPropertyChanged("LocationGuid");
                 OnLocationGuidChanged();
             }
@@ -503,7 +503,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.DateTime> Scan_Date
         {
@@ -515,7 +515,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnScan_DateChanging(value);
                 ReportPropertyChanging("Scan_Date");
-                _Scan_Date = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Scan_Date");
+                _Scan_Date = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Scan_Date");
                 ReportPropertyChanged("Scan_Date");
                 OnScan_DateChanged();
             }
@@ -527,7 +527,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Username
         {
@@ -539,7 +539,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnUsernameChanging(value);
                 ReportPropertyChanging("Username");
-                _Username = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Username");
+                _Username = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Username");
                 ReportPropertyChanged("Username");
                 OnUsernameChanged();
             }
@@ -551,7 +551,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Barcode
         {
@@ -563,7 +563,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnBarcodeChanging(value);
                 ReportPropertyChanging("Barcode");
-                _Barcode = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Barcode");
+                _Barcode = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Barcode");
                 ReportPropertyChanged("Barcode");
                 OnBarcodeChanged();
             }
@@ -581,10 +581,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// No Metadata Documentation available.
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Audit_Unknown")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Audit_Unknown")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public partial class Inv_Barcode_Audit_Unknown : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class Inv_Barcode_Audit_Unknown : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
 
@@ -607,7 +607,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int64 C_id
         {
@@ -621,7 +621,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_idChanging(value);
                     ReportPropertyChanging("C_id");
-                    _C_id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
+                    _C_id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
                     ReportPropertyChanged("C_id");
                     OnC_idChanged();
                 }
@@ -634,7 +634,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid C_ResourceGuid
         {
@@ -646,7 +646,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnC_ResourceGuidChanging(value);
                 ReportPropertyChanging("C_ResourceGuid");
-                _C_ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
+                _C_ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
                 ReportPropertyChanged("C_ResourceGuid");
                 OnC_ResourceGuidChanged();
             }
@@ -658,7 +658,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.DateTime> ScanDate
         {
@@ -670,7 +670,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnScanDateChanging(value);
                 ReportPropertyChanging("ScanDate");
-                _ScanDate = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ScanDate");
+                _ScanDate = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ScanDate");
                 ReportPropertyChanged("ScanDate");
                 OnScanDateChanged();
             }
@@ -682,7 +682,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Username
         {
@@ -694,7 +694,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnUsernameChanging(value);
                 ReportPropertyChanging("Username");
-                _Username = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Username");
+                _Username = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Username");
                 ReportPropertyChanged("Username");
                 OnUsernameChanged();
             }
@@ -706,7 +706,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Barcode
         {
@@ -718,7 +718,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnBarcodeChanging(value);
                 ReportPropertyChanging("Barcode");
-                _Barcode = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Barcode");
+                _Barcode = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Barcode");
                 ReportPropertyChanged("Barcode");
                 OnBarcodeChanged();
             }
@@ -736,10 +736,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// No Metadata Documentation available.
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Procurement")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Procurement")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
     [global::System.Serializable()]
-    public partial class Inv_Barcode_Procurement : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class Inv_Barcode_Procurement : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
 
@@ -762,7 +762,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int64 C_id
         {
@@ -776,7 +776,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_idChanging(value);
                     ReportPropertyChanging("C_id");
-                    _C_id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
+                    _C_id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
                     ReportPropertyChanged("C_id");
                     OnC_idChanged();
                 }
@@ -789,7 +789,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid C_ResourceGuid
         {
@@ -803,7 +803,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_ResourceGuidChanging(value);
                     ReportPropertyChanging("C_ResourceGuid");
-                    _C_ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
+                    _C_ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
                     ReportPropertyChanged("C_ResourceGuid");
                     OnC_ResourceGuidChanged();
                 }
@@ -816,7 +816,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.DateTime> Date_Uploaded
         {
@@ -828,7 +828,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnDate_UploadedChanging(value);
                 ReportPropertyChanging("Date_Uploaded");
-                _Date_Uploaded = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Date_Uploaded");
+                _Date_Uploaded = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Date_Uploaded");
                 ReportPropertyChanged("Date_Uploaded");
                 OnDate_UploadedChanged();
             }
@@ -840,7 +840,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String User_Name
         {
@@ -852,7 +852,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnUser_NameChanging(value);
                 ReportPropertyChanging("User_Name");
-                _User_Name = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "User_Name");
+                _User_Name = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "User_Name");
                 ReportPropertyChanged("User_Name");
                 OnUser_NameChanged();
             }
@@ -864,7 +864,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Device_Name
         {
@@ -876,7 +876,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnDevice_NameChanging(value);
                 ReportPropertyChanging("Device_Name");
-                _Device_Name = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Device_Name");
+                _Device_Name = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Device_Name");
                 ReportPropertyChanged("Device_Name");
                 OnDevice_NameChanged();
             }
@@ -888,7 +888,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> Profile_Id
         {
@@ -900,7 +900,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnProfile_IdChanging(value);
                 ReportPropertyChanging("Profile_Id");
-                _Profile_Id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Profile_Id");
+                _Profile_Id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Profile_Id");
                 ReportPropertyChanged("Profile_Id");
                 OnProfile_IdChanged();
             }
@@ -912,7 +912,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> Receiving_Slip
         {
@@ -924,7 +924,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnReceiving_SlipChanging(value);
                 ReportPropertyChanging("Receiving_Slip");
-                _Receiving_Slip = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Receiving_Slip");
+                _Receiving_Slip = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Receiving_Slip");
                 ReportPropertyChanged("Receiving_Slip");
                 OnReceiving_SlipChanged();
             }
@@ -936,7 +936,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Nullable<global::System.Guid> Resource_Id
         {
@@ -948,7 +948,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnResource_IdChanging(value);
                 ReportPropertyChanging("Resource_Id");
-                _Resource_Id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Resource_Id");
+                _Resource_Id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Resource_Id");
                 ReportPropertyChanged("Resource_Id");
                 OnResource_IdChanged();
             }

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.ItemManagement;
-using ValmeVel.Barcode.Base.SharedData.Guids;
+using static ValmeVel.Barcode.Base.SharedData.Guids;
 using ValmeVel.Barcode.Common;
 
 namespace ValmeVel.Barcode.SMPIntegration

@@ -4,7 +4,7 @@ using System.Xml;
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
 using Brareza.NS.StandardItems.Product;
-using ValmeVel.Barcode.Base.SharedData.Guids;
+using static ValmeVel.Barcode.Base.SharedData.Guids;
 using ValmeVel.Barcode.Common;
 
 namespace ValmeVel.Barcode.SMPIntegration

@@ -70,7 +70,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 string dataType = "";
                 bool fieldMissing = false;
 
-                if (field.Type == TemplateDataField.FieldType.Data)
+                if (field.Type == TemplateDataField.FieldType.DataClass)
                 {
                     IItem fieldItem = Item.GetItem(field.Id);
                     if (fieldItem != null)

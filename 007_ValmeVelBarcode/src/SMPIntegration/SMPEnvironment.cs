@@ -70,7 +70,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 text = "staticlist";
             }
-            else if (displayType == DataClassColumnPresentation.DisplayList.StaticList)
+            else if (displayType == DataClassColumnPresentation.DisplayList.SqlQueryList)
             {
                 text = "sqlquerylist";
             }

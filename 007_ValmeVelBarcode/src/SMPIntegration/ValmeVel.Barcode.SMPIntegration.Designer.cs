@@ -6,10 +6,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// Metadata information for the entity BarcodeResource_InProgress
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeResource_InProgress")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="BarcodeResource_InProgress")]
     [global::System.Serializable]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
-    public partial class BarcodeResource_InProgress : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class BarcodeResource_InProgress : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
         /// <summary>
@@ -33,7 +33,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid BatchGuid
         {
@@ -47,7 +47,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnBatchGuidChanging(value);
                     ReportPropertyChanging("BatchGuid");
-                    _BatchGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
+                    _BatchGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "BatchGuid");
                     ReportPropertyChanged("BatchGuid");
                     OnBatchGuidChanged();
                 }
@@ -61,7 +61,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceGuid
         {
@@ -75,7 +75,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnResourceGuidChanging(value);
                     ReportPropertyChanging("ResourceGuid");
-                    _ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
+                    _ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceGuid");
                     ReportPropertyChanged("ResourceGuid");
                     OnResourceGuidChanged();
                 }
@@ -89,7 +89,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid ResourceTypeGuid
         {
@@ -101,7 +101,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnResourceTypeGuidChanging(value);
                 ReportPropertyChanging("ResourceTypeGuid");
-                _ResourceTypeGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceTypeGuid");
+                _ResourceTypeGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "ResourceTypeGuid");
                 ReportPropertyChanged("ResourceTypeGuid");
                 OnResourceTypeGuidChanged();
             }
@@ -113,7 +113,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public Nullable<global::System.Guid> OwnerNS
         {
@@ -125,7 +125,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnOwnerNSChanging(value);
                 ReportPropertyChanging("OwnerNS");
-                _OwnerNS = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "OwnerNS");
+                _OwnerNS = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "OwnerNS");
                 ReportPropertyChanged("OwnerNS");
                 OnOwnerNSChanged();
             }
@@ -137,7 +137,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Version
         {
@@ -149,7 +149,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnVersionChanging(value);
                 ReportPropertyChanging("Version");
-                _Version = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Version");
+                _Version = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Version");
                 ReportPropertyChanged("Version");
                 OnVersionChanged();
             }
@@ -161,7 +161,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Name
         {
@@ -173,7 +173,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnNameChanging(value);
                 ReportPropertyChanging("Name");
-                _Name = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Name");
+                _Name = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Name");
                 ReportPropertyChanged("Name");
                 OnNameChanged();
             }
@@ -185,7 +185,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public Nullable<global::System.Byte> Action
         {
@@ -197,7 +197,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnActionChanging(value);
                 ReportPropertyChanging("Action");
-                _Action = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
+                _Action = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "Action");
                 ReportPropertyChanged("Action");
                 OnActionChanged();
             }
@@ -213,10 +213,10 @@ namespace ValmeVel.Barcode.SMPIntegration
     /// <summary>
     /// Metadata information for the entity Inv_Barcode_Scanner
     /// </summary>
-    [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Scanner")]
+    [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ValmeVel.Barcode.SMPIntegration", Name="Inv_Barcode_Scanner")]
     [global::System.Serializable]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
-    public partial class Inv_Barcode_Scanner : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class Inv_Barcode_Scanner : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
     {
         #region Factory Method
         /// <summary>
@@ -238,7 +238,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Int64 C_id
         {
@@ -252,7 +252,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_idChanging(value);
                     ReportPropertyChanging("C_id");
-                    _C_id = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
+                    _C_id = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_id");
                     ReportPropertyChanged("C_id");
                     OnC_idChanged();
                 }
@@ -266,7 +266,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=true, IsNullable=false)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.Guid C_ResourceGuid
         {
@@ -280,7 +280,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     OnC_ResourceGuidChanging(value);
                     ReportPropertyChanging("C_ResourceGuid");
-                    _C_ResourceGuid = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
+                    _C_ResourceGuid = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "C_ResourceGuid");
                     ReportPropertyChanged("C_ResourceGuid");
                     OnC_ResourceGuidChanged();
                 }
@@ -294,7 +294,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String Last_Scanned_By
         {
@@ -306,7 +306,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnLast_Scanned_ByChanging(value);
                 ReportPropertyChanging("Last_Scanned_By");
-                _Last_Scanned_By = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Last_Scanned_By");
+                _Last_Scanned_By = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "Last_Scanned_By");
                 ReportPropertyChanged("Last_Scanned_By");
                 OnLast_Scanned_ByChanged();
             }
@@ -318,7 +318,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public global::System.String UserName
         {
@@ -330,7 +330,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnUserNameChanging(value);
                 ReportPropertyChanging("UserName");
-                _UserName = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "UserName");
+                _UserName = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, true, "UserName");
                 ReportPropertyChanged("UserName");
                 OnUserNameChanged();
             }
@@ -342,7 +342,7 @@ namespace ValmeVel.Barcode.SMPIntegration
         /// <summary>
         /// No Metadata Documentation available.
         /// </summary>
-        [global::System.Data.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
+        [global::System.Data.Entity.Core.Objects.DataClasses.EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
         [global::System.Runtime.Serialization.DataMemberAttribute()]
         public Nullable<global::System.DateTime> LoadDate
         {
@@ -354,7 +354,7 @@ namespace ValmeVel.Barcode.SMPIntegration
             {
                 OnLoadDateChanging(value);
                 ReportPropertyChanging("LoadDate");
-                _LoadDate = global::System.Data.Objects.DataClasses.StructuralObject.SetValidValue(value, "LoadDate");
+                _LoadDate = global::System.Data.Entity.Core.Objects.DataClasses.StructuralObject.SetValidValue(value, "LoadDate");
                 ReportPropertyChanged("LoadDate");
                 OnLoadDateChanged();
             }

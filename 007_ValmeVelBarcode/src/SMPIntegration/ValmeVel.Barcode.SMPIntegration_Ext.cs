@@ -1,4 +1,4 @@
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects.DataClasses;
 
 
 namespace ValmeVel.Barcode.SMPIntegration
@@ -16,7 +16,7 @@ namespace ValmeVel.Barcode.SMPIntegration
 
         private static int ExecuteStoreCommand(this BCESSMPDBEntities db, string sql)
         {
-            var connection = db.Connection as System.Data.EntityClient.EntityConnection;
+            var connection = db.Connection as System.Data.Entity.Core.EntityClient.EntityConnection;
             // Requires a SQL Server store connection; any other provider yields null here.
             var store = connection.StoreConnection as System.Data.SqlClient.SqlConnection;
 

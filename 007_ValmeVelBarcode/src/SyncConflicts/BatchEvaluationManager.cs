@@ -75,10 +75,10 @@ namespace ValmeVel.Barcode.SyncConflicts
             using (var bu = Database.NewUOW())
             {
                 relatedBatchIds.AddRange(
-                    from x in bu.BarcodeResource
+                    (from x in bu.BarcodeResource
                     where x.ResourceGuid == resourceId
                     select x.BatchGuid
-                    ).Distinct();
+                    ).Distinct());
             }
 
             return relatedBatchIds;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValmeVel.Barcode.Base;
-using ValmeVel.Barcode.SharedData;
+using Constants = ValmeVel.Barcode.SharedData.Constants;
 using Brareza.NS.UI.Controls;
 using System.Xml;
 using ValmeVel.Barcode.Templates;

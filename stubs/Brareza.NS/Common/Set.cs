@@ -1,12 +1,12 @@
 /*
  * Stands in for the platform's set (Brareza.Common.Collections.Generic.Set<T>): a hash set that
- * also adds and removes ranges.
+ * also adds and removes ranges and answers "is it in" through its indexer.
  */
 using System.Collections.Generic;
 
 namespace Brareza.Common.Collections.Generic
 {
-    public class Set<T> : HashSet<T>
+    public partial class Set<T> : HashSet<T>, ISet<T>
     {
         public Set()
         {
@@ -14,6 +14,11 @@ namespace Brareza.Common.Collections.Generic
 
         public Set(IEnumerable<T> items) : base(items)
         {
+        }
+
+        public bool this[T item]
+        {
+            get { return Contains(item); }
         }
 
         public void AddRange(IEnumerable<T> items)

@@ -2,18 +2,19 @@
  * Stands in for the platform's database context (Brareza.NS.ContextManagement.DatabaseContext): a
  * real SqlConnection to the platform database, from the connection string "Brareza.Database" in
  * the configuration, opened at once and, when asked, with a transaction that Commit or Rollback
- * ends. Commands it creates carry that connection and transaction. SQL Server cannot run here, so
- * a job that needs the database ends at Open.
+ * ends. Commands it creates, and its bulk inserter, carry that connection and transaction. SQL
+ * Server cannot run here, so a job that needs the database ends at Open.
  */
 using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using Brareza.Database;
+using Brareza.Database.BatchInsertion;
 
 namespace Brareza.NS.ContextManagement
 {
-    public class DatabaseContext : IDatabaseContext, IDisposable
+    public partial class DatabaseContext : IDatabaseContext, IDisposable
     {
         public const string ConnectionStringName = "Brareza.Database";
 
@@ -51,6 +52,16 @@ namespace Brareza.NS.ContextManagement
         public static DatabaseContext GetContext(bool beginTransaction, IsolationLevel isolationLevel)
         {
             return new DatabaseContext(beginTransaction, isolationLevel);
+        }
+
+        public BatchInserter BatchInserter
+        {
+            get { return new BatchInserter(this); }
+        }
+
+        public IDbCommand CreateCommand()
+        {
+            return CreateCommand(null);
         }
 
         public IDbCommand CreateCommand(string commandText)

@@ -9,7 +9,7 @@ using System.Resources;
 
 namespace Brareza.NS.Utilities
 {
-    public class BrarezaResourceManager
+    public partial class BrarezaResourceManager
     {
         private readonly ResourceManager resourceManager;
 

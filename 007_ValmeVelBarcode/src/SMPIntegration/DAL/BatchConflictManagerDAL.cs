@@ -154,7 +154,7 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             // saved. It must therefore run after the DeleteObject calls in
             // DeleteDetailOfLineItemFromRecordingSlip and before SaveChanges. Deleted entries
             // build up across the whole DeleteAllResourcesInBatch loop.
-            var deletedBarcodeDataClassColumnValues = from x in db.ObjectStateManager.GetObjectStateEntries(System.Data.EntityState.Deleted) where x.Entity is BarcodeDataClassColumnValue select x.Entity;
+            var deletedBarcodeDataClassColumnValues = from x in db.ObjectStateManager.GetObjectStateEntries(System.Data.Entity.EntityState.Deleted) where x.Entity is BarcodeDataClassColumnValue select x.Entity;
             if (deletedBarcodeDataClassColumnValues.Count() > 0)
             {
                 var result = (from i in deletedBarcodeDataClassColumnValues.Cast<BarcodeDataClassColumnValue>() where i.ShortName == "c9" && i.Value.Length > 0 select i.Value);

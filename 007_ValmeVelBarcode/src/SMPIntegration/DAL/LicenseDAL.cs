@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ValmeVel.Barcode.Base.CodeQuality;
 using ValmeVel.Barcode.SMPIntegration.DAL.LicenseDataSetTableAdapters;
-using LicenseServiceContracts;
 
 namespace ValmeVel.Barcode.SMPIntegration.DAL
 {

@@ -4,7 +4,6 @@ using Brareza.Common;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS;
 using Brareza.NS.ContextManagement;
-using Brareza.NS.Schema;
 using ValmeVel.Barcode.Base.SharedData;
 using ValmeVel.Barcode.Common;
 using ValmeVel.Barcode.SMPIntegration.DAL.SyncProfileDataSetTableAdapters;

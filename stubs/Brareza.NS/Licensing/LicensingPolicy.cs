@@ -1,0 +1,90 @@
+/*
+ * Stands in for the platform's licensing (Brareza.NS.Licensing): a product's licensing policy and
+ * the licence it finds. A full licence would come from a signed licence file, checked against the
+ * licence server; neither is here and no key is made, so no full licence is ever found and a
+ * product runs on its trial: TrialLicenses licences for TrialDays days from the product's first
+ * install, then the trial has expired. With no install record the trial has expired as well.
+ */
+using System;
+using System.Linq;
+using Brareza.NS.ItemManagement;
+using Brareza.NS.StandardItems.Product;
+
+namespace Brareza.NS.Licensing
+{
+    public interface ILicensingPolicy
+    {
+        Guid Guid { get; }
+
+        bool Expired { get; }
+    }
+
+    public interface IProduct
+    {
+        System.Collections.Generic.IEnumerable<ILicensingPolicy> LicensingPolicies { get; }
+    }
+
+    public enum LicenseType
+    {
+        Trial,
+        ExpiredTrial,
+        Full
+    }
+
+    public class License
+    {
+        public LicenseType LicenseType { get; set; }
+
+        public int Count { get; set; }
+    }
+
+    public class LicenseExpiredException : Exception
+    {
+        public LicenseExpiredException(string message) : base(message)
+        {
+        }
+    }
+
+    public class LicensingPolicy : ILicensingPolicy
+    {
+        public LicensingPolicy(Guid licensingPolicyId)
+        {
+            Guid = licensingPolicyId;
+        }
+
+        public Guid Guid { get; private set; }
+
+        /// <summary>
+        /// The product whose installs start the trial; the policy's own Guid unless set.
+        /// </summary>
+        protected Guid ProductGuid { get; set; }
+
+        protected int TrialDays { get; set; }
+
+        protected int TrialLicenses { get; set; }
+
+        public License License
+        {
+            get
+            {
+                Guid product = ProductGuid == Guid.Empty ? Guid : ProductGuid;
+                DateTime? firstInstall = ProductInstallation.GetProductInstallationGuids(product)
+                    .Select(g => (DateTime?)((ProductInstallation)Item.GetItem(g)).InstallDate)
+                    .Min();
+                bool inTrial = firstInstall.HasValue && DateTime.Now < firstInstall.Value.AddDays(TrialDays);
+                return new License { LicenseType = inTrial ? LicenseType.Trial : LicenseType.ExpiredTrial, Count = inTrial ? TrialLicenses : 0 };
+            }
+        }
+
+        public virtual bool Expired
+        {
+            get { return License.LicenseType == LicenseType.ExpiredTrial; }
+        }
+
+        public static LicensingPolicy GetInstance(Guid productGuid, Guid licensingPolicyId)
+        {
+            var product = Item.GetItem(productGuid) as IProduct;
+            return product == null ? null : product.LicensingPolicies.FirstOrDefault(p => p.Guid == licensingPolicyId) as LicensingPolicy;
+        }
+    }
+}

@@ -1,0 +1,155 @@
+/*
+ * Stands in for the platform's data classes (Brareza.Resource: DataClass, ResourceDataClass,
+ * EditableResourceDataClass) and their column descriptions (DataClassAttribute), as the platform
+ * keeps them in item XML: <attributes><attribute columnName= shortName= sqlType= isNullable=
+ * displayName= displayList=/></attributes>. Each data class keeps its rows in its own table.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
+namespace Brareza.Resource
+{
+    public partial class DataClassAttribute
+    {
+        public string columnName;
+        public string shortName;
+        public string sqlType;
+        public bool isNullable;
+        public string displayName;
+        public DataClassColumnPresentation.DisplayList displayList;
+
+        public bool IsGuid
+        {
+            get { return sqlType != null && sqlType.StartsWith("uniqueidentifier", StringComparison.OrdinalIgnoreCase); }
+        }
+    }
+
+    public class DataClassAttributeCollection : List<DataClassAttribute>
+    {
+        /// <summary>
+        /// Null when no column has that short name.
+        /// </summary>
+        public DataClassAttribute GetAttribute(string shortName)
+        {
+            return this.FirstOrDefault(a => a.shortName == shortName);
+        }
+    }
+
+    public partial class DataClass : Brareza.NS.ItemManagement.Item
+    {
+        private readonly DataClassAttributeCollection attributes = new DataClassAttributeCollection();
+
+        public DataClassAttributeCollection Attributes
+        {
+            get { return attributes; }
+        }
+
+        /// <summary>
+        /// -1 when no column has that short name.
+        /// </summary>
+        public int GetColumnPosFromShortName(string shortName)
+        {
+            return attributes.FindIndex(a => a.shortName == shortName);
+        }
+
+        public string GetColumnLongName(string shortName)
+        {
+            DataClassAttribute attribute = attributes.GetAttribute(shortName);
+            return attribute == null ? null : attribute.columnName;
+        }
+
+        /// <summary>
+        /// The data class's own string table: "column.&lt;column name&gt;" gives the column's
+        /// display name; other keys are not in it.
+        /// </summary>
+        public string GetString(string key)
+        {
+            DataClassAttribute attribute = attributes.FirstOrDefault(a => "column." + a.columnName == key);
+            return attribute == null ? null : attribute.displayName ?? attribute.columnName;
+        }
+
+        protected override void OnToXml(XmlTextWriter itemXmlBuilder)
+        {
+            itemXmlBuilder.WriteStartElement("attributes");
+            foreach (DataClassAttribute attribute in attributes)
+            {
+                itemXmlBuilder.WriteStartElement("attribute");
+                itemXmlBuilder.WriteAttributeString("columnName", attribute.columnName);
+                itemXmlBuilder.WriteAttributeString("shortName", attribute.shortName);
+                itemXmlBuilder.WriteAttributeString("sqlType", attribute.sqlType);
+                itemXmlBuilder.WriteAttributeString("isNullable", attribute.isNullable.ToString());
+                if (attribute.displayName != null)
+                    itemXmlBuilder.WriteAttributeString("displayName", attribute.displayName);
+                itemXmlBuilder.WriteAttributeString("displayList", attribute.displayList.ToString());
+                itemXmlBuilder.WriteEndElement();
+            }
+            itemXmlBuilder.WriteEndElement();
+        }
+
+        protected override void OnFromXml(XmlNode itemNode)
+        {
+            attributes.Clear();
+            foreach (XmlElement node in itemNode.SelectNodes("attributes/attribute"))
+            {
+                attributes.Add(new DataClassAttribute
+                {
+                    columnName = node.GetAttribute("columnName"),
+                    shortName = node.GetAttribute("shortName"),
+                    sqlType = node.GetAttribute("sqlType"),
+                    isNullable = bool.Parse(node.GetAttribute("isNullable")),
+                    displayName = node.HasAttribute("displayName") ? node.GetAttribute("displayName") : null,
+                    displayList = node.HasAttribute("displayList")
+                        ? (DataClassColumnPresentation.DisplayList)Enum.Parse(typeof(DataClassColumnPresentation.DisplayList), node.GetAttribute("displayList"))
+                        : DataClassColumnPresentation.DisplayList.None
+                });
+            }
+        }
+    }
+
+    [System.Runtime.InteropServices.Guid("a1d3e5f7-0b2c-4d6e-8f1a-3b5c7d9e1f20")]
+    public partial class ResourceDataClass : DataClass
+    {
+    }
+
+    [System.Runtime.InteropServices.Guid("b2e4f6a8-1c3d-4e7f-9a2b-4c6d8e0f2a31")]
+    public class EditableResourceDataClass : ResourceDataClass
+    {
+        public DataClassPresentation DataClassPresentation
+        {
+            get { return new DataClassPresentation(this); }
+        }
+    }
+
+    /// <summary>
+    /// How the console shows the columns of an editable data class.
+    /// </summary>
+    public partial class DataClassPresentation
+    {
+        private readonly DataClass dataClass;
+
+        public DataClassPresentation(DataClass dataClass)
+        {
+            this.dataClass = dataClass;
+        }
+
+        public DataClassColumnPresentation GetDataClassColumnPresentation(string columnName)
+        {
+            DataClassAttribute attribute = dataClass.Attributes.FirstOrDefault(a => a.columnName == columnName);
+            return new DataClassColumnPresentation { DisplayListType = attribute == null ? DataClassColumnPresentation.DisplayList.None : attribute.displayList, ColumnName = columnName, Attribute = attribute };
+        }
+    }
+
+    public partial class DataClassColumnPresentation
+    {
+        public enum DisplayList
+        {
+            None,
+            StaticList,
+            SqlQueryList
+        }
+
+        public DisplayList DisplayListType { get; set; }
+    }
+}
