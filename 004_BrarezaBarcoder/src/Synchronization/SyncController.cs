@@ -227,7 +227,7 @@ namespace Brareza.Barcoder.Synchronization {
             m_parameters["UploadAuditBatchSize"] = m_iUploadBatchSize * 5;
 
 
-            // SyncOperations is tested as bit flags, and the upload phase runs only when the Up
+            // SyncOperations is tested as bit flags, and the upload phase runs only when the Upload
             // bit is present in operation.
             if (!m_isCancelled && ((int) operation & (int) SyncOperations.Upload) > 0) {
                 SyncUp();
