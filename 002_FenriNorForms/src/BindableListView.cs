@@ -277,7 +277,9 @@ namespace FenriNor.Forms
 		/// </summary>
 		public void SelectIndex(int index)
 		{
-			if ((index > -1) && (index < Items.Count))
+			// Only a list on a form is marked: a screen's list left bound below a newer screen is
+			// off the form, and Mono's ListView has no item layout there to select or scroll in.
+			if ((index > -1) && (index < Items.Count) && FindForm() != null)
 			{
 				m_selectionMask++;
 				try

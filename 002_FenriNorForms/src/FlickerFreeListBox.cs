@@ -41,6 +41,16 @@ namespace FenriNor.Forms
         }
 
         /// <summary>
+        /// A list box that selects nothing (SelectionMode.None, as the Picker's) takes no selection
+        /// when its data source or position changes, as on .NET; Mono's ListBox would throw.
+        /// </summary>
+        public override int SelectedIndex
+        {
+            get { return base.SelectedIndex; }
+            set { if (SelectionMode != SelectionMode.None) base.SelectedIndex = value; }
+        }
+
+        /// <summary>
         /// Called both by the framework and by OnPaint below. The Items.Count check avoids indexing
         /// with e.Index when the list is empty. Text is drawn at the item's top-left corner in
         /// e.ForeColor.

@@ -59,6 +59,17 @@ namespace FenriNor.Forms
     #region Events
 
     /// <summary>
+    /// A binding context given to the picker (as the owner pickers get a new one to bind their
+    /// list again) goes on to the list box; Mono's list box keeps the context it first took from
+    /// its parent.
+    /// </summary>
+    protected override void OnBindingContextChanged(EventArgs e)
+    {
+      base.OnBindingContextChanged(e);
+      listbox.BindingContext = BindingContext;
+    }
+
+    /// <summary>
     /// Only grows the control. With one item or none nothing is adjusted here, so shrinking back
     /// depends on a DataSource assignment or a list change notification.
     /// </summary>
@@ -152,7 +163,11 @@ namespace FenriNor.Forms
         // The handler is detached from the old source before the source is replaced, so it stays
         // subscribed to only one list. The height is then recalculated from the new item count.
         DetachListChangedHandler(listbox.DataSource);
+        // Mono's ListBox selects an item when its data source changes, which a list without
+        // selection refuses, so selection is off again only after the source is assigned.
+        listbox.SelectionMode = SelectionMode.One;
         listbox.DataSource = value;
+        listbox.SelectionMode = SelectionMode.None;
         AttachListChangedHandler(value);
         AdjustHeight(listbox.Items.Count);
       }

@@ -60,7 +60,7 @@ namespace ValmeVel.Barcode.Synchronization {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;?xml version = &quot;1.0&quot; ?&gt;&lt;xsl:stylesheet version = &quot;1.0&quot; xmlns:nsBrarezaToDevTransform=&quot;http://ns.brareza.com/2007/NSASyncBrarezaToDev&quot; xmlns:nsCommon=&quot;http://ns.brareza.com/2007/NSCommon&quot; xmlns:nsReport=&quot;http://ns.brareza.com/2008/NSReport&quot; xmlns:nsCommonDB=&quot;http://ns.brareza.com/2007/NSCommonDBResource/&quot; xmlns:nsTx=&quot;http://ns.brareza.com/2007/NSTransaction/&quot; xmlns:nsResource=&quot;http://ns.brareza.com/2007/NSResource&quot; xmlns:xsl=&quot;http://www.w3.org/1999/XSL/Transform&quot; xmlns:msxsl=&quot;http://schemas.microsoft.com/xm [rest of string was truncated]&quot;;.
+        ///   Looks up a localized string similar to &lt;?xml version=&quot;1.0&quot; encoding=&quot;utf-8&quot;?&gt; [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string ValmeVel_Barcode_Synchronization_Command_Xsl_ABMDownloadTxNSSchemaToResourceHierarchy_xsl {
             get {
@@ -89,7 +89,7 @@ namespace ValmeVel.Barcode.Synchronization {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;?xml version = &quot;1.0&quot; ?&gt;&lt;xsl:stylesheet version = &quot;1.0&quot; xmlns:nsBrarezaToDevTransform=&quot;http://ns.brareza.com/2007/NSASyncBrarezaToDev&quot; xmlns:xsl=&quot;http://www.w3.org/1999/XSL/Transform&quot; xmlns:msxsl=&quot;http://schemas.microsoft.com/xml-xsl&quot;&gt;&lt;xsl:output method = &quot;xml&quot; indent = &quot;no&quot; encoding=&quot;UTF-8&quot;/&gt;&lt;xsl:template match = &quot;rs&quot;&gt;&lt;xsl:element name = &quot;data&quot;&gt;&lt;xsl:element name = &quot;format&quot;&gt;&lt;xsl:element name = &quot;columns&quot;&gt;&lt;xsl:for-each select = &quot;r/c[position() != 2]&quot;&gt;&lt;xsl:choose&gt;&lt;xsl:when test = &quot;position()=1&quot;&gt;&lt;xsl:element name  [rest of string was truncated]&quot;;.
+        ///   Looks up a localized string similar to &lt;sync&gt;&lt;message&gt;&lt;![CDATA[{0}]]&gt;&lt;/message&gt;&lt;configuration&gt;{1}&lt;/configuration&gt;&lt;/sync&gt;.
         /// </summary>
         internal static string CXMLOUTPUTSTANDARD_XMLFORMATCONFIGURATIONOUT_XML {
             get {
@@ -98,7 +98,7 @@ namespace ValmeVel.Barcode.Synchronization {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;r guid=&quot;0&quot;&gt;x|1|0|0&lt;/r&gt;.
+        ///   Looks up a localized string similar to &lt;sync&gt;&lt;message&gt;&lt;![CDATA[{0}]]&gt;&lt;/message&gt;&lt;data&gt;{1}&lt;/data&gt;&lt;/sync&gt;.
         /// </summary>
         internal static string CXMLOUTPUTSTANDARD_XMLFORMATDATAOUT_XML {
             get {

@@ -2061,8 +2061,10 @@ FROM [Resource] as R
 							nameParam.Value = type.GetAttribute("name");
 							folderIdParam.Value = new Guid(type.GetAttribute("fldr"));
 							parentIdParam.Value = String.IsNullOrEmpty(parentId) ? DBNull.Value : (Object)new Guid(parentId);
-							leftParam.Value = int.Parse(type.GetAttribute("lft"));
-							rightParam.Value = int.Parse(type.GetAttribute("rgt"));
+							// The server leaves lft and rgt off, as it does bid, for a type missing
+							// from its hierarchy.
+							leftParam.Value = String.IsNullOrEmpty(type.GetAttribute("lft")) ? DBNull.Value : (Object)int.Parse(type.GetAttribute("lft"));
+							rightParam.Value = String.IsNullOrEmpty(type.GetAttribute("rgt")) ? DBNull.Value : (Object)int.Parse(type.GetAttribute("rgt"));
 							canCreateParam.Value = type.GetAttribute("crt").Equals("true", StringComparison.InvariantCultureIgnoreCase);
 							baseIdParam.Value = String.IsNullOrEmpty(baseId) ? DBNull.Value : (Object)new Guid(baseId);
 
@@ -2282,9 +2284,8 @@ FROM [Resource] as R
         /// <summary>
         /// Bulk insert of /ls/l line items into Procurement under its lock, without a transaction.
         /// Attribute cN feeds record ordinal N. Empty c2 and c3 become 0, other empty typed values
-        /// become NULL, and text ordinals take the attribute unchanged. DateTime and decimal values
-        /// are parsed with the current culture, so the text must match the device's format
-        /// settings.
+        /// become NULL, and text ordinals take the attribute unchanged. Decimals travel in the
+        /// invariant culture, as the server writes them; dates in universal sortable form.
         /// </summary>
         public void StoreProcurementLineItems(XmlDocument resourceData)
         {
@@ -2316,11 +2317,11 @@ FROM [Resource] as R
                                 rec.SetString(8, li.GetAttribute("c8") ?? string.Empty);
                                 rec.SetValue(9, li.GetAttribute("c9") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c9")));
                                 rec.SetValue(10, li.GetAttribute("c10") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c10")));
-                                rec.SetValue(11, li.GetAttribute("c11") == string.Empty ? DBNull.Value : (object)decimal.Parse(x = li.GetAttribute("c11")));
-                                rec.SetValue(12, li.GetAttribute("c12") == string.Empty ? DBNull.Value : (object)decimal.Parse(x = li.GetAttribute("c12")));
+                                rec.SetValue(11, li.GetAttribute("c11") == string.Empty ? DBNull.Value : (object)decimal.Parse(x = li.GetAttribute("c11"), CultureInfo.InvariantCulture));
+                                rec.SetValue(12, li.GetAttribute("c12") == string.Empty ? DBNull.Value : (object)decimal.Parse(x = li.GetAttribute("c12"), CultureInfo.InvariantCulture));
                                 rec.SetValue(13, li.GetAttribute("c13") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c13")));
                                 rec.SetValue(14, li.GetAttribute("c14") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c14")));
-                                rec.SetValue(15, li.GetAttribute("c15") == string.Empty ? DBNull.Value : (object)decimal.Parse(x = li.GetAttribute("c15")));
+                                rec.SetValue(15, li.GetAttribute("c15") == string.Empty ? DBNull.Value : (object)decimal.Parse(x = li.GetAttribute("c15"), CultureInfo.InvariantCulture));
                                 rec.SetValue(16, li.GetAttribute("c16") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c16")));
                                 rec.SetValue(17, li.GetAttribute("c17") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c17")));
                                 rec.SetString(18, li.GetAttribute("c18") ?? string.Empty);

@@ -465,7 +465,8 @@ namespace Brareza.Barcoder
 
       protected void mnuSettings_Click( object sender, EventArgs e )
       {
-         Manager.Enter( "SyncLoginState", null );
+         // The sync login is registered under the sync menu id, not under its class name.
+         Manager.Enter( STATE_SYNCHRONIZE, null );
       }
       #endregion
 

@@ -8,6 +8,7 @@ using ValmeVel.Barcode.Web.Configuration;
 using ComponentArt.Web.UI;
 using System.ComponentModel;
 using Brareza.NS;
+using Brareza.NS.UI;
 using Brareza.NS.Logging;
 using ValmeVel.Barcode.Base.CodeQuality;
 

@@ -7,6 +7,8 @@ using ValmeVel.Common;
 using Brareza.NS;
 using Brareza.NS.UI;
 using System.Web;
+using Logger = ValmeVel.Barcode.Base.CodeQuality.Logger;
+using Constants = ValmeVel.Barcode.SharedData.Constants;
 
 namespace ValmeVel
 {

@@ -17,7 +17,6 @@ using Brareza.NS.ItemManagement;
 using Brareza.NS.Logging;
 using Brareza.NS.ResourceManagement;
 using Brareza.NS.Security;
-using Brareza.NS.Security.Constructs;
 using Brareza.NS.Utilities;
 using Brareza.Resource;
 using ValmeVel.Barcode.SyncProfiles;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Xml;
 using Brareza.Common.Collections.Generic;
 using Brareza.NS.ContextManagement;
-using ValmeVel.Barcode.Base.SharedData.Guids;
 using ValmeVel.Barcode.Common;
 
 namespace ValmeVel.Barcode.Synchronization.Command

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Xml;
 using Brareza.NS.ContextManagement;
-using ValmeVel.Barcode.Base.SharedData.Guids;
+using static ValmeVel.Barcode.Base.SharedData.Guids;
 using ValmeVel.Barcode.SMPIntegration;
 
 namespace ValmeVel.Barcode.Synchronization.Command

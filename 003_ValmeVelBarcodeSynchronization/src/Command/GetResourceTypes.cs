@@ -12,7 +12,6 @@ using ValmeVel.Barcode.Base.SharedData;
 using ValmeVel.Barcode.SharedData.Constants;
 using ValmeVel.Barcode.SMPIntegration;
 using ValmeVel.Barcode.SyncProfiles;
-using ValmeVel.Barcode.Synchronization.Util;
 
 namespace ValmeVel.Barcode.Synchronization.Command
 {
@@ -167,7 +166,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 // These parameters let the stylesheet hide fields the profile already covers, such
                 // as a system number that is always auto-populated.
                 args.AddParam("Platform", "", (int)ClientPlatform);
-                args.AddParam("HideSystemNumber", "", RequestedProfile.Model.AutoPopulateSystemNumber == SyncProfileModel.AutoPopulate.Always);
+                args.AddParam("HideSystemNumber", "", RequestedProfile.Model.AutoPopulateSystemNumber == SyncProfileModel.AutoPopulate.BarcodeHideSystemNumber);
                 args.AddParam("HideCostCenterAssociation", "", RequestedProfile.Model.DataClasses.Contains(Guids.DataClass.CostCenterOwnership));
                 args.AddParam("HideOwnerAssociations", "", RequestedProfile.Model.DataClasses.Contains(Guids.DataClass.OwnershipDetails));
 

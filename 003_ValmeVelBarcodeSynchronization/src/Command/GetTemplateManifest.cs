@@ -5,7 +5,6 @@ using ValmeVel.Barcode.Base.CodeQuality;
 using ValmeVel.Barcode.SharedData.Constants;
 using ValmeVel.Barcode.SMPIntegration;
 using ValmeVel.Barcode.SyncProfiles;
-using ValmeVel.Barcode.Synchronization.Util;
 using Brareza.NS.ContextManagement;
 
 namespace ValmeVel.Barcode.Synchronization.Command

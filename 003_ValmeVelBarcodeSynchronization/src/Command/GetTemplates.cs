@@ -1,14 +1,7 @@
 using System.Xml.XPath;
-using ValmeVel.Base.Security;
-using ValmeVel.Barcode.Base.Schema;
-using ValmeVel.Barcode.Base.Security;
 using ValmeVel.Barcode.Base.SharedData;
-using ValmeVel.Barcode.Base.SharedData.Constants;
-using ValmeVel.Barcode.Base.Xml;
 using ValmeVel.Barcode.SMPIntegration;
 using ValmeVel.Barcode.SyncProfiles;
-using ValmeVel.Barcode.Synchronization.In;
-using ValmeVel.Barcode.Synchronization.ProfileModel;
 using ValmeVel.Barcode.Common;
 using ValmeVel.Barcode.SharedData.Constants;
 using ValmeVel.Barcode.Base.Utilities;
@@ -30,8 +23,6 @@ using System.Text;
 using BE = ValmeVel.Barcode.Base.SharedData.Guids;
 using Brareza.NS.ItemManagement;
 using ValmeVel.Barcode.Templates;
-using ValmeVel.Barcode.Base.Api.Language;
-using ValmeVel.Barcode.Base.Db.Bases;
 using Brareza.NS.Utilities;
 
 namespace ValmeVel.Barcode.Synchronization.Command
@@ -181,10 +172,10 @@ namespace ValmeVel.Barcode.Synchronization.Command
 					// including any added later, falls through to the update stylesheet.
 					switch (syncTemplate.DataModel.Type)
 					{
-						case TemplateModel.TemplateType.CreateWF:
+						case TemplateModel.TemplateType.Receive:
 							xslt = m_CreateXslt;
 							break;
-						case TemplateModel.TemplateType.ViewWF:
+						case TemplateModel.TemplateType.View:
 							xslt = m_ViewXslt;
 							break;
 						default:
@@ -204,7 +195,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
 					// View templates send an empty xml element; every other type sends the encoded
 					// data description taken before the configuration was appended, so the client
 					// never sees the copied template element.
-					node.InnerText = syncTemplate.DataModel.Type == TemplateModel.TemplateType.ViewWF ?
+					node.InnerText = syncTemplate.DataModel.Type == TemplateModel.TemplateType.View ?
 							 "":
 								Chunk.Encode(xml);
                     tNode.AppendChild(node);
@@ -272,10 +263,10 @@ namespace ValmeVel.Barcode.Synchronization.Command
             }
 
             // The identity and barcode data classes are always sent, and serial number is added
-            // when the template scans. Since these are sets, a class also listed in the fields
-            // appears only once.
+            // when the template can scan serial numbers. Since these are sets, a class also listed
+            // in the fields appears only once.
             dataClassIds.AddRange(m_RequiredDataClasses);
-            if (syncTemplate.DataModel.ScanField != TemplateModel.ScanningType.None)
+            if (syncTemplate.DataModel.ScanField != TemplateModel.ScanningType.Barcode)
                 dataClassIds.Add(BE.DataClass.SerialNumber);
 
             foreach (Guid dataClassId in dataClassIds)

@@ -8,7 +8,6 @@ using Brareza.NS.ContextManagement;
 using ValmeVel.Barcode.Base.CodeQuality;
 using ValmeVel.Barcode.Synchronization.Command.Helpers;
 using static ValmeVel.Barcode.SMPIntegration.Database;
-using SyncHelper = ValmeVel.Barcode.SMPIntegration.SyncHelper;
 
 namespace ValmeVel.Barcode.Synchronization.Command
 {

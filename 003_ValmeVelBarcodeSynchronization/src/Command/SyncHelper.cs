@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Xml;
@@ -83,9 +82,9 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 }
                 else
                 {
-                    // Non-date columns holding DBNull give an empty string through ToString; a
-                    // real null throws and is caught below.
-                    stringValue = columnValue.ToString();
+                    // Non-date columns are written in the invariant culture, which the device
+                    // reads them in; DBNull and null give an empty string.
+                    stringValue = Convert.ToString(columnValue, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)

@@ -2,7 +2,6 @@ using System;
 using Brareza.NS.Logging;
 using System.Data.SqlClient;
 using Brareza.Database;
-using Brareza.Database.Helpers;
 
 using ValmeVel.Barcode.Common;
 using ValmeVel.Barcode.Synchronization.Command;

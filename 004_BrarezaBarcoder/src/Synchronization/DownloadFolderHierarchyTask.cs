@@ -26,8 +26,8 @@ namespace Brareza.Barcoder.Synchronization
 
         /// <summary>
         /// Each f node under fs must carry guid, name and prnt attributes; an empty prnt marks a
-        /// root folder and is stored with a null parent, while any other prnt value must parse as a
-        /// Guid.
+        /// root folder and is stored with the empty Guid as parent, which the root folder query
+        /// looks for, while any other prnt value must parse as a Guid.
         /// </summary>
         protected override void SaveInDataStore(XmlDocument xmlData)
         {
@@ -42,7 +42,7 @@ namespace Brareza.Barcoder.Synchronization
                 
                 guid = new Guid(xnFolder.Attributes["guid"].Value);
                 name = xnFolder.Attributes["name"].Value;
-                parentId = null;
+                parentId = Guid.Empty;
                 prnt = xnFolder.Attributes["prnt"].Value;
 
                 if (!string.IsNullOrEmpty(prnt))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ValmeVel.Common;
 using ValmeVel.Common.TamperDetection;
-using ValmeVel.Common.TamperDetection.TableSignature;
+using static ValmeVel.Common.TamperDetection.TableSignature;
 using ValmeVel.DAL;
 using ValmeVel.Properties;
 

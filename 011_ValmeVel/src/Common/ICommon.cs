@@ -13,6 +13,7 @@ namespace ValmeVel.Common
     public enum LicenseFileValidationResult
     {
         Ok,
+        OK = Ok,
         InvalidLicenseFile,
         LicenseFileAlreadyImported,
         ServerIdNotMatch,
@@ -25,7 +26,12 @@ namespace ValmeVel.Common
         Ok,
         MaxNumberExceeded,
         LicensesExpired,
-        NoLicenseFileFound
+        NoLicenseFileFound,
+        Available = Ok,
+        LicenseAvailable = Ok,
+        NotAvailable = MaxNumberExceeded,
+        NoValidLicense = LicensesExpired,
+        NoLicense = NoLicenseFileFound
     }
 
     /// <summary>
@@ -38,13 +44,17 @@ namespace ValmeVel.Common
         Available = 0,
         Licensed = 1,
         Unlicensed = 2,
-        FreeTrial = 3
+        FreeTrial = 3,
+        Recycled = 4,
+        Not_Licensed_But_Valid = 5,
+        Expired = 6
     }
 
     public enum DeviceTrialMode
     {
         Standard,
-        FreeTrial
+        FreeTrial,
+        NoTrial = Standard
     }
 
     /// <summary>

@@ -117,7 +117,7 @@ namespace ValmeVel.Controls
         {
             if (!string.IsNullOrEmpty(GridControl.SortBy))
             {
-                string sortExpression = string.Format("{0} {1}", GridControl.SortBy, (GridControl.SortOrder == RecordSortOrder.Ascending ? "ASC" : "DESC"));
+                string sortExpression = string.Format("{0} {1}", GridControl.SortBy, (GridControl.SortOrder == Brareza.WebControls.GridControl.SortOrderEnum.Ascending ? "ASC" : "DESC"));
 
                 //Reassigning Default sort order to grid
                 FieldInfo gidfielinfo = GridControl.GetType().GetField(("Grid"), BindingFlags.NonPublic | BindingFlags.Instance);

@@ -14,7 +14,8 @@ using System.Linq;
 using ValmeVel.DAL;
 using ValmeVel.Barcode.Base.CodeQuality;
 using ValmeVel.Properties;
-using ValmeVel.Barcode.Base.SharedData.Guids;
+using static ValmeVel.Barcode.Base.SharedData.Guids;
+using Logger = ValmeVel.Barcode.Base.CodeQuality.Logger;
 
 namespace ValmeVel.Services
 {

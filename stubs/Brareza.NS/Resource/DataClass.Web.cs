@@ -1,7 +1,12 @@
 /*
  * Stands in for what the console's pages read of a data class (Brareza.Resource): whether it holds
  * several rows per resource, whether users edit it, the name of its table and its invariant name.
+ * A resource data class's item XML carries the first two as <resourceDataClass multiRow=
+ * userEditable=/>, and a generated column's pattern as its attribute's autoGenerate=.
  */
+using System.Linq;
+using System.Xml;
+
 namespace Brareza.Resource
 {
     public partial class DataClass
@@ -27,6 +32,38 @@ namespace Brareza.Resource
         public string InvariantName
         {
             get { return Name; }
+        }
+
+        protected override void OnToXml(XmlTextWriter itemXmlBuilder)
+        {
+            base.OnToXml(itemXmlBuilder);
+            itemXmlBuilder.WriteStartElement("resourceDataClass");
+            itemXmlBuilder.WriteAttributeString("multiRow", MultiRow.ToString());
+            itemXmlBuilder.WriteAttributeString("userEditable", UserEditable.ToString());
+            foreach (DataClassAttribute attribute in Attributes.Where(a => a.autoGeneratePattern != null))
+            {
+                itemXmlBuilder.WriteStartElement("autoGenerate");
+                itemXmlBuilder.WriteAttributeString("columnName", attribute.columnName);
+                itemXmlBuilder.WriteAttributeString("pattern", attribute.autoGeneratePattern);
+                itemXmlBuilder.WriteEndElement();
+            }
+            itemXmlBuilder.WriteEndElement();
+        }
+
+        protected override void OnFromXml(XmlNode itemNode)
+        {
+            base.OnFromXml(itemNode);
+            var node = itemNode.SelectSingleNode("resourceDataClass") as XmlElement;
+            if (node == null)
+                return;
+            MultiRow = bool.Parse(node.GetAttribute("multiRow"));
+            UserEditable = bool.Parse(node.GetAttribute("userEditable"));
+            foreach (XmlElement generated in node.SelectNodes("autoGenerate"))
+            {
+                DataClassAttribute attribute = Attributes.FirstOrDefault(a => a.columnName == generated.GetAttribute("columnName"));
+                if (attribute != null)
+                    attribute.autoGeneratePattern = generated.GetAttribute("pattern");
+            }
         }
     }
 }

@@ -2,11 +2,13 @@
  * Stands in for what the console's edit forms read of an association type
  * (Brareza.Resource.ResourceAssociationType and EditableResourceAssociationType): its parent and
  * child resource types, its least cardinality, whether users edit it, its editors and reverse
- * name; and the association types of a resource type, found among the saved items.
+ * name; and the association types of a resource type, found among the saved items. The item XML
+ * carries them as <association parent= child= minimum= maximum= userEditable=/>.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using Brareza.Common;
 using Brareza.NS.ItemManagement;
 
@@ -21,6 +23,29 @@ namespace Brareza.Resource
         public int MinimumCardinality { get; set; }
 
         public bool IsUserEditable { get; set; }
+
+        protected override void OnToXml(XmlTextWriter itemXmlBuilder)
+        {
+            itemXmlBuilder.WriteStartElement("association");
+            itemXmlBuilder.WriteAttributeString("parent", ParentResourceType.ToString());
+            itemXmlBuilder.WriteAttributeString("child", ChildResourceType.ToString());
+            itemXmlBuilder.WriteAttributeString("minimum", MinimumCardinality.ToString());
+            itemXmlBuilder.WriteAttributeString("maximum", MaximumCardinality.ToString());
+            itemXmlBuilder.WriteAttributeString("userEditable", IsUserEditable.ToString());
+            itemXmlBuilder.WriteEndElement();
+        }
+
+        protected override void OnFromXml(XmlNode itemNode)
+        {
+            var node = itemNode.SelectSingleNode("association") as XmlElement;
+            if (node == null)
+                return;
+            ParentResourceType = new Guid(node.GetAttribute("parent"));
+            ChildResourceType = new Guid(node.GetAttribute("child"));
+            MinimumCardinality = int.Parse(node.GetAttribute("minimum"));
+            MaximumCardinality = int.Parse(node.GetAttribute("maximum"));
+            IsUserEditable = bool.Parse(node.GetAttribute("userEditable"));
+        }
 
         /// <summary>
         /// The association types whose parent (forward) or child (reverse) is the resource type

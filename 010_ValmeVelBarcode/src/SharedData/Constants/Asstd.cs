@@ -7,7 +7,7 @@ namespace ValmeVel.Barcode.SharedData.Constants
     public static class Asstd
     {
         public const string AccessDeniedMessageName = "Barcode.AccessDeniedMessage";
-        public const string AccessDeniedURL = "~/Barcode/Web/AccessDenied.aspx";
+        public const string AccessDeniedURL = "~/Barcode/AccessDenied.aspx";
         public const string BatchEvaluationManager = "Barcode.BatchEvaluationManager";
 
         /// <summary>

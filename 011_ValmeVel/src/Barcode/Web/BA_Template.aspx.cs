@@ -155,7 +155,7 @@ namespace ValmeVel.Barcode.Web
                 ddScanField.Items.Add(new ListItem(mResMgr.GetString("st_Both"), "Both"));
 
                 ddTemplateType.Items.Add( new ListItem(mResMgr.GetString("tt_Update"), TemplateType.Update.ToString()));
-                ddTemplateType.Items.Add( new ListItem(mResMgr.GetString("tt_Create"), TemplateType.Create.ToString()));
+                ddTemplateType.Items.Add( new ListItem(mResMgr.GetString("tt_Create"), TemplateType.Receive.ToString()));
                 ddTemplateType.Items.Add( new ListItem(mResMgr.GetString("tt_View"), TemplateType.View.ToString()));
 
                 //attach change event to the listbox : 
@@ -383,26 +383,26 @@ namespace ValmeVel.Barcode.Web
                 showAssetType = true;
                 lblSetPropertiesAssetDetails = mResMgr.GetString("previewer_assetdetails");
             }
-            if (_template.DataModel.Type == TemplateType.Create)
+            if (_template.DataModel.Type == TemplateType.Receive)
             {
                 displCreateNew = true;
             }
 
 
 
-            if (_template.DataModel.ScanField == ScanningType.Simple)
+            if (_template.DataModel.ScanField == ScanningType.Barcode)
             {
                 scanFieldType = "Simple";
                 scanFieldLabel = mResMgr.GetString("previewer_barcode");
             }
-            if (_template.DataModel.ScanField == ScanningType.SerialNumber)
+            if (_template.DataModel.ScanField == ScanningType.Serial)
             {
                 // Serial-number scanning uses the same "Simple" field layout as barcode and
                 // differs only in its label.
                 scanFieldType = "Simple";
                 scanFieldLabel = mResMgr.GetString("previewer_serialno");
             }
-            if (_template.DataModel.ScanField == ScanningType.Mixed)
+            if (_template.DataModel.ScanField == ScanningType.BarcodeOrSerialWithAlternateField)
             {
                 // For Mixed and MixedNoAlternate, View templates (showCheckBoxes true) render the
                 // scan field as "View" and the other types render it as "Radio". Only Mixed turns
@@ -411,7 +411,7 @@ namespace ValmeVel.Barcode.Web
                 scanFieldLabel = mResMgr.GetString("previewer_both");
                 showAlternateField = true;
             }
-            if (_template.DataModel.ScanField == ScanningType.MixedNoAlternate)
+            if (_template.DataModel.ScanField == ScanningType.BarcodeOrSerialWithoutAlternateField)
             {
                 scanFieldType = (showCheckBoxes) ? "View" : "Radio";
                 scanFieldLabel = mResMgr.GetString("previewer_both");
@@ -563,17 +563,17 @@ namespace ValmeVel.Barcode.Web
 			// checkbox.
 			switch( _template.DataModel.ScanField )
             {
-                case ScanningType.Simple:
+                case ScanningType.Barcode:
                     ddScanField.Items[0].Selected = true;
 					break;
-                case ScanningType.SerialNumber:
+                case ScanningType.Serial:
                     ddScanField.Items[1].Selected = true;
 					break;
-                case ScanningType.Mixed:
+                case ScanningType.BarcodeOrSerialWithAlternateField:
                     ddScanField.Items[2].Selected = true;
                     cbShowAlternateField.Checked = true;
 					break;
-                case ScanningType.MixedNoAlternate:
+                case ScanningType.BarcodeOrSerialWithoutAlternateField:
                     ddScanField.Items[2].Selected = true;
 					break;
 				default:
@@ -785,31 +785,31 @@ namespace ValmeVel.Barcode.Web
             if (dt1.Select("TypeId='" + Guids.DataClass.SerialNumber + "'").Length > 0) serialShouldBeRemoved = true;
 
             //for readability
-            ScanningType rScanType = ScanningType.Simple;
+            ScanningType rScanType = ScanningType.Barcode;
             switch (ddScanField.SelectedValue)
             {
                 case "Barcode":
-                    rScanType = ScanningType.Simple;
+                    rScanType = ScanningType.Barcode;
                     if (barcodeShouldBeRemoved) statusPanel.AddMessage(mResMgr.GetString("Error.InvalidBarcodeField"), StatusType.Warning);
                     break;
                 case "Both":
                     if (cbShowAlternateField.Checked)
                     {
-                        rScanType = ScanningType.Mixed;
+                        rScanType = ScanningType.BarcodeOrSerialWithAlternateField;
 
                         if (barcodeShouldBeRemoved) statusPanel.AddMessage(mResMgr.GetString("Error.InvalidBarcodeFieldAlternate"), StatusType.Warning);
                         if (serialShouldBeRemoved) statusPanel.AddMessage(mResMgr.GetString("Error.InvalidSerialFieldAlternate"), StatusType.Warning);
                     }
                     else
                     {
-                        rScanType = ScanningType.MixedNoAlternate;
+                        rScanType = ScanningType.BarcodeOrSerialWithoutAlternateField;
 
                         if (barcodeShouldBeRemoved) statusPanel.AddMessage(mResMgr.GetString("Error.InvalidBarcodeFieldNonAlternate"), StatusType.Warning);
                         if (serialShouldBeRemoved) statusPanel.AddMessage(mResMgr.GetString("Error.InvalidSerialFieldNonAlternate"), StatusType.Warning);
                     }
                     break;
                 case "Serial":
-                    rScanType = ScanningType.SerialNumber;
+                    rScanType = ScanningType.Serial;
                     if (serialShouldBeRemoved) statusPanel.AddMessage(mResMgr.GetString("Error.InvalidSerialField"), StatusType.Warning);
                     break;
                 default:
@@ -867,17 +867,17 @@ namespace ValmeVel.Barcode.Web
             _template.DataModel.Type = (TemplateType)Enum.Parse(typeof(TemplateType), ddTemplateType.SelectedValue);
             _template.DataModel.ScanField = rScanType;
 
-            // The value starts as Options. A checked New replaces it rather than combining with
+            // The value starts as None. A checked New replaces it rather than combining with
             // it, while Edit and View are ORed in.
-            MenuAction popupMenuOptions = MenuAction.Options;
+            MenuAction popupMenuOptions = MenuAction.None;
             if (cbCreateNew.Checked) popupMenuOptions = MenuAction.New;
             if (cbEditResource.Checked) popupMenuOptions |= MenuAction.Edit;
             if (cbViewResource.Checked) popupMenuOptions |= MenuAction.View;
 
             // overrride the creation option. Cant remove the create option!
-            if (((int)popupMenuOptions & (int)MenuAction.Options) == (int)MenuAction.Options && (((int)popupMenuOptions  ^ (int)MenuAction.Options)) != 0)
+            if (((int)popupMenuOptions & (int)MenuAction.None) == (int)MenuAction.None && (((int)popupMenuOptions  ^ (int)MenuAction.None)) != 0)
             {
-                popupMenuOptions ^= MenuAction.Options;
+                popupMenuOptions ^= MenuAction.None;
             }
 
             _template.DataModel.MenuItemsVisibilityStatus = popupMenuOptions;

@@ -21,7 +21,6 @@ using Alt = Brareza.NS.UI;
 using SharedData = ValmeVel.Barcode.Base.SharedData;
 using CodeQuality = ValmeVel.Barcode.Base.CodeQuality;
 using SMPIntegration = ValmeVel.Barcode.SMPIntegration;
-using ExportManager = ValmeVel.Barcode.Common.ExportManager;
 using ValmeVel.Barcode.SMPIntegration;
 
 
@@ -46,7 +45,7 @@ namespace ValmeVel.Barcode.Web
             PageTitleControl1.DataProvider = new NSPageTitleProvider(typeof(ConsoleApplication).GUID);
             
             helpControl.DataProvider = new Brareza.Console.WebControls.HelpProvider();
-            helpControl.ProductID = SharedData.Guids.BarcodeSolution.Product.ToString();
+            helpControl.ProductID = Base.SharedData.Guids.BarcodeSolution.Product.ToString();
             helpControl.PageID = "consoleapplication_aspx";
             
             base.OnInit(e);

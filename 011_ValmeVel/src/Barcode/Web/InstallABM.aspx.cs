@@ -14,7 +14,6 @@ namespace ValmeVel.Barcode.Web {
 	using Brareza.Console.WebControls;
 
 	using global::ValmeVel.Barcode.Base.SharedData;
-	using Element=ValmeVel.Barcode.Web.UI.Element;
 
 	[Guid("b0b4bdb6-8b2f-4cea-8cdd-6691f5311c99")]
 	public class InstallABM : BarcodeSolutionPage {

@@ -28,7 +28,6 @@ using ValmeVel.Barcode.Base.Utils;
 using Brareza.Localization;
 using Brareza.NS.Logging;
 using Brareza.NS.BusinessRuleServices;
-using Lib = ValmeVel.Barcode.Base.Utils.CoreFunctions;
 using ValmeVel.Barcode.Web.Reports.Util;
 using ValmeVel.BarcodeSync.SMP.DataProviders;
 using Brareza.NS.Licensing;
@@ -136,7 +135,7 @@ namespace ValmeVel.Barcode.Web
         {
             // The policy is fetched on every request, before ProcessAction, because the delete
             // actions and the status section both read it.
-            _barcodeLicensingPolicy = LicensingPolicy.GetInstance(SharedData.Guids.BarcodeSolution.Product, SharedData.Guids.BarcodeSolution.Product) as BarcodeLicensingPolicy;
+            _barcodeLicensingPolicy = LicensingPolicy.GetInstance(Base.SharedData.Guids.BarcodeSolution.Product, Base.SharedData.Guids.BarcodeSolution.Product) as BarcodeLicensingPolicy;
 
             // Remove all messages from the status panel to prevent thenm from
             // persisting for more than one request.

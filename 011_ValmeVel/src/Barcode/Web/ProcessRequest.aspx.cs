@@ -221,15 +221,15 @@ namespace ValmeVel.Barcode.Web
 					// passed on. Any action code outside these seven does nothing.
 					switch (_action)
 					{
-						case ProcessRequest.RejectAll:
-						case ProcessRequest.RejectSelected:
-						case ProcessRequest.RejectAllWithConflict:
+						case RejectAll:
+						case RejectSelected:
+						case RejectAllWithConflict:
 							ProcessNextBatch(false);
 							break;
-						case ProcessRequest.AcceptAllNew:
-						case ProcessRequest.AcceptAllResolveConflict:
-						case ProcessRequest.AcceptAllWithoutConflict:
-						case ProcessRequest.AcceptSelected:
+						case AcceptAllNew:
+						case AcceptAllResolveConflict:
+						case AcceptAllWithoutConflict:
+						case AcceptSelected:
 							ProcessNextBatch(true);
 							break;
 					} // switch

@@ -46,13 +46,13 @@ namespace ValmeVel.Barcode.Web
 		{
 			mResMgr = new BrarezaResourceManager(typeof(ResourcePicker));
 			this.helpControl.DataProvider = new Brareza.Console.WebControls.HelpProvider();
-			this.helpControl.ProductID = SharedData.Guids.BarcodeSolution.Product.ToString();
+			this.helpControl.ProductID = Base.SharedData.Guids.BarcodeSolution.Product.ToString();
 			this.helpControl.PageID = "resourcepicker_aspx";
 
 			// The selector is scoped by the current user's trustee memberships, joined as a
 			// comma-separated list.
 			string userTrusteeMemberships = String.Join(",", SecurityTrusteeManager.GetCurrentUserMemberships());
-			resourceSelector.DataProvider = new ResourceSelectorScopedAssetProvider(SharedData.Guids.ResourceType.Asset, userTrusteeMemberships, true);
+			resourceSelector.DataProvider = new ResourceSelectorScopedAssetProvider(Base.SharedData.Guids.ResourceType.Asset, userTrusteeMemberships, true);
 			resourceSelector.EnableOpenSave = false;
 			resourceSelector.DataBind();
 		}

@@ -713,10 +713,10 @@ namespace ValmeVel.Barcode.Web
         private void LoadAutoPopulateSettings()
         {
             // Each stored mode maps to one fixed state of the check box, the two radio buttons and
-            // "hide system". An unknown value is shown as NotChecked.
+            // "hide system". An unknown value is shown as None.
             switch ( _Profile.Model.AutoPopulateSystemNumber)
             {
-                case SyncProfileModel.AutoPopulate.BarcodeTakesSystemNumber:
+                case SyncProfileModel.AutoPopulate.SystemNumberToBarcode:
                     this.checkBoxAutoPopulate.Checked = true;
                     this.panelAutoPopulate.Enabled = true;
                     this.radioButtonSystemToBarcode.Checked = true;
@@ -726,7 +726,7 @@ namespace ValmeVel.Barcode.Web
                     this.checkBoxHideSystem.Enabled = false;
                     this.checkBoxHideSystem.Checked = false;
                     break;
-                case SyncProfileModel.AutoPopulate.SystemNumberHideNone:
+                case SyncProfileModel.AutoPopulate.BarcodeToSystemNumber:
                     this.checkBoxAutoPopulate.Checked = true;
                     this.panelAutoPopulate.Enabled = true;
                     this.radioButtonSystemToBarcode.Checked = false;
@@ -734,7 +734,7 @@ namespace ValmeVel.Barcode.Web
                     this.checkBoxHideSystem.Enabled = true;
                     this.checkBoxHideSystem.Checked = false;
                     break;
-                case SyncProfileModel.AutoPopulate.SystemNumberHideSystem:
+                case SyncProfileModel.AutoPopulate.BarcodeHideSystemNumber:
                     this.checkBoxAutoPopulate.Checked = true;
                     this.panelAutoPopulate.Enabled = true;
                     this.radioButtonSystemToBarcode.Checked = false;
@@ -742,7 +742,7 @@ namespace ValmeVel.Barcode.Web
                     this.checkBoxHideSystem.Enabled = true;
                     this.checkBoxHideSystem.Checked = true;
                     break;
-                case SyncProfileModel.AutoPopulate.NotChecked:
+                case SyncProfileModel.AutoPopulate.None:
                 default:
                     this.checkBoxAutoPopulate.Checked = false;
                     this.panelAutoPopulate.Enabled = false;
@@ -813,23 +813,23 @@ namespace ValmeVel.Barcode.Web
             {
                 if (this.radioButtonSystemToBarcode.Checked)
                 {
-                    _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.BarcodeTakesSystemNumber;
+                    _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.SystemNumberToBarcode;
                 }
                 else
                 {
                     if (this.checkBoxHideSystem.Checked)
                     {
-                        _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.SystemNumberHideSystem;
+                        _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.BarcodeHideSystemNumber;
                     }
                     else
                     {
-                        _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.SystemNumberHideNone;
+                        _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.BarcodeToSystemNumber;
                     }
                 }
             }
             else
             {
-                _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.NotChecked;
+                _Profile.Model.AutoPopulateSystemNumber = SyncProfileModel.AutoPopulate.None;
             }
         }
 

@@ -106,14 +106,14 @@ namespace ValmeVel.Barcode.Web
                 string typeId = field.Id.ToString();
                 switch (field.Type)
                 {
-                    case TemplateDataField.FieldType.Relation:
+                    case TemplateDataField.FieldType.Association:
                         if (!fields.ContainsKey(typeId))
                         {
                             fields.Add(typeId, new Set<string>());
                         }
                         break;
 
-                    case TemplateDataField.FieldType.Column:
+                    case TemplateDataField.FieldType.DataClass:
                         if (!fields.ContainsKey(typeId))
                         {
                             var columns = new Set<string>() { field.ColumnName };
@@ -433,7 +433,7 @@ namespace ValmeVel.Barcode.Web
 					{
 						listToDelete.Add(field);
 					}
-					else if (field.Type == TemplateDataField.FieldType.Column)
+					else if (field.Type == TemplateDataField.FieldType.DataClass)
 					{
 						if (!fields[typeId].Contains(field.ColumnName))
 						{
@@ -477,13 +477,13 @@ namespace ValmeVel.Barcode.Web
 					// An empty set means the entry was picked as a relation with no columns.
 					if (fields[typeId].Count == 0)
 					{
-						template.DataModel.Fields.Add(new TemplateDataField(TemplateDataField.FieldType.Relation.ToString(), typeId, "", "true", ""));
+						template.DataModel.Fields.Add(new TemplateDataField(TemplateDataField.FieldType.Association.ToString(), typeId, "", "true", ""));
 					}
 					else
 					{
 						foreach (string columnName in fields[typeId])
 						{
-							template.DataModel.Fields.Add(new TemplateDataField(TemplateDataField.FieldType.Column.ToString(), typeId, "", "true", columnName));
+							template.DataModel.Fields.Add(new TemplateDataField(TemplateDataField.FieldType.DataClass.ToString(), typeId, "", "true", columnName));
 						}
 					}
 				}

@@ -4,6 +4,7 @@ namespace ValmeVel.Barcode.Web
     using ValmeVel.Barcode.Base.CodeQuality;
     using ValmeVel.Barcode.Base.StaticData;
     using ValmeVel.Barcode.SharedData;
+    using Constants = ValmeVel.Barcode.SharedData.Constants;
     using ValmeVel.Barcode.SMPIntegration;
     using ValmeVel.Barcode.SMPIntegration.DAL;
     using ValmeVel.Barcode.SyncConflicts;

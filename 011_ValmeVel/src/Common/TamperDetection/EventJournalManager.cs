@@ -8,7 +8,7 @@ using ValmeVel.Common.TamperDetection;
 using ValmeVel.DAL;
 using ValmeVel.Properties
 	;
-using ValmeVel.Common.Utility
+using static ValmeVel.Common.Utility
 
 
 	;

@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using ValmeVel.Common.Utility;
+using static ValmeVel.Common.Utility;
 
 
 namespace ValmeVel.Common.TamperDetection

@@ -667,7 +667,7 @@ namespace ValmeVel.Barcode.Web.UI.Controls {
                 // The ID uses the first 7 characters of the guid, keeping IDs stable across
                 // postbacks so view state maps back to the same control.
                 webControl.ID = "DataClass_" + dcItem.Guid.ToString().Substring(0, 7);
-                if (SharedData.Guids.DataClass.AccountingInformation == dcItem.Guid)
+                if (Base.SharedData.Guids.DataClass.AccountingInformation == dcItem.Guid)
                 {
                     m_accountingInformation = webControl as WebControl;
                 }
@@ -845,7 +845,7 @@ namespace ValmeVel.Barcode.Web.UI.Controls {
                 }
                 // The asset status association stays editable even when the form or the permission
                 // would make it read-only.
-                if (assocType.Guid.Equals(SharedData.Guids.Association.AssetStatus)) {
+                if (assocType.Guid.Equals(Base.SharedData.Guids.Association.AssetStatus)) {
                     assockTypeEditCtrl.ReadOnly = false;
                 }
                 else {

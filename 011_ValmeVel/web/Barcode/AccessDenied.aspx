@@ -1,0 +1,17 @@
+<%@ Page Language="C#" Inherits="ValmeVel.Barcode.Web.AccessDenied" %>
+<!DOCTYPE html>
+<html>
+<head runat="server">
+  <title>AccessDenied</title>
+  <link rel="stylesheet" type="text/css" href="~/console.css" runat="server" />
+</head>
+<body>
+  <form id="form1" runat="server">
+    <brz:HelpControl ID="helpControl" runat="server" />
+    <brz:BreadCrumbControl ID="BreadCrumbControl1" runat="server" />
+    <brz:PageTitleControl ID="PageTitleControl1" runat="server" />
+    <brz:ExpandableSectionControl ID="ExpandableSectionControl1" runat="server" />
+    <div id="contentFrame" runat="server"></div>
+  </form>
+</body>
+</html>

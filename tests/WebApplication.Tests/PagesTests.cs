@@ -1,0 +1,87 @@
+/*
+ * The console pages as a browser requests them: the pages that run on the platform stand-in alone
+ * show their content, the template editor opens a new template and edits it, the details page
+ * lists a data class's columns, and the pages that need the platform database show the error page
+ * the application routes failures to.
+ */
+using System.Net;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebApplication.Tests
+{
+    [Collection("server")]
+    public class PagesTests
+    {
+        private const string ErrorPageTitle = "An Error Has Occured";
+
+        [Theory]
+        [InlineData("Barcode/ConsoleApplication.aspx", "classid=\"clsid:3c9465d8-a714-40e2-9c23-17049fc0166c\"")]
+        [InlineData("Barcode/ConsoleApplication.aspx", "<param name=\"Server\" value=\"http://127.0.0.1:18080/Brareza/BarcodeEssentials/Synchronization.asmx\" />")]
+        [InlineData("Barcode/InstallABM.aspx", "var sInstallMsg = \"The barcode client is not installed on this computer.\";")]
+        [InlineData("Barcode/DataExportDialog.aspx", "Download to Device")]
+        [InlineData("Barcode/QuicklinksWebPart.aspx", "Synchronization profiles")]
+        [InlineData("Barcode/AccessDenied.aspx", "Access Denied</h1>")]
+        [InlineData("Barcode/SessionTimeOut.aspx", "Your session has timed out")]
+        [InlineData("Barcode/ExceedLicense.aspx", "More devices are in use than the barcode licenses allow.")]
+        [InlineData("Barcode/LicenseExpired.aspx", "The license of Barcode Solution has expired.")]
+        [InlineData("Barcode/ProfilePickerControlDetails.aspx?asid=89e79a29-41d3-4a3e-97b8-113ddb709170", "<span>Asset</span>")]
+        [InlineData("Barcode/ProfilePickerControlDetails.aspx?dcid=2fe46282-ad01-4323-bebf-8c0f2ddfa0fc", "<span class=\"txtFldLabel\">Audited By</span>")]
+        public void APageOfTheConsoleShowsItsContent(string page, string content)
+        {
+            string html = ServerFixture.Get(page, new CookieContainer());
+
+            Assert.Contains(content, html);
+            Assert.DoesNotContain(ErrorPageTitle, html);
+        }
+
+        [Theory]
+        [InlineData("Default.aspx")]
+        [InlineData("ViewLicensePage.aspx")]
+        [InlineData("Barcode/ResourceUploads.aspx")]
+        [InlineData("Barcode/ResourcePicker.aspx")]
+        [InlineData("Barcode/ProfileSummaryWebPart.aspx")]
+        public void APageOnThePlatformDatabaseEndsOnTheErrorPage(string page)
+        {
+            string html = ServerFixture.Get(page, new CookieContainer());
+
+            Assert.Contains(ErrorPageTitle, html);
+            Assert.Contains("<a href=\"Default.aspx\">", html);
+        }
+
+        [Fact]
+        public void TheTemplateEditorOpensANewTemplateAndAppliesItsType()
+        {
+            var cookies = new CookieContainer();
+            string html = ServerFixture.Get("Console/NewItem.ashx?classGuid=6c3d5c3e-7c86-4864-bffc-9d9bb1682002&name=Asset%20Check", cookies);
+            string itemGuid = Regex.Match(html, "action=\"Template.aspx\\?ItemGuid=([0-9a-f-]+)\"").Groups[1].Value;
+            string viewState = Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+
+            Assert.Contains("var tmplName = \"Asset Check\";", html);
+            Assert.Contains("<option selected=\"selected\" value=\"Update\">Update</option>", html);
+
+            string applied = ServerFixture.Post("Barcode/Template.aspx?ItemGuid=" + itemGuid, cookies,
+                "__VIEWSTATE=" + WebUtility.UrlEncode(viewState) + "&ddTemplateType=View&ddScanField=Serial&ddDefaultButton=None&pageConfirmation%24apply=Apply");
+            string reopened = ServerFixture.Get("Barcode/Template.aspx?ItemGuid=" + itemGuid, new CookieContainer());
+
+            Assert.Contains("The template was saved.", applied);
+            Assert.Contains("<option selected=\"selected\" value=\"View\">View</option>", reopened);
+        }
+
+        [Fact]
+        public void TheFieldPickerDetailsListADataClassesColumns()
+        {
+            var cookies = new CookieContainer();
+            ServerFixture.Get("Console/NewItem.ashx?classGuid=6c3d5c3e-7c86-4864-bffc-9d9bb1682002&name=Audit", cookies);
+            // The picker puts the template's fields in the session, then reads the resource types
+            // from the platform database.
+            Assert.Contains(ErrorPageTitle, ServerFixture.Get("Barcode/TemplatePicker.aspx", cookies));
+
+            string html = ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=ae68f099-41f7-4a95-b635-1867f4bdfc31", cookies);
+
+            Assert.Contains("<span>Identity</span>", html);
+            Assert.Contains("System Number", html);
+            Assert.Contains("Asset Tag", html);
+        }
+    }
+}
