@@ -184,7 +184,7 @@
           <xsl:attribute name="bm:Size" namespace="FenriNor.Forms">FillWidth</xsl:attribute>
           <xsl:attribute name="bm:Margin" namespace="FenriNor.Forms">4,2,4,0</xsl:attribute>
           <bm:ComboBox.DataBindings>
-            <bm:BindingProxy Property="SelectedValue" DataSource="{$source}" DataMember="{@sname}" DataSourceUpdateMode="OnPropertyChanged" Format="StaticListBinding_Format" Parse="StaticListBinding_Parse"/>
+            <bm:BindingProxy Property="SelectedItem" DataSource="{$source}" DataMember="{@sname}" Format="StaticListBinding_Format" Parse="StaticListBinding_Parse"/>
           </bm:ComboBox.DataBindings>
         </xsl:element>
       </xsl:when>

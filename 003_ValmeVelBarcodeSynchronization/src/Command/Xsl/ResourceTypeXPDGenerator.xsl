@@ -99,8 +99,8 @@
                         <bm:Picker Name="A_{@guid}_value" DataSource="!Resource.Associations[{@guid}]" EditClick="Picker_Click" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>
                       </xsl:when>
                       <xsl:otherwise>
-                        <!-- One column, the related record's name (a column is matched to the item's property by its name). -->
-                        <bm:BindableListView Name="A_{@guid}_value" DataSource="!Resource.Associations[{@guid}]" Click="AssociationItem_Click" View="Details" HeaderStyle="None" FullRowSelect="true" AutoHeight="true" DefaultHeight="24" MaxHeight="64" bm:Size="FillWidth" bm:Margin="4,2,4,0">
+                        <!-- A list of the related records' names (the column is matched to the item's property by its name). -->
+                        <bm:BindableListView Name="A_{@guid}_value" DataSource="!Resource.Associations[{@guid}]" Click="AssociationItem_Click" View="List" Scrollable="false" Height="40" bm:Size="FillWidth" bm:Margin="4,2,4,0">
                           <bm:BindableListView.Columns>
                             <bm:ColumnHeader Width="300"><bm:ColumnHeader.Name>Name</bm:ColumnHeader.Name></bm:ColumnHeader>
                           </bm:BindableListView.Columns>
@@ -295,7 +295,7 @@
           <xsl:attribute name="bm:Size" namespace="FenriNor.Forms">FillWidth</xsl:attribute>
           <xsl:attribute name="bm:Margin" namespace="FenriNor.Forms">4,2,4,0</xsl:attribute>
           <bm:ComboBox.DataBindings>
-            <bm:BindingProxy Property="SelectedValue" DataSource="{$source}" DataMember="{@sname}" Format="StaticListBinding_Format" Parse="StaticListBinding_Parse"/>
+            <bm:BindingProxy Property="SelectedItem" DataSource="{$source}" DataMember="{@sname}" Format="StaticListBinding_Format" Parse="StaticListBinding_Parse"/>
           </bm:ComboBox.DataBindings>
         </xsl:element>
       </xsl:when>

@@ -1,0 +1,110 @@
+/*
+ * The synchronization commands as the web service runs them: the factory's command for every
+ * action the device sends, the session values every command demands, the reply framing the
+ * client's SyncServer reads (its data, or the server's message), and the commands that read the
+ * platform database ending at the connection, which SQL Server would serve.
+ */
+using System;
+using System.Text;
+using System.Xml;
+using ValmeVel.Barcode.Synchronization;
+using ValmeVel.Barcode.Synchronization.Command;
+using Xunit;
+
+namespace Synchronization.Tests
+{
+    public class CommandTests
+    {
+        [Theory]
+        [InlineData("GetProfileList")]
+        [InlineData("CheckDeviceMemory")]
+        [InlineData("UploadResources")]
+        [InlineData("UploadLocationAudit")]
+        [InlineData("UploadRFIDAudit")]
+        [InlineData("UploadUnknownBarcodes")]
+        [InlineData("UploadComplete")]
+        [InlineData("SetResourceManifest")]
+        [InlineData("GetResourceDeltaManifest")]
+        [InlineData("GetResourceManifest")]
+        [InlineData("GetFolders")]
+        [InlineData("GetResourceTypes")]
+        [InlineData("GetResources")]
+        [InlineData("GetPermissions")]
+        [InlineData("GetProcurementLineItems")]
+        [InlineData("GetProcurementManifest")]
+        [InlineData("GetTemplateManifest")]
+        [InlineData("GetTemplates")]
+        public void TheFactoryGivesEachActionItsCommand(string action)
+        {
+            var command = SyncCommandFactory.GetCommand((SyncCommandFactory.Commands)Enum.Parse(typeof(SyncCommandFactory.Commands), action));
+            Assert.Equal(action, command.GetType().Name);
+        }
+
+        [Fact]
+        public void ACodeOutsideTheActionsIsNotImplemented()
+        {
+            Assert.Throws<NotImplementedException>(() => SyncCommandFactory.GetCommand((SyncCommandFactory.Commands)18));
+        }
+
+        [Fact]
+        public void AFailedCommandReachesTheClientAsTheServersMessage()
+        {
+            // Without the device in the session every command refuses; the message, brackets and
+            // all, is what the client shows.
+            var session = SyncHarness.Session();
+            session.Remove("deviceId");
+            string message = new System.Resources.ResourceManager("ValmeVel.Barcode.Synchronization.Resource", typeof(CommandContext).Assembly).GetString("SyncExceptionDeviceIDNotFound");
+
+            var error = Assert.ThrowsAny<ApplicationException>(() => SyncHarness.SendFromClient("GetTemplates", "<ts/>", session));
+            Assert.Equal("Brareza.Barcoder.Synchronization.SynchronizationException", error.GetType().FullName);
+            Assert.Contains(message, error.Message);
+
+            string framed = XmlOutputStandard.XmlFormatDataOut("", "[host - 12:00] a < b & c");
+            var reply = new XmlDocument();
+            reply.LoadXml(framed);
+            Assert.Equal("[host - 12:00] a < b & c", reply.SelectSingleNode("sync/message").InnerText);
+        }
+
+        [Fact]
+        public void ChunksTheClientCompressesAreReadOneAfterTheOther()
+        {
+            // The first chunk is a valid audit without items; the second is refused for its
+            // type, which only a decoded second chunk can tell.
+            var client = new FenriNor.Data.ZLibCompressionProvider();
+            Func<string, string> chunk = xml => Convert.ToBase64String(client.Compress(Encoding.UTF8.GetBytes(xml)));
+            string data = chunk("<audit type=\"location\"/>") + "|" + chunk("<audit type=\"rfid\"/>");
+
+            var error = Assert.Throws<ApplicationException>(() => SyncHarness.Run("UploadLocationAudit", data, SyncHarness.Session()));
+            Assert.Contains("audit type mismatch, expecting \"location\"", error.Message);
+        }
+
+        [Fact]
+        public void TheConfigurationReplyNamesTheEncoding()
+        {
+            var reply = new XmlDocument();
+            reply.LoadXml(XmlOutputStandard.XmlFormatConfigurationOut("<encryption></encryption><compression></compression><encoding>UTF8Encoding</encoding>", "Public configuration"));
+            Assert.Equal("UTF8Encoding", reply.SelectSingleNode("sync/configuration/encoding").InnerText);
+        }
+
+        [Theory]
+        [InlineData("GetProfileList", "")]
+        [InlineData("CheckDeviceMemory", "<memory device-id=\"d\" profile-guid=\"d1000000-0000-0000-0000-000000000001\" total=\"1\" available=\"1\" file-size=\"1\"/>")]
+        [InlineData("GetPermissions", "")]
+        [InlineData("GetFolders", "")]
+        [InlineData("GetResources", "<rs type=\"d2000000-0000-0000-0000-000000000001\"><r guid=\"d6000000-0000-0000-0000-000000000001\"/></rs>")]
+        [InlineData("GetResourceTypes", "<rts><rt guid=\"d2000000-0000-0000-0000-000000000001\"/></rts>")]
+        [InlineData("GetProcurementLineItems", "<ls><l guid=\"d6000000-0000-0000-0000-000000000001\"/></ls>")]
+        [InlineData("GetTemplateManifest", "")]
+        public void CommandsOnThePlatformDatabaseEndAtItsConnection(string action, string data)
+        {
+            var session = SyncHarness.Session();
+            Fixtures.AddDownload(session);
+
+            Exception error = Record.Exception(() => SyncHarness.Run(action, data, session));
+            while (error.InnerException != null)
+                error = error.InnerException;
+
+            Assert.Contains("SqlConnection.Open", error.StackTrace);
+        }
+    }
+}
