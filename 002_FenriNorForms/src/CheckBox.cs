@@ -117,7 +117,8 @@ namespace FenriNor.Forms
             }
             set
             {
-                m_chkbox.Checked = value;
+                // Set through CheckState, which raises CheckStateChanged under Mono too.
+                m_chkbox.CheckState = value ? CheckState.Checked : CheckState.Unchecked;
             }
         }
 
@@ -254,7 +255,7 @@ namespace FenriNor.Forms
         private void CheckBox_Click(object sender, EventArgs e)
         {
             // This is the same behavior as clicking the box
-            m_chkbox.Checked = !m_chkbox.Checked;
+            this.Checked = !m_chkbox.Checked;
             m_chkbox.Focus(); // Set focus to checkbox
         }
 
