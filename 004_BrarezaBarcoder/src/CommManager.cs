@@ -8,7 +8,6 @@
  */
 using System;
 using System.Security.Cryptography;
-using System.Web.Services.Protocols;
 
 namespace Brareza.Barcoder
 {
@@ -178,18 +177,7 @@ namespace Brareza.Barcoder
             String token = CreateRequestToken();
 
             //Call the service web method
-            String responseJson;
-            try
-            {
-                responseJson = _service.RequestLicense(id, deviceName, token, userName, isTrialMode ? "true" : "false");
-            }
-            catch (SoapException ex)
-            {
-                // The service answered with a fault instead of a signed packet: the request is
-                // refused, and the fault's text is the message.
-                message = ex.Message;
-                return false;
-            }
+            String responseJson = _service.RequestLicense(id, deviceName, token, userName, isTrialMode ? "true" : "false");
 
             //If we have subscribers, tell them what we got
             if (OnProgressChanged != null)

@@ -392,7 +392,8 @@ namespace Brareza.Barcoder
          // depends on the menu's order.
          if ( HasCredentials )
          {
-            FenriNor.Forms.MenuItem firstMenuItem = (FenriNor.Forms.MenuItem)((NavigationMenu)sender).MenuItems[0];
+            // NavigationMenu lists the earlier steps as plain tool strip items.
+            ToolStripItem firstMenuItem = ((NavigationMenu)sender).MenuItems[0];
             firstMenuItem.Enabled = false;
          }
       }

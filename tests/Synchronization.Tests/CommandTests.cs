@@ -1,12 +1,15 @@
 /*
  * The synchronization commands as the web service runs them: the factory's command for every
  * action the device sends, the session values every command demands, the reply framing the
- * client's SyncServer reads (its data, or the server's message), and the commands that read the
- * platform database ending at the connection, which SQL Server would serve.
+ * client's SyncServer reads (its data, or the server's message), the permissions the device is
+ * given from the profile in session, and the commands that read the platform database ending at
+ * the connection, which SQL Server would serve.
  */
 using System;
 using System.Text;
 using System.Xml;
+using Brareza.Resource;
+using ValmeVel.Barcode.SMPIntegration;
 using ValmeVel.Barcode.Synchronization;
 using ValmeVel.Barcode.Synchronization.Command;
 using Xunit;
@@ -86,15 +89,28 @@ namespace Synchronization.Tests
             Assert.Equal("UTF8Encoding", reply.SelectSingleNode("sync/configuration/encoding").InnerText);
         }
 
+        [Fact]
+        public void GetPermissionsAllowsWhatTheProfileSelectsAndMultipleUserOwners()
+        {
+            var session = SyncHarness.Session();
+            Fixtures.AddDownload(session);
+            var model = ((BarcodeSyncProfile)session["A65F8545-53BC-4cd3-9285-09B3D79FA01BObj"]).Model;
+            model.DataClasses.Add(ValmeVel.Barcode.Base.SharedData.Guids.DataClass.OwnershipDetails);
+            model.AutoPopulateSystemNumber = ValmeVel.Barcode.SyncProfiles.SyncProfileModel.AutoPopulate.BarcodeToSystemNumber;
+            new ResourceAssociationType { Guid = ValmeVel.Barcode.Base.SharedData.Guids.Association.AssetUserOwner, MaximumCardinality = -1 }.Save();
+
+            Assert.Equal("<permissions><allow guid=\"756ffffe-127f-4440-b9a3-427923618209\" /><allow guid=\"0cd0318b-ad51-4d38-8ea3-2612d12189de\" />" +
+                "<allow guid=\"367e49de-0083-409a-b24f-80a02cb0c44e\" /><autopopulate field=\"SystemNumber\" value=\"BarcodeToSystemNumber\" /></permissions>",
+                SyncHarness.Run("GetPermissions", "", session));
+        }
+
         [Theory]
         [InlineData("GetProfileList", "")]
         [InlineData("CheckDeviceMemory", "<memory device-id=\"d\" profile-guid=\"d1000000-0000-0000-0000-000000000001\" total=\"1\" available=\"1\" file-size=\"1\"/>")]
-        [InlineData("GetPermissions", "")]
         [InlineData("GetFolders", "")]
         [InlineData("GetResources", "<rs type=\"d2000000-0000-0000-0000-000000000001\"><r guid=\"d6000000-0000-0000-0000-000000000001\"/></rs>")]
         [InlineData("GetResourceTypes", "<rts><rt guid=\"d2000000-0000-0000-0000-000000000001\"/></rts>")]
         [InlineData("GetProcurementLineItems", "<ls><l guid=\"d6000000-0000-0000-0000-000000000001\"/></ls>")]
-        [InlineData("GetTemplateManifest", "")]
         public void CommandsOnThePlatformDatabaseEndAtItsConnection(string action, string data)
         {
             var session = SyncHarness.Session();

@@ -1,9 +1,10 @@
 /*
- * What the device downloads to build its screens: GetTemplates' chunks of ten templates, each
- * chunk and each template's xml and xpd compressed as the client's DataManager inflates them; a
- * system template naming the client's own screen and a custom one with its data description and a
- * QuickUpdateState screen; the download hierarchy the manifest builds from the schema; and a
- * resource type's View_/Edit_ screens rendered by the client's renderer on a resource of that type.
+ * What the device downloads to build its screens: the manifest of the profile's templates,
+ * GetTemplates' chunks of ten templates, each chunk and each template's xml and xpd compressed as
+ * the client's DataManager inflates them; a system template naming the client's own screen and a
+ * custom one with its data description and a QuickUpdateState screen; the download hierarchy the
+ * manifest builds from the schema; and a resource type's View_/Edit_ screens rendered by the
+ * client's renderer on a resource of that type.
  */
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Xsl;
 using Brareza.Barcoder;
+using ValmeVel.Barcode.SMPIntegration;
 using ValmeVel.Barcode.SyncProfiles;
 using ValmeVel.Barcode.Synchronization.Command;
 using Xunit;
@@ -30,6 +32,20 @@ namespace Synchronization.Tests
         private static List<XmlDocument> Chunks(string data)
         {
             return data.Split('|').Select(chunk => Fixtures.Load(Inflate(chunk))).ToList();
+        }
+
+        [Fact]
+        public void TheManifestListsTheProfilesTemplatesButTheRfidAuditOnWindowsMobile()
+        {
+            var session = SyncHarness.Session();
+            Fixtures.AddDownload(session);
+            session["syncClientPlatform"] = ValmeVel.Barcode.SharedData.Constants.ClientPlatform.HTC_WM6;
+            ((BarcodeSyncProfile)session["A65F8545-53BC-4cd3-9285-09B3D79FA01BObj"]).Model.SelectedCustomTemplates.Add(Fixtures.MoveTemplate);
+
+            XmlDocument manifest = Chunks(SyncHarness.Run("GetTemplateManifest", "", session)).Single();
+
+            Assert.Equal(SyncProfileHelper.GetAllStandardTemplates().Keys.Where(g => g != SyncProfileHelper.RFID_AUDIT_TEMPLATE).Concat(new[] { Fixtures.MoveTemplate }),
+                manifest.SelectNodes("ts/t").Cast<XmlElement>().Select(t => new Guid(t.GetAttribute("guid"))));
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace WebApplication.Tests
 
             Assert.Equal("", reply.SelectSingleNode("sync/data").InnerText);
             Assert.StartsWith("[127.0.0.1 - ", reply.SelectSingleNode("sync/message").InnerText);
-            Assert.Contains("SNI", reply.SelectSingleNode("sync/message").InnerText);
+            Assert.Contains("Failed to get list of Synchronization Profiles from database.", reply.SelectSingleNode("sync/message").InnerText);
         }
 
         [Fact]

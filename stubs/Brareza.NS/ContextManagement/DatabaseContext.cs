@@ -1,9 +1,10 @@
 /*
  * Stands in for the platform's database context (Brareza.NS.ContextManagement.DatabaseContext): a
  * real SqlConnection to the platform database, from the connection string "Brareza.Database" in
- * the configuration, opened at once and, when asked, with a transaction that Commit or Rollback
- * ends. Commands it creates, and its bulk inserter, carry that connection and transaction. SQL
- * Server cannot run here, so a job that needs the database ends at Open.
+ * the configuration, opened when a command or the connection is first used and, when asked, with
+ * a transaction that Commit or Rollback ends. Commands it creates, and its bulk inserter, carry
+ * that connection and transaction. SQL Server cannot run here, so a job that queries the database
+ * ends at Open; a context nothing is asked of opens nothing.
  */
 using System;
 using System.Configuration;
@@ -18,26 +19,35 @@ namespace Brareza.NS.ContextManagement
     {
         public const string ConnectionStringName = "Brareza.Database";
 
+        private readonly SqlConnection connection;
+        private readonly bool beginTransaction;
+        private readonly IsolationLevel isolationLevel;
         private SqlTransaction transaction;
 
         private DatabaseContext(bool beginTransaction, IsolationLevel isolationLevel)
         {
             ConnectionStringSettings setting = ConfigurationManager.ConnectionStrings[ConnectionStringName];
-            Connection = new SqlConnection(setting == null ? string.Empty : setting.ConnectionString);
-            try
-            {
-                Connection.Open();
-                if (beginTransaction)
-                    transaction = Connection.BeginTransaction(isolationLevel);
-            }
-            catch
-            {
-                Connection.Dispose();
-                throw;
-            }
+            connection = new SqlConnection(setting == null ? string.Empty : setting.ConnectionString);
+            this.beginTransaction = beginTransaction;
+            this.isolationLevel = isolationLevel;
         }
 
-        public SqlConnection Connection { get; private set; }
+        /// <summary>
+        /// Opened on first use, and the transaction asked for begun with it.
+        /// </summary>
+        public SqlConnection Connection
+        {
+            get
+            {
+                if (connection.State == ConnectionState.Closed)
+                {
+                    connection.Open();
+                    if (beginTransaction)
+                        transaction = connection.BeginTransaction(isolationLevel);
+                }
+                return connection;
+            }
+        }
 
         public static DatabaseContext GetContext()
         {
@@ -66,9 +76,13 @@ namespace Brareza.NS.ContextManagement
 
         public IDbCommand CreateCommand(string commandText)
         {
+            // Connection is read first, so a transaction it begins goes with the command.
             return new SqlCommand(commandText, Connection, transaction);
         }
 
+        /// <summary>
+        /// Without an opened connection there is no transaction, and nothing to commit.
+        /// </summary>
         public void Commit()
         {
             if (transaction != null)
@@ -94,7 +108,7 @@ namespace Brareza.NS.ContextManagement
         {
             if (transaction != null)
                 Rollback();
-            Connection.Dispose();
+            connection.Dispose();
         }
     }
 }

@@ -1,34 +1,28 @@
 /*
  * Stands in for the platform's trustee lookup (Brareza.NS.Security.SecurityTrusteeManager): the
- * security roles and groups the current user belongs to, read from the platform database by the
- * user's name.
+ * trustees the current user acts as, the user's own trustee (a Guid taken from the name the
+ * request was authenticated with, the same for the same name) and the platform's everyone group,
+ * which every user belongs to. Its callers join them into the trustee list a query is scoped by.
  */
 using System;
-using System.Data;
-using System.Data.SqlClient;
-using System.Threading;
+using System.Security.Cryptography;
+using System.Text;
 using Brareza.Common;
-using Brareza.NS.ContextManagement;
 
 namespace Brareza.NS.Security
 {
     public static class SecurityTrusteeManager
     {
+        public static readonly Guid EveryoneGroup = new Guid("2e1f478a-4986-4223-9d1e-b5920a63ab41");
+
         public static GuidCollection GetCurrentUserMemberships()
         {
-            var memberships = new GuidCollection();
-            using (var context = DatabaseContext.GetContext())
-            using (var command = (SqlCommand)context.CreateCommand("spSecurityGetTrusteeMemberships"))
+            string name = SecurityContextManager.GetAuthenticationNameFromContext().ToLowerInvariant();
+            using (MD5 md5 = MD5.Create())
             {
-                command.CommandType = CommandType.StoredProcedure;
-                command.Parameters.Add("@UserName", SqlDbType.NVarChar, 256).Value = Thread.CurrentPrincipal.Identity.Name;
-                using (SqlDataReader reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                        memberships.Add(reader.GetGuid(0));
-                }
+                Guid userTrustee = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(name)));
+                return new GuidCollection { userTrustee, EveryoneGroup };
             }
-            return memberships;
         }
     }
 }

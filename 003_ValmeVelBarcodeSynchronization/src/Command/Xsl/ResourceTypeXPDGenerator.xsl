@@ -4,7 +4,9 @@
   (rt with name, dcs/dc/cs/c and as/a): one XPD with the presentations View_<type> (ViewState) and
   Edit_<type> (EditState). The first tab holds the name and the associations, every other tab one
   data class, its BindingSource in the tab's Tag. Controls are named as the states look them up:
-  DC_<dataclass>_<column>, DC_<dataclass>_nudRows, _pnlFields, _Validator and A_<association>_value.
+  DC_<dataclass>_<column>, DC_<dataclass>_nudRows, _pnlFields, _Validator and A_<association>_value;
+  the ownership classes show a grid (DC_<dataclass>_grid), and the edit screen checks each typed-in
+  column, the name and the shares with <name>_ValidatorProxy.
   Parameters: Platform (the device's ClientPlatform number; 2, the console control, takes the
   desktop System.Windows.Forms), HideSystemNumber, HideCostCenterAssociation, HideOwnerAssociations.
 -->
@@ -36,6 +38,10 @@
   <xsl:variable name="userOwners" select="'ed35a8d1-bf60-4771-9dde-092c146c485a'"/>
   <xsl:variable name="departmentOwners" select="'1466e770-4413-4517-a89d-6599b8a7f144'"/>
   <xsl:variable name="costCenter" select="'9bc22d17-c0cf-45d5-9a8f-d62bbafd955d'"/>
+  <!-- The ownership data classes (owner details and cost center shares): a grid of owner (c1) and
+       percentage (c2) rows instead of one row's fields. -->
+  <xsl:variable name="ownershipDetails" select="'0cd0318b-ad51-4d38-8ea3-2612d12189de'"/>
+  <xsl:variable name="ownershipCostCenter" select="'4aafad02-4ef3-48ef-82e6-6822a82f8da5'"/>
 
   <xsl:template match="/rt">
     <bm:Presentation>
@@ -95,6 +101,10 @@
                       <xsl:when test="$edit and (@guid = $userOwners or @guid = $departmentOwners)">
                         <ctrl:OwnerPicker Name="A_{@guid}_value" DataSource="!Resource.Owners" EditClick="OwnerPicker_Click" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>
                       </xsl:when>
+                      <xsl:when test="$edit and @guid = $costCenter and ../../dcs/dc[@guid = $ownershipCostCenter]">
+                        <!-- The cost center with its shares: the owner picker handler calculates them again. -->
+                        <bm:Picker Name="A_{@guid}_value" DataSource="!Resource.Associations[{@guid}]" EditClick="OwnerPicker_Click" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>
+                      </xsl:when>
                       <xsl:when test="$edit">
                         <bm:Picker Name="A_{@guid}_value" DataSource="!Resource.Associations[{@guid}]" EditClick="Picker_Click" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>
                       </xsl:when>
@@ -143,8 +153,15 @@
             <bmv:TypedFieldValidator ControlToValidate="^txtName" Required="true" ErrorMessage="#string:Edit_Error_ResourceNameRequired"/>
           </bmv:ValidatorProxy.Validators>
         </bmv:ValidatorProxy>
-        <xsl:for-each select="dcs/dc/cs/c[not(@ctrl = 'ForeignKey' or @ctrl = 'StaticList' or @type = 'bit') and not($HideSystemNumber and ../../@guid = $identity and @sname = 'c1')]">
+        <xsl:for-each select="dcs/dc[not(@guid = $ownershipDetails or @guid = $ownershipCostCenter)]/cs/c[not(@ctrl = 'ForeignKey' or @ctrl = 'StaticList' or @type = 'bit') and not($HideSystemNumber and ../../@guid = $identity and @sname = 'c1')]">
           <xsl:call-template name="fieldValidator"/>
+        </xsl:for-each>
+        <xsl:for-each select="dcs/dc[@guid = $ownershipDetails or @guid = $ownershipCostCenter]">
+          <bmv:DataGridValidatorProxy Name="DC_{@guid}_c2_ValidatorProxy" ControlToValidate="^DC_{@guid}_grid" ColumnName="c2" ErrorDetailsRequested="ShowValidationErrors">
+            <bmv:DataGridValidatorProxy.Validators>
+              <bmv:CustomValidator ControlToValidate="^DC_{@guid}_grid" Validating="OwnershipPercentage_Validating" ErrorMessage="#string:Edit_Error_OwnershipPercentages"/>
+            </bmv:DataGridValidatorProxy.Validators>
+          </bmv:DataGridValidatorProxy>
         </xsl:for-each>
         <xsl:for-each select="dcs/dc">
           <bmv:ContainerValidatorProxy Name="DC_{@guid}_Validator" ContainerToValidate="^DC_{@guid}_pnlFields"/>
@@ -207,15 +224,46 @@
       <bm:TabPage.Controls>
         <bm:Panel Name="{$prefix}pnlFields" Dock="Fill" AutoScroll="true">
           <bm:Panel.Controls>
-            <xsl:for-each select="cs/c[not($HideSystemNumber and ../../@guid = $identity and @sname = 'c1')]">
-              <xsl:call-template name="field">
-                <xsl:with-param name="edit" select="$edit"/>
-                <xsl:with-param name="prefix" select="$prefix"/>
-              </xsl:call-template>
-            </xsl:for-each>
+            <xsl:choose>
+              <xsl:when test="@guid = $ownershipDetails or @guid = $ownershipCostCenter">
+                <xsl:call-template name="ownershipGrid">
+                  <xsl:with-param name="edit" select="$edit"/>
+                  <xsl:with-param name="prefix" select="$prefix"/>
+                </xsl:call-template>
+              </xsl:when>
+              <xsl:otherwise>
+                <xsl:for-each select="cs/c[not($HideSystemNumber and ../../@guid = $identity and @sname = 'c1')]">
+                  <xsl:call-template name="field">
+                    <xsl:with-param name="edit" select="$edit"/>
+                    <xsl:with-param name="prefix" select="$prefix"/>
+                  </xsl:call-template>
+                </xsl:for-each>
+              </xsl:otherwise>
+            </xsl:choose>
           </bm:Panel.Controls>
         </bm:Panel>
-        <xsl:if test="@max = ''">
+        <xsl:if test="$edit and (@guid = $ownershipDetails or @guid = $ownershipCostCenter)">
+          <bm:Panel Dock="Top" Height="28">
+            <bm:Panel.Controls>
+              <xsl:call-template name="button">
+                <xsl:with-param name="name" select="concat($prefix, 'AddOwnerRow')"/>
+                <xsl:with-param name="text" select="'+'"/>
+                <xsl:with-param name="click" select="'AddOwnerRow_Click'"/>
+              </xsl:call-template>
+              <xsl:call-template name="button">
+                <xsl:with-param name="name" select="concat($prefix, 'DeleteOwnerRow')"/>
+                <xsl:with-param name="text" select="'-'"/>
+                <xsl:with-param name="click" select="'DeleteOwnerRow_Click'"/>
+              </xsl:call-template>
+              <xsl:call-template name="button">
+                <xsl:with-param name="name" select="concat($prefix, 'AutoCalculate')"/>
+                <xsl:with-param name="text" select="'%'"/>
+                <xsl:with-param name="click" select="'AutoCalculateOwnership_Click'"/>
+              </xsl:call-template>
+            </bm:Panel.Controls>
+          </bm:Panel>
+        </xsl:if>
+        <xsl:if test="@max = '' and not(@guid = $ownershipDetails or @guid = $ownershipCostCenter)">
           <bm:Panel Dock="Top" Height="28">
             <bm:Panel.Controls>
               <xsl:element name="swf:NumericUpDown" namespace="{$swf}">
@@ -247,6 +295,64 @@
         </xsl:if>
       </bm:TabPage.Controls>
       <xsl:call-template name="pageBindingContext"/>
+    </xsl:element>
+  </xsl:template>
+
+  <!-- An ownership class's rows in a grid bound to the tab's BindingSource: the owner, which
+       opens its record when clicked in the view, and the percentage; in the edit screen with a
+       first column that selects rows for deletion and the percentage editable. -->
+  <xsl:template name="ownershipGrid">
+    <xsl:param name="edit"/>
+    <xsl:param name="prefix"/>
+    <xsl:element name="swf:DataGridView" namespace="{$swf}">
+      <xsl:attribute name="Name"><xsl:value-of select="concat($prefix, 'grid')"/></xsl:attribute>
+      <xsl:attribute name="DataSource"><xsl:value-of select="concat('^', $prefix, 'bs')"/></xsl:attribute>
+      <xsl:attribute name="AutoGenerateColumns">false</xsl:attribute>
+      <xsl:attribute name="AllowUserToAddRows">false</xsl:attribute>
+      <xsl:attribute name="AllowUserToDeleteRows">false</xsl:attribute>
+      <xsl:attribute name="RowHeadersVisible">false</xsl:attribute>
+      <xsl:attribute name="Height">160</xsl:attribute>
+      <xsl:attribute name="bm:Size" namespace="FenriNor.Forms">FillWidth</xsl:attribute>
+      <xsl:attribute name="bm:Margin" namespace="FenriNor.Forms">4,4,4,0</xsl:attribute>
+      <xsl:choose>
+        <xsl:when test="$edit">
+          <xsl:attribute name="DataError">DataGridView_DataError</xsl:attribute>
+        </xsl:when>
+        <xsl:otherwise>
+          <xsl:attribute name="ReadOnly">true</xsl:attribute>
+          <xsl:attribute name="CellClick">OwnerItem_Click</xsl:attribute>
+        </xsl:otherwise>
+      </xsl:choose>
+      <bm:DataGridView.Columns>
+        <xsl:if test="$edit">
+          <xsl:element name="swf:DataGridViewCheckBoxColumn" namespace="{$swf}">
+            <xsl:attribute name="DataPropertyName">_</xsl:attribute>
+            <xsl:attribute name="Width">24</xsl:attribute>
+          </xsl:element>
+        </xsl:if>
+        <xsl:for-each select="cs/c[@sname = 'c1' or @sname = 'c2']">
+          <xsl:element name="swf:DataGridViewTextBoxColumn" namespace="{$swf}">
+            <xsl:attribute name="DataPropertyName"><xsl:value-of select="@sname"/></xsl:attribute>
+            <xsl:attribute name="HeaderText"><xsl:value-of select="@label"/></xsl:attribute>
+            <xsl:attribute name="ReadOnly"><xsl:value-of select="@sname = 'c1'"/></xsl:attribute>
+            <xsl:attribute name="Width"><xsl:value-of select="120 + 60 * (@sname = 'c1')"/></xsl:attribute>
+          </xsl:element>
+        </xsl:for-each>
+      </bm:DataGridView.Columns>
+    </xsl:element>
+  </xsl:template>
+
+  <xsl:template name="button">
+    <xsl:param name="name"/>
+    <xsl:param name="text"/>
+    <xsl:param name="click"/>
+    <xsl:element name="swf:Button" namespace="{$swf}">
+      <xsl:attribute name="Name"><xsl:value-of select="$name"/></xsl:attribute>
+      <xsl:attribute name="Text"><xsl:value-of select="$text"/></xsl:attribute>
+      <xsl:attribute name="Width">28</xsl:attribute>
+      <xsl:attribute name="Click"><xsl:value-of select="$click"/></xsl:attribute>
+      <xsl:attribute name="bm:Inline" namespace="FenriNor.Forms">true</xsl:attribute>
+      <xsl:attribute name="bm:Margin" namespace="FenriNor.Forms">4,2,0,2</xsl:attribute>
     </xsl:element>
   </xsl:template>
 
