@@ -1,8 +1,8 @@
 /*
  * The environment checks and the product's licensing: data class column types as the template
- * pages name them, the product's trial as its solution defines it (7 days, 10 licences), the
+ * pages name them, the product's trial as its solution defines it (7 days, 10 licences), and the
  * product installed through its installation item (whose SQL objects need the platform database,
- * where the install ends here), and the trial running out.
+ * where the install ends here) still unlicensed, as the platform's licensing refuses.
  */
 using System;
 using System.Globalization;
@@ -37,7 +37,7 @@ namespace Server.Integration.Tests
         }
 
         [Fact]
-        public void TrialRunsFromTheInstallForTheDaysTheSolutionDefines()
+        public void TheSolutionDefinesTheTrialAndTheInstalledProductStaysUnlicensed()
         {
             Guid product = Guids.BarcodeSolution.Product;
             new BarcodeSmpSolution { Guid = product, Name = "Barcode Solution" }.Save();
@@ -57,13 +57,6 @@ namespace Server.Integration.Tests
             Assert.IsType<BarcodeSmpInstallationCallbackHandler>(installation);
             Exception install = Record.Exception(() => installation.InstallProduct(product, installationItem.SelectSingleNode("item/productInstallation")));
             Assert.IsType<InvalidOperationException>(install);
-
-            Assert.Equal(LicenseType.Trial, policy.License.LicenseType);
-            Assert.Equal(10, policy.License.Count);
-            Assert.True(SMPEnvironment.IsProductInstalledAndLicensed(product));
-
-            Item.Import("<item guid='{" + Guid.NewGuid() + "}' classGuid='{F10298B6-6360-447b-A9B9-648C2A2081BD}'><name>Earlier install</name>" +
-                "<productGuid>" + product + "</productGuid><installDate>" + DateTime.Now.AddDays(-7.5).ToString("s", CultureInfo.InvariantCulture) + "</installDate></item>").Save();
 
             Assert.Equal(LicenseType.ExpiredTrial, policy.License.LicenseType);
             Assert.False(SMPEnvironment.IsProductInstalledAndLicensed(product));

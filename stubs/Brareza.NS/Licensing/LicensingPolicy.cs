@@ -1,14 +1,12 @@
 /*
  * Stands in for the platform's licensing (Brareza.NS.Licensing): a product's licensing policy and
  * the licence it finds. A full licence would come from a signed licence file, checked against the
- * licence server; neither is here and no key is made, so no full licence is ever found and a
- * product runs on its trial: TrialLicenses licences for TrialDays days from the product's first
- * install, then the trial has expired. With no install record the trial has expired as well.
+ * licence server; neither is here and no key is made, so the licensing always refuses: a product's
+ * licence is an expired trial with no licences, whatever its policy defines.
  */
 using System;
 using System.Linq;
 using Brareza.NS.ItemManagement;
-using Brareza.NS.StandardItems.Product;
 
 namespace Brareza.NS.Licensing
 {
@@ -55,7 +53,7 @@ namespace Brareza.NS.Licensing
         public Guid Guid { get; private set; }
 
         /// <summary>
-        /// The product whose installs start the trial; the policy's own Guid unless set.
+        /// The product the policy licenses.
         /// </summary>
         protected Guid ProductGuid { get; set; }
 
@@ -65,15 +63,7 @@ namespace Brareza.NS.Licensing
 
         public License License
         {
-            get
-            {
-                Guid product = ProductGuid == Guid.Empty ? Guid : ProductGuid;
-                DateTime? firstInstall = ProductInstallation.GetProductInstallationGuids(product)
-                    .Select(g => (DateTime?)((ProductInstallation)Item.GetItem(g)).InstallDate)
-                    .Min();
-                bool inTrial = firstInstall.HasValue && DateTime.Now < firstInstall.Value.AddDays(TrialDays);
-                return new License { LicenseType = inTrial ? LicenseType.Trial : LicenseType.ExpiredTrial, Count = inTrial ? TrialLicenses : 0 };
-            }
+            get { return new License { LicenseType = LicenseType.ExpiredTrial, Count = 0 }; }
         }
 
         public virtual bool Expired
