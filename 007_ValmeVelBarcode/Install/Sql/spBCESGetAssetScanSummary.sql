@@ -8,8 +8,8 @@ CREATE PROCEDURE dbo.spBCESGetAssetScanSummary
 AS
 SET NOCOUNT ON
 DECLARE @Asset uniqueidentifier, @AtLocation uniqueidentifier
-SET @Asset = '12f4a9ec-8d82-459f-b714-82dfe405800e' -- AssetConstants.constAssetTypeGuid
-SET @AtLocation = '89e79a29-41d3-4a3e-97b8-113ddb709170' -- AssetConstants.constBaseAssetToLocationAssocTypeGuid
+SET @Asset = 'b9ee0ab2-ae0e-4867-bf4c-41d4a382163b' -- AssetConstants.constAssetTypeGuid
+SET @AtLocation = '05de450f-39ea-4aae-8c5f-77817889c27c' -- AssetConstants.constBaseAssetToLocationAssocTypeGuid
 
 SELECT r.Guid AS _ResourceGuid,
        ISNULL(rn.String, r.Name) AS [Asset Name],

@@ -5,8 +5,8 @@ CREATE PROCEDURE dbo.spBCESGetAssetsWithoutBarcode
 AS
 SET NOCOUNT ON
 DECLARE @Asset uniqueidentifier, @HasStatus uniqueidentifier
-SET @Asset = '12f4a9ec-8d82-459f-b714-82dfe405800e' -- AssetConstants.constAssetTypeGuid
-SET @HasStatus = '0db4228d-f041-4b6c-8b32-7fbfa50d6bb5' -- AssetConstants.constFixedAssetStateAssocTypeGuid
+SET @Asset = 'b9ee0ab2-ae0e-4867-bf4c-41d4a382163b' -- AssetConstants.constAssetTypeGuid
+SET @HasStatus = '3028166f-c0d6-41d8-9cb7-f64852e0fd01' -- AssetConstants.constFixedAssetStateAssocTypeGuid
 
 SELECT TOP 1000 r.Guid AS _ResourceGuid,
        ISNULL(tn.String, t.Name) AS Type,

@@ -4,7 +4,7 @@ CREATE PROCEDURE dbo.spBCESGetDataClassAndAssociationTree
 AS
 SET NOCOUNT ON
 DECLARE @Asset uniqueidentifier
-SET @Asset = '12f4a9ec-8d82-459f-b714-82dfe405800e' -- AssetConstants.constAssetTypeGuid
+SET @Asset = 'b9ee0ab2-ae0e-4867-bf4c-41d4a382163b' -- AssetConstants.constAssetTypeGuid
 
 EXEC dbo.spBuildResourceHierarchyTree @Asset, @Culture
 
@@ -12,12 +12,12 @@ EXEC dbo.spBuildResourceHierarchyTree @Asset, @Culture
 SELECT i.Guid AS _Guid, ISNULL(sc.String, i.Name) AS Name, '/Brareza/Images/icn20Item.gif' AS ImageUrl
 FROM dbo.vItem i
 LEFT JOIN dbo.StringCache sc ON sc.BaseGuid = i.Guid AND sc.Culture = @Culture AND sc.StringRef = 'item.name'
-WHERE i.Guid IN ('3954367c-05b1-4dcf-87c7-e6f6305edd3b', '49eb763f-891e-4a14-9ab5-44f0028a60f1', '288d6238-042a-4931-ab33-cfa84bdbf6f1')
+WHERE i.Guid IN ('df81e731-09ab-4391-b2d9-3b16e9c4aa86', '22538eed-17fe-42cd-889d-949a15e3cf03', 'df2f98f8-b408-4776-88e0-5418d917e833')
 ORDER BY Name
 
 -- GeneralConstants: user, department, cost centre and location types.
 SELECT i.Guid AS _Guid, ISNULL(sc.String, i.Name) AS Name, '/Brareza/Images/icn20Item.gif' AS ImageUrl
 FROM dbo.vItem i
 LEFT JOIN dbo.StringCache sc ON sc.BaseGuid = i.Guid AND sc.Culture = @Culture AND sc.StringRef = 'item.name'
-WHERE i.Guid IN ('5173a255-d5e3-4541-ba4a-1f6b631b6b3b', 'af71bff0-55e9-4236-ab5c-2c80894362ba', 'd22c4e88-6f67-4c69-b67e-6d382eaf7a1e', '6a4c9ff9-4d3b-424d-a0be-789ae9f7dce8')
+WHERE i.Guid IN ('fd864f19-4437-4a4f-8709-58eb5e3ae0a4', '857b18cd-2603-4ac5-b8cc-b116bae5bbbe', '03e525d8-43b1-4ae3-8592-9a9e5ae9c8c0', '834bc951-d70f-48f4-9e8e-d7e32c68788d')
 ORDER BY Name

@@ -4,7 +4,7 @@ CREATE PROCEDURE dbo.spBCESGetProcurementLineItemDetails
 AS
 SET NOCOUNT ON
 DECLARE @Company uniqueidentifier
-SET @Company = '428c15b7-e150-48a2-9c13-77b3b5955449' -- GeneralConstants.constCompanyGuid, the supplier's resource type
+SET @Company = 'd2cfa253-5266-4e77-adf4-026d997ef7a2' -- GeneralConstants.constCompanyGuid, the supplier's resource type
 
 SELECT o.Guid AS Id,
        li.[Line Item Id] AS LineItemId,

@@ -4,7 +4,7 @@ CREATE PROCEDURE dbo.spBCESGetUsersFromDepartments
 AS
 SET NOCOUNT ON
 DECLARE @User uniqueidentifier
-SET @User = '5173a255-d5e3-4541-ba4a-1f6b631b6b3b' -- GeneralConstants.constUserTypeGuid
+SET @User = 'fd864f19-4437-4a4f-8709-58eb5e3ae0a4' -- GeneralConstants.constUserTypeGuid
 
 SELECT DISTINCT u.Guid
 FROM dbo.ResourceAssociation a
