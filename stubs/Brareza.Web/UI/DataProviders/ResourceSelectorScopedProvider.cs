@@ -8,7 +8,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Xml;
 using Brareza.NS.ContextManagement;
 using Brareza.WebControls;
 
@@ -43,7 +42,7 @@ namespace Brareza.NS.UI.DataProviders
             get { return null; }
         }
 
-        private class ScopedGridProvider : IGridProvider
+        private class ScopedGridProvider : SimpleGridProvider
         {
             private readonly Guid resourceTypeGuid;
             private readonly string trusteeList;
@@ -56,29 +55,9 @@ namespace Brareza.NS.UI.DataProviders
                 this.includeHierarchy = includeHierarchy;
             }
 
-            public IMenuProvider ContextMenuDataProvider
+            public override DataTable GetDataTable()
             {
-                get { return null; }
-            }
-
-            public XmlDocument FilterXml { get; set; }
-
-            public bool IsGridDataComplete
-            {
-                get { return true; }
-            }
-
-            public string SelectedId { get; set; }
-
-            public DataSet GetGridData(string id)
-            {
-                SelectedId = id;
-                return GetGridData();
-            }
-
-            public DataSet GetGridData()
-            {
-                var data = new DataSet();
+                var data = new DataTable();
                 using (DatabaseContext context = DatabaseContext.GetContext())
                 using (var command = (SqlCommand)context.CreateCommand("spGetScopedResources"))
                 {
