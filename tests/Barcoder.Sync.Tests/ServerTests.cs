@@ -144,8 +144,8 @@ namespace Barcoder.Sync.Tests
                 Assert.Equal(new[] { Resources.Sync_Message_UploadInitialStatus, string.Format(Resources.Sync_Message_UploadResourceStatus, "Computer") }, statuses);
                 List<SynchronizationTask> tasks = Field<List<SynchronizationTask>>(controller, "m_tasks");
                 Assert.Equal(new[] { "UploadResourcesTask", "UploadAuditDataTask", "UploadAuditDataTask", "UploadAuditDataTask", "UploadCompleteTask" }, tasks.Select(task => task.GetType().Name));
-                // The upload's completion needs no database with no batch open, but the server's
-                // batch evaluation manager, which its application start did not register.
+                // The upload's completion needs the server's batch evaluation manager, which its
+                // application start could not register: the manager's queue is in the database.
                 ServerError(Record(() => tasks[4].Run()), "BatchEvaluationManager has not been registered");
 
                 // Each audit, when it is the first thing to upload, ends at the database.
