@@ -61,7 +61,6 @@ namespace Brareza.Barcoder
 		private ResourceCopyValueFlags m_applyToFlags = ResourceCopyValueFlags.Replace;
 		private Brareza.Barcoder.Controls.ScanControl txtScan;
 		private Brareza.Barcoder.Controls.DirectScanTextBox txtSerialBarcode;
-		private Control chkSerialBC;
 		/// <summary>
 		/// Last stored resource, which Edit and View open. It keeps its value after a later
 		/// rejected scan, but the menu items are disabled then.
@@ -236,7 +235,7 @@ namespace Brareza.Barcoder
 				Object temp;
 				// Both optional controls resolve to null when the screen layout lacks them.
 				txtSerialBarcode = Resources.TryGetValue("txtSerialBarcode", out temp) ? (Brareza.Barcoder.Controls.DirectScanTextBox)temp : null;
-				chkSerialBC = Resources.TryGetValue("BS_chkSerialBarcode", out temp) ? (Control)temp : null;
+				m_alternateDirectScanTextBox = Resources.TryGetValue("BS_chkSerialBarcode", out temp) ? (Control)temp : null;
 
 				m_eventManager.Attach(cbAssetType, "SelectedIndexChanged", new EventHandler(cbAssetType_SelectedIndexChanged));
 
@@ -350,9 +349,9 @@ namespace Brareza.Barcoder
 		{
 			ValidatorProxy barcodeValidatorProxy = GetBarcodeValidatorProxy();
 			CheckBox chkSerialBarcode = null;
-			if (chkSerialBC is CheckBox)
+			if (m_alternateDirectScanTextBox is CheckBox)
 			{
-				chkSerialBarcode = chkSerialBC as CheckBox;
+				chkSerialBarcode = m_alternateDirectScanTextBox as CheckBox;
 			}
 			if (barcodeValidatorProxy != null)
 			{

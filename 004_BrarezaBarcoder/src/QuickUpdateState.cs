@@ -67,8 +67,6 @@ namespace Brareza.Barcoder
 
         private DirectScanTextBox txtSerialBarcode;
 
-        private Control BS_chkSerialBarcode;
-
         /// <summary>
         /// Set when the state is entered with ReturnByExternal. It chooses the restore path in
         /// UIInstantiated and UILayoutCompleted.
@@ -776,7 +774,7 @@ namespace Brareza.Barcoder
 
             chkCreateOnUnknown = (this.Resources.TryGetValue("chkCreateOnUnknown", out tempHolder)) ? (CheckBox)tempHolder : null;
             this.txtSerialBarcode = (this.Resources.TryGetValue("txtSerialBarcode", out tempHolder)) ? (DirectScanTextBox)tempHolder : null;
-            this.BS_chkSerialBarcode = (this.Resources.TryGetValue("BS_chkSerialBarcode", out tempHolder)) ? (Control)tempHolder : null;
+            this.m_alternateDirectScanTextBox = (this.Resources.TryGetValue("BS_chkSerialBarcode", out tempHolder)) ? (Control)tempHolder : null;
         }
 
         #endregion

@@ -123,6 +123,14 @@ namespace Barcoder.Workflows.Tests
 
                 Scan(client, "N-1", "txtScan");
                 Assert.Contains("Notebook 1", dialogs.Single());
+
+                // A typed serial number already in use is refused too.
+                client.Find<DirectScanTextBox>("txtSerialBarcode").Text = "RS-1";
+                if (!client.Find<FenriNor.Forms.CheckBox>("BS_chkSerialBarcode").Checked)
+                    Tick(client, "BS_chkSerialBarcode");
+                Scan(client, "R-2", "txtScan");
+                Assert.Contains("RS-1", dialogs.Last());
+                Assert.Null(Program.DataManager.GetSingleResourceByBarcode("R-2"));
             });
         }
 
