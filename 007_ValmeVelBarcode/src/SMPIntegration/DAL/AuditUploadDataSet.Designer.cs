@@ -35,11 +35,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Barcode", typeof(string), true);
             }
 
-            public DataColumn _idColumn
-            {
-                get { return Columns["_id"]; }
-            }
-
             public DataColumn _ResourceGuidColumn
             {
                 get { return Columns["_ResourceGuid"]; }
@@ -48,11 +43,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             public Inv_Barcode_AuditRow NewInv_Barcode_AuditRow()
             {
                 return (Inv_Barcode_AuditRow)NewRow();
-            }
-
-            public void AddInv_Barcode_AuditRow(Inv_Barcode_AuditRow row)
-            {
-                Rows.Add(row);
             }
         }
 

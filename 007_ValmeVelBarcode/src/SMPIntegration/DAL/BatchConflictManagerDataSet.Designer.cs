@@ -39,16 +39,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("DeviceName", typeof(string), true);
                 AddColumn("Conflicts", typeof(int), false);
             }
-
-            public ConflictingBatchesForResourceRow NewConflictingBatchesForResourceRow()
-            {
-                return (ConflictingBatchesForResourceRow)NewRow();
-            }
-
-            public void AddConflictingBatchesForResourceRow(ConflictingBatchesForResourceRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class ConflictingBatchesForResourceRow : DataRow
@@ -100,11 +90,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Conflict", typeof(string), true);
             }
 
-            public DataColumn _BatchGuidColumn
-            {
-                get { return Columns["_BatchGuid"]; }
-            }
-
             public ResourceDetailsGridEntryRow NewResourceDetailsGridEntryRow()
             {
                 return (ResourceDetailsGridEntryRow)NewRow();
@@ -114,7 +99,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             {
                 Rows.Add(row);
             }
-
 
             public ResourceDetailsGridEntryRow AddResourceDetailsGridEntryRow(Guid batchGuid, DateTime dateUploaded, string userId, string deviceName, string conflict)
             {

@@ -49,16 +49,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             {
                 get { return Columns["IsLicensed"]; }
             }
-
-            public BarcodeLicenseRow NewBarcodeLicenseRow()
-            {
-                return (BarcodeLicenseRow)NewRow();
-            }
-
-            public void AddBarcodeLicenseRow(BarcodeLicenseRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class BarcodeLicenseRow : DataRow

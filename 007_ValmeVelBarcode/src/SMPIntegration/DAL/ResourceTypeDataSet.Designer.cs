@@ -62,16 +62,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Guid", typeof(Guid), false);
                 AddColumn("Name", typeof(string), true);
             }
-
-            public ResourceTypeHeirachyItemRow NewResourceTypeHeirachyItemRow()
-            {
-                return (ResourceTypeHeirachyItemRow)NewRow();
-            }
-
-            public void AddResourceTypeHeirachyItemRow(ResourceTypeHeirachyItemRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class ResourceTypeHeirachyItemRow : DataRow
@@ -101,16 +91,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Guid", typeof(Guid), false);
                 AddColumn("Name", typeof(string), true);
                 AddColumn("ParentGuid", typeof(Guid), true);
-            }
-
-            public BarcodeAssetHierarchyTreeRow NewBarcodeAssetHierarchyTreeRow()
-            {
-                return (BarcodeAssetHierarchyTreeRow)NewRow();
-            }
-
-            public void AddBarcodeAssetHierarchyTreeRow(BarcodeAssetHierarchyTreeRow row)
-            {
-                Rows.Add(row);
             }
         }
 
@@ -148,16 +128,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Name", typeof(string), true);
                 AddColumn("Types", typeof(string), true);
             }
-
-            public ResourceTypeKeysListRow NewResourceTypeKeysListRow()
-            {
-                return (ResourceTypeKeysListRow)NewRow();
-            }
-
-            public void AddResourceTypeKeysListRow(ResourceTypeKeysListRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class ResourceTypeKeysListRow : DataRow
@@ -192,16 +162,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             {
                 AddColumn("BaseResourceTypeGuid", typeof(Guid), false);
             }
-
-            public ParentResourceTypeRow NewParentResourceTypeRow()
-            {
-                return (ParentResourceTypeRow)NewRow();
-            }
-
-            public void AddParentResourceTypeRow(ParentResourceTypeRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class ParentResourceTypeRow : DataRow
@@ -224,16 +184,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             {
                 AddColumn("Guid", typeof(Guid), false);
             }
-
-            public EditableResourceAssociationsRow NewEditableResourceAssociationsRow()
-            {
-                return (EditableResourceAssociationsRow)NewRow();
-            }
-
-            public void AddEditableResourceAssociationsRow(EditableResourceAssociationsRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class EditableResourceAssociationsRow : DataRow
@@ -255,16 +205,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             public EditableDataClassDataTable() : base("EditableDataClass")
             {
                 AddColumn("Guid", typeof(Guid), false);
-            }
-
-            public EditableDataClassRow NewEditableDataClassRow()
-            {
-                return (EditableDataClassRow)NewRow();
-            }
-
-            public void AddEditableDataClassRow(EditableDataClassRow row)
-            {
-                Rows.Add(row);
             }
         }
 

@@ -55,16 +55,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             {
                 get { return Columns["_ResourceGuid"]; }
             }
-
-            public ResourceDetailsRow NewResourceDetailsRow()
-            {
-                return (ResourceDetailsRow)NewRow();
-            }
-
-            public void AddResourceDetailsRow(ResourceDetailsRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class ResourceDetailsRow : DataRow
@@ -100,16 +90,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Guid", typeof(Guid), false);
                 AddColumn("Name", typeof(string), true);
                 AddColumn("Description", typeof(string), true);
-            }
-
-            public AllEditableResourceDataClassesRow NewAllEditableResourceDataClassesRow()
-            {
-                return (AllEditableResourceDataClassesRow)NewRow();
-            }
-
-            public void AddAllEditableResourceDataClassesRow(AllEditableResourceDataClassesRow row)
-            {
-                Rows.Add(row);
             }
         }
 
@@ -147,16 +127,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 AddColumn("Name", typeof(string), true);
                 AddColumn("Description", typeof(string), true);
             }
-
-            public AllEditableResourceAssociationsRow NewAllEditableResourceAssociationsRow()
-            {
-                return (AllEditableResourceAssociationsRow)NewRow();
-            }
-
-            public void AddAllEditableResourceAssociationsRow(AllEditableResourceAssociationsRow row)
-            {
-                Rows.Add(row);
-            }
         }
 
         public class AllEditableResourceAssociationsRow : DataRow
@@ -191,16 +161,6 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             {
                 AddColumn("Guid", typeof(Guid), false);
                 AddColumn("Name", typeof(string), true);
-            }
-
-            public AllEditableResourceTypesRow NewAllEditableResourceTypesRow()
-            {
-                return (AllEditableResourceTypesRow)NewRow();
-            }
-
-            public void AddAllEditableResourceTypesRow(AllEditableResourceTypesRow row)
-            {
-                Rows.Add(row);
             }
         }
 
