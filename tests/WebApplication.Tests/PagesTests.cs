@@ -25,7 +25,7 @@ namespace WebApplication.Tests
         [InlineData("Barcode/SessionTimeOut.aspx", "Your session has timed out")]
         [InlineData("Barcode/ExceedLicense.aspx", "More devices are in use than the barcode licenses allow.")]
         [InlineData("Barcode/LicenseExpired.aspx", "The license of Barcode Solution has expired.")]
-        [InlineData("Barcode/ProfilePickerControlDetails.aspx?asid=89e79a29-41d3-4a3e-97b8-113ddb709170", "<span>Asset</span>")]
+        [InlineData("Barcode/ProfilePickerControlDetails.aspx?asid=05de450f-39ea-4aae-8c5f-77817889c27c", "<span>Asset</span>")]
         [InlineData("Barcode/ProfilePickerControlDetails.aspx?dcid=2fe46282-ad01-4323-bebf-8c0f2ddfa0fc", "<span class=\"txtFldLabel\">Audited By</span>")]
         public void APageOfTheConsoleShowsItsContent(string page, string content)
         {
@@ -69,6 +69,33 @@ namespace WebApplication.Tests
         }
 
         [Fact]
+        public void TheTemplateEditorRefusesABarcodeScanWithTheBarcodeColumnAsAField()
+        {
+            var cookies = new CookieContainer();
+            string editor = ServerFixture.Get("Console/NewItem.ashx?classGuid=6c3d5c3e-7c86-4864-bffc-9d9bb1682002&name=Relabel", cookies);
+            string page = "Barcode/Template.aspx?ItemGuid=" + Regex.Match(editor, "action=\"Template.aspx\\?ItemGuid=([0-9a-f-]+)\"").Groups[1].Value;
+            // The field picker: its tree needs the platform database, its details page and Apply do not.
+            ServerFixture.Get("Barcode/TemplatePicker.aspx", cookies);
+            const string details = "Barcode/TemplatePickerDetails.aspx?dcid=304d685b-9f1a-47c8-bc94-ea9dd69634b3";
+            string barcodeClass = ServerFixture.Get(details, cookies);
+            Assert.Contains("id=\"c2\" type=\"checkbox\" name=\"c2\" disabled=\"disabled\"", barcodeClass);
+            ServerFixture.Post(details, cookies, "__VIEWSTATE=" + WebUtility.UrlEncode(ViewState(barcodeClass)) + "&__EVENTTARGET=c1&__EVENTARGUMENT=&c1=on");
+            ServerFixture.Post("Barcode/TemplatePicker.aspx", cookies, "__VIEWSTATE=&btnApply=Apply");
+            // The editor's post-back after the picker closes shows the picked field.
+            string fields = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + WebUtility.UrlEncode(ViewState(editor)) + "&ddTemplateType=Update&ddScanField=Barcode&ddDefaultButton=None");
+
+            string applied = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + WebUtility.UrlEncode(ViewState(fields)) + "&ddTemplateType=Update&ddScanField=Barcode&ddDefaultButton=None&pageConfirmation%24apply=Apply");
+
+            Assert.Contains("<b>Warning:</b> Invalid barcode field", applied);
+            Assert.Contains("<b>Error:</b> The template was not saved.", applied);
+        }
+
+        private static string ViewState(string html)
+        {
+            return Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        [Fact]
         public void TheFieldPickerDetailsListADataClassesColumns()
         {
             var cookies = new CookieContainer();
@@ -77,7 +104,7 @@ namespace WebApplication.Tests
             // from the platform database.
             Assert.Contains(ErrorPageTitle, ServerFixture.Get("Barcode/TemplatePicker.aspx", cookies));
 
-            string html = ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=ae68f099-41f7-4a95-b635-1867f4bdfc31", cookies);
+            string html = ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=cfbb6c2e-5240-4cf5-a764-868a44df708b", cookies);
 
             Assert.Contains("<span>Identity</span>", html);
             Assert.Contains("System Number", html);

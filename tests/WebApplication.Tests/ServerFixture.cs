@@ -2,7 +2,7 @@
  * The web application as the README starts it: 011_ValmeVel/server/start (nginx and
  * fastcgi-mono-server4 on 127.0.0.1, on ports of their own here), stopped when the tests end; and
  * the requests a browser or the handheld client sends it: a page GET with a cookie session, a
- * SOAP 1.1 call.
+ * SOAP 1.1 call; and what the platform's event log gained since the start.
  */
 using System;
 using System.Diagnostics;
@@ -19,6 +19,7 @@ namespace WebApplication.Tests
         public static readonly string Root = "http://127.0.0.1:" + Port + "/Brareza/BarcodeEssentials/";
 
         private readonly string start;
+        private static long logStart;
 
         public ServerFixture()
         {
@@ -26,6 +27,7 @@ namespace WebApplication.Tests
             while (!File.Exists(Path.Combine(dir, "Barcoder.slnx")))
                 dir = Path.GetDirectoryName(dir);
             start = Path.Combine(dir, "011_ValmeVel", "server", "start");
+            logStart = File.Exists(Brareza.NS.Logging.EventLog.LogFile) ? new FileInfo(Brareza.NS.Logging.EventLog.LogFile).Length : 0;
             Run(string.Empty);
         }
 
@@ -47,6 +49,18 @@ namespace WebApplication.Tests
         public void Dispose()
         {
             Run("stop");
+        }
+
+        /// <summary>
+        /// The lines the server wrote to the platform's event log since it started.
+        /// </summary>
+        public static string Log()
+        {
+            using (var stream = new FileStream(Brareza.NS.Logging.EventLog.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(logStart, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
 
         /// <summary>

@@ -1,13 +1,18 @@
 /*
  * The web services as the handheld client and the console's scripts call them over SOAP:
  * Synchronization.asmx's Configuration and Authentication answer as the client reads them, its
- * Action reaches the platform database, DeviceLicenseService's Test answers, and the data
- * validation service generates a column's next value.
+ * Action reaches the platform database or answers on the session's profile, DeviceLicenseService's
+ * Test answers, and the data validation service generates a column's next value; the application's
+ * start runs, and an NSE in the platform's inbox reaches the barcode handler item.
  */
 using System;
+using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
+using Brareza.NS.StandardItems.Messaging;
 using Xunit;
 
 namespace WebApplication.Tests
@@ -74,6 +79,49 @@ namespace WebApplication.Tests
         }
 
         [Fact]
+        public void GetPermissionsAnswersOnTheProfileTheManifestChose()
+        {
+            var cookies = new CookieContainer();
+            string profile = Regex.Match(ServerFixture.Get("Console/NewItem.ashx?classGuid=fe55cae3-40c0-4ce6-aae0-4a9ae856cdd5&name=Stocktake", cookies), "ItemGuid=([0-9a-f-]+)").Groups[1].Value;
+            Sync("Authentication", "<sync><data><device id=\"7d0c6a4e-0d0a-4d52-9d6e-1c1d1e1f2021\" name=\"HANDHELD1\" platform=\"2\"/></data></sync>", cookies);
+            // The manifest puts the profile in the session before it reaches the platform database.
+            Sync("Action", "<sync><action>GetResourceManifest</action><type>Command</type><data><manifest platform=\"2\" language=\"en-US\" process-guid=\"" + Guid.NewGuid() + "\" profile-guid=\"" + profile + "\"/></data></sync>", cookies);
+            XmlDocument reply = Sync("Action", "<sync><action>GetPermissions</action><type>Command</type><data></data></sync>", cookies);
+
+            Assert.Equal("", reply.SelectSingleNode("sync/message").InnerText);
+            Assert.Equal("None", reply.SelectSingleNode("sync/data/permissions/autopopulate[@field='SystemNumber']/@value").Value);
+        }
+
+        [Fact]
+        public void TheApplicationsStartIsLogged()
+        {
+            Assert.Contains("Info [Barcode] Barcode Web Application Started.", ServerFixture.Log());
+        }
+
+        [Fact]
+        public void AnNseInThePlatformsInboxIsMergedByBarcodeBeforeTheAuditReachesTheDatabase()
+        {
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            string bad = Path.Combine(Path.GetDirectoryName(EventQueue.InboxPath), "Bad");
+            foreach (Guid resource in new[] { first, second })
+            {
+                // Delivered as the platform delivers a file: written beside the inbox, then moved in.
+                string file = Path.Combine(Path.GetDirectoryName(EventQueue.InboxPath), "barcode" + resource + ".nse");
+                File.WriteAllText(file, "<message><to>21a63c76-b184-4609-a2d9-01819958a947</to><body><inventory deviceid=\"SCN-7\" devicename=\"Handheld 7\" userid=\"jdoe\" profileid=\"" + Guid.NewGuid() + "\">" +
+                    "<resources><resource guid=\"" + resource + "\" ref=\"1\" typeGuid=\"b9ee0ab2-ae0e-4867-bf4c-41d4a382163b\" name=\"Laptop\"/></resources>" +
+                    "<dataClass guid=\"304d685b-9f1a-47c8-bc94-ea9dd69634b3\"><data><resource resourceRef=\"1\"><row c1=\"B-" + first + "\"/></resource></data></dataClass></inventory></body></message>");
+                File.Move(file, Path.Combine(EventQueue.InboxPath, Path.GetFileName(file)));
+                for (int i = 0; i < 60 && !File.Exists(Path.Combine(bad, Path.GetFileName(file))); i++)
+                    Thread.Sleep(500);
+            }
+
+            string log = ServerFixture.Log();
+            Assert.Contains("Barcode Upload Merge: keyColumn, merging " + second + " into " + first + ".", log);
+            Assert.Contains("Failed to process NSE barcode" + second + ".nse", log);
+            Assert.Contains("Snix_Connect", log.Substring(log.IndexOf("Failed to process NSE barcode" + second)));
+        }
+
+        [Fact]
         public void DeviceLicenseServiceAnswersItsTest()
         {
             XmlElement response = ServerFixture.Soap("Services/DeviceLicenseService.asmx", Tempuri, "Test", "", new CookieContainer());
@@ -85,7 +133,7 @@ namespace WebApplication.Tests
         public void TheNextValueOfAGeneratedColumnFollowsItsPattern()
         {
             const string ns = "http://brareza.com/eXpress/Resource/Manager/DataValidationService";
-            string call = "<rtGuid>12f4a9ec-8d82-459f-b714-82dfe405800e</rtGuid><erdcGuid>ae68f099-41f7-4a95-b635-1867f4bdfc31</erdcGuid><colName>{0}</colName>";
+            string call = "<rtGuid>b9ee0ab2-ae0e-4867-bf4c-41d4a382163b</rtGuid><erdcGuid>cfbb6c2e-5240-4cf5-a764-868a44df708b</erdcGuid><colName>{0}</colName>";
             var cookies = new CookieContainer();
 
             string first = ServerFixture.Soap("AssetContractCommon/Web/Manager/DataValidationService.asmx", ns, "GetAutoGenerateValue", string.Format(call, "System Number"), cookies).InnerText;

@@ -1,7 +1,8 @@
 /*
  * Stands in for the platform's inventory capture (Brareza.NS.StandardItems.Messaging): the
  * handler item that stores an inventory NSE, and the event queue that picks NSE files up from
- * <InstallPath>\NSCap\EvtInBox and hands each to the handler item its <to> names.
+ * <InstallPath>\NSCap\EvtInBox and hands each to the handler item its <to> names; once started, it
+ * looks into the inbox every few seconds, as the platform's service does.
  *
  * An inventory NSE is message/body/inventory holding resources/resource (guid, ref, typeGuid,
  * name), dataClass (guid) / data / resource (resourceRef, partialUpdate) with one element per row
@@ -16,6 +17,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using Brareza.NS.Installation;
 using Brareza.NS.ItemManagement;
@@ -85,6 +87,21 @@ namespace Brareza.NS.StandardItems.Messaging
 
     public static class EventQueue
     {
+        private static Timer s_timer;
+
+        /// <summary>
+        /// Makes the inbox and processes it every five seconds, one turn after the other.
+        /// </summary>
+        public static void Start()
+        {
+            Directory.CreateDirectory(InboxPath);
+            s_timer = new Timer(state =>
+            {
+                ProcessInbox();
+                s_timer.Change(5000, Timeout.Infinite);
+            }, null, 5000, Timeout.Infinite);
+        }
+
         public static string InboxPath
         {
             get { return Path.Combine(Path.Combine(InstallationHelper.InstallPath, "NSCap"), "EvtInBox"); }

@@ -1,13 +1,15 @@
 /*
  * Stands in for the platform console's web application (Brareza.NS.UI.BrarezaWebApplication): the
  * HttpApplication every console web application derives from. At start it loads the console's
- * items (App_Data/Items); each request runs in the culture of the browser's first language.
+ * items (App_Data/Items) and starts the platform's event queue; each request runs in the culture of
+ * the browser's first language.
  */
 using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Web;
+using Brareza.NS.StandardItems.Messaging;
 
 namespace Brareza.NS.UI
 {
@@ -19,9 +21,13 @@ namespace Brareza.NS.UI
             BeginRequest += (sender, args) => SetRequestCulture();
         }
 
-        protected void Application_Start(object sender, EventArgs e)
+        // Its second parameter is an object: Mono's application factory fires the first
+        // Application_Start(object, EventArgs) it meets, and a derived application's private one
+        // comes after this protected one, which it calls.
+        protected void Application_Start(object sender, object e)
         {
             ConsoleItems.Load(Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "Items"));
+            EventQueue.Start();
         }
 
         private void SetRequestCulture()
