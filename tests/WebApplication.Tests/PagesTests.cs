@@ -1,8 +1,8 @@
 /*
  * The console pages as a browser requests them: the pages that run on the platform stand-in alone
  * show their content, the template editor opens a new template and edits it, the details page
- * lists a data class's columns, and the pages that need the platform database show the error page
- * the application routes failures to.
+ * lists a data class's columns, the field picker's Apply hands its fields to the editor, and the
+ * pages that need the platform database show the error page the application routes failures to.
  */
 using System.Net;
 using System.Text.RegularExpressions;
@@ -41,6 +41,8 @@ namespace WebApplication.Tests
         [InlineData("Barcode/ResourceUploads.aspx")]
         [InlineData("Barcode/ResourcePicker.aspx")]
         [InlineData("Barcode/ProfileSummaryWebPart.aspx")]
+        // The licence grids' rows come from the platform database (LicenseDAL).
+        [InlineData("Barcode/LicenseView.aspx")]
         public void APageOnThePlatformDatabaseEndsOnTheErrorPage(string page)
         {
             string html = ServerFixture.Get(page, new CookieContainer());
@@ -58,6 +60,7 @@ namespace WebApplication.Tests
             string viewState = Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
 
             Assert.Contains("var tmplName = \"Asset Check\";", html);
+            Assert.Contains("onclick=\"showPreview(); return false;\"", html);
             Assert.Contains("<option selected=\"selected\" value=\"Update\">Update</option>", html);
 
             string applied = ServerFixture.Post("Barcode/Template.aspx?ItemGuid=" + itemGuid, cookies,
@@ -82,6 +85,71 @@ namespace WebApplication.Tests
             Assert.Contains("<span>Identity</span>", html);
             Assert.Contains("System Number", html);
             Assert.Contains("Asset Tag", html);
+            Assert.Contains("<span class=\"txtFldValue\">Text</span>", html);
+        }
+
+        private const string Identity = "ae68f099-41f7-4a95-b635-1867f4bdfc31";
+
+        private static string ViewState(string html)
+        {
+            return WebUtility.UrlEncode(Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value);
+        }
+
+        /// <summary>
+        /// A new template, with Name and Asset Tag of the Identity data class ticked in the field
+        /// picker's details page; gives the editor's page and the picker's answer to its Apply.
+        /// </summary>
+        private static string PickNameAndAssetTag(CookieContainer cookies, out string itemGuid, out string applied)
+        {
+            string editor = ServerFixture.Get("Console/NewItem.ashx?classGuid=6c3d5c3e-7c86-4864-bffc-9d9bb1682002&name=Audit", cookies);
+            itemGuid = Regex.Match(editor, "action=\"Template.aspx\\?ItemGuid=([0-9a-f-]+)\"").Groups[1].Value;
+            ServerFixture.Get("Barcode/TemplatePicker.aspx", cookies);
+            string details = ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=" + Identity, cookies);
+            details = ServerFixture.Post("Barcode/TemplatePickerDetails.aspx?dcid=" + Identity, cookies,
+                "__VIEWSTATE=" + ViewState(details) + "&__EVENTTARGET=c1&c1=on");
+            ServerFixture.Post("Barcode/TemplatePickerDetails.aspx?dcid=" + Identity, cookies,
+                "__VIEWSTATE=" + ViewState(details) + "&__EVENTTARGET=c3&c1=on&c3=on");
+            applied = ServerFixture.Post("Barcode/TemplatePicker.aspx", cookies, "__VIEWSTATE=&btnApply=Apply");
+            return editor;
+        }
+
+        private const string EditorFields = "&ddTemplateType=Update&ddScanField=Barcode&ddDefaultButton=None&cbResourceName=on";
+
+        [Fact]
+        public void TheFieldPickersApplyClosesItAndTheEditorListsThePickedFieldsWithTheirDataTypes()
+        {
+            var cookies = new CookieContainer();
+            string itemGuid, applied;
+            string editor = PickNameAndAssetTag(cookies, out itemGuid, out applied);
+
+            // Closing the dialog posts the editor back, as the console's dialog script does.
+            Assert.Contains("window.closeDialogWindow();", applied);
+            Assert.Contains("window.closeDialogWindow = function () { if (window.opener && !window.opener.closed && window.opener.document.forms.length > 0) window.opener.document.forms[0].submit(); window.close(); };", applied);
+            string refreshed = ServerFixture.Post("Barcode/Template.aspx?ItemGuid=" + itemGuid, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
+
+            Assert.Contains("value=\"" + Identity + "c1\"/></td><td>Name</td><td>Identity</td><td>Text</td>", refreshed);
+            Assert.Contains("value=\"" + Identity + "c3\"/></td><td>Asset Tag</td><td>Identity</td><td>Text</td>", refreshed);
+        }
+
+        [Fact]
+        public void TheTemplateEditorMovesTheTickedFieldDownAndTheSavedTemplateKeepsTheOrder()
+        {
+            var cookies = new CookieContainer();
+            string itemGuid, applied;
+            string editor = PickNameAndAssetTag(cookies, out itemGuid, out applied);
+            string page = "Barcode/Template.aspx?ItemGuid=" + itemGuid;
+            string refreshed = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
+
+            // The page's script posts the grid action in the background, then posts the page back.
+            string ticked = "__VIEWSTATE=" + ViewState(refreshed) + EditorFields + "&gridFields%24selected=" + Identity + "c1";
+            ServerFixture.Post(page, cookies, ticked + "&gridAction=DOWN");
+            string moved = ServerFixture.Post(page, cookies, ticked + "&gridAction=");
+            ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(moved) + EditorFields + "&pageConfirmation%24apply=Apply");
+            string reopened = ServerFixture.Get(page, new CookieContainer());
+
+            Assert.Matches("<td>Asset Tag</td>.*<td>Name</td>", moved);
+            Assert.Contains("checked=\"checked\"/></td><td>Name</td>", moved);
+            Assert.Matches("<td>Asset Tag</td>.*<td>Name</td>", reopened);
         }
     }
 }

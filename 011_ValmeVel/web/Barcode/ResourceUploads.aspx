@@ -35,14 +35,14 @@
     <asp:DropDownList ID="ddlDevice" runat="server" />
     <brz:GridControl ID="GridControl1" runat="server">
       <GridControlColumns>
-        <brz:GridControlColumn ID="colKey" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colResourceName" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colNSName" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colResourceType" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colVersion" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colIsNew" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colInConflict" DataField="" HeadingText="" />
-        <brz:GridControlColumn ID="colConflictCount" DataField="" HeadingText="" />
+        <brz:GridControlColumn ID="colKey" DataField="_batchResGuid" />
+        <brz:GridControlColumn ID="colResourceName" DataField="ResourceName" />
+        <brz:GridControlColumn ID="colNSName" DataField="NSName" />
+        <brz:GridControlColumn ID="colResourceType" DataField="TypeName" />
+        <brz:GridControlColumn ID="colVersion" DataField="Version" />
+        <brz:GridControlColumn ID="colIsNew" DataField="IsNew" />
+        <brz:GridControlColumn ID="colInConflict" DataField="InConlfict" />
+        <brz:GridControlColumn ID="colConflictCount" DataField="ConflictCount" />
       </GridControlColumns>
     </brz:GridControl>
     <bcc:MessagePanel ID="messagePanel" runat="server" />

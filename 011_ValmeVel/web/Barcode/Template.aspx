@@ -6,12 +6,54 @@
   <link rel="stylesheet" type="text/css" href="~/console.css" runat="server" />
   <script type="text/javascript">
     <%= JavaScriptBlock %>
+    // A grid action is the grid's callback: the page answers it with the spinner image, then the
+    // page posts back to show the grid.
     function postGridAction(action) {
       var form = document.forms[0];
       var field = document.getElementById('gridAction');
       field.value = action;
-      form.submit();
+      var request = new XMLHttpRequest();
+      request.open('POST', form.action);
+      request.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded');
+      request.onload = function () { field.value = ''; form.submit(); };
+      request.send(new URLSearchParams(new FormData(form)).toString());
     }
+    // The handheld's screen for this template, from the preview variables above; a post-back
+    // before Apply emits none, and the page says to apply first.
+    function showPreview() {
+      var area = document.getElementById('previewArea');
+      var message = document.getElementById('previewDisabledMsg');
+      var shown = typeof tmplName != 'undefined';
+      message.style.display = shown ? 'none' : '';
+      area.style.display = shown ? '' : 'none';
+      if (!shown) return;
+      function esc(text) { var div = document.createElement('div'); div.textContent = text; return div.innerHTML; }
+      function box(label, checked) { return '<div><input type="checkbox" disabled="disabled"' + (checked ? ' checked="checked"' : '') + '/> ' + esc(label) + '</div>'; }
+      var html = '<div class="PreviewTitle">' + esc(tmplName) + '</div>';
+      if (scanFieldType == 'Radio')
+        html += '<div><input type="radio" disabled="disabled" checked="checked"/> ' + esc(lblBarcode) + ' <input type="radio" disabled="disabled"/> ' + esc(lblSerialNo) + '</div>';
+      html += '<div>' + esc(scanFieldLabel) + ': <input type="text" disabled="disabled" placeholder="' + esc(lblScannedValue) + '"/></div>';
+      if (showAlternateField == 'True') html += '<div>' + esc(lblSerialNo) + ': <input type="text" disabled="disabled"/></div>';
+      if (showResType == 'True') html += '<div>' + esc(lblAssetType) + ':</div>';
+      if (showResname == 'True') html += '<div>' + esc(lblName) + ': <input type="text" disabled="disabled"/></div>';
+      if (showAssetType == 'True') html += '<div>' + esc(lblResType) + ': <select disabled="disabled"></select></div>';
+      html += '<div class="PreviewHeading">' + esc(lblSetPropertiesAssetDetails) + '</div>';
+      for (var i = 0; i < jsArr.length; i++) {
+        html += '<div>' + (showCheckBoxes == 'True' ? '<input type="checkbox" disabled="disabled"/> ' : '') + esc(jsArr[i][3]) + ': '
+          + (isView == 'True' ? '' : '<input type="text" disabled="disabled"/>') + '</div>';
+      }
+      if (displCreateNew == 'True') html += box(lblCreateNewonUnknown, createNew == 'True');
+      if (displUpdateLastScanned == 'True') html += box(lblUpdateLastScanDate, updateLast == 'True');
+      var menu = [];
+      for (var j = 0; j < jsMenuArr.length; j++) if (jsMenuArr[j] != '') menu.push(esc(jsMenuArr[j]));
+      menu.push(esc(lblScanMode), esc(lblPreferences));
+      html += '<div class="PreviewMenu">' + esc(lblMenu) + ': ' + menu.join(', ') + '</div>';
+      html += '<div class="PreviewButtons"><button type="button" disabled="disabled">' + esc(lblScan) + '</button>'
+        + (defaultBtn != '' ? ' <button type="button" disabled="disabled">' + esc(defaultBtn) + '</button>' : '')
+        + ' <button type="button" disabled="disabled">' + esc(lblBack) + '</button></div>';
+      area.innerHTML = html;
+    }
+    window.onload = showPreview;
     function ShowFieldSelectionPicker() { window.open('TemplatePicker.aspx', 'TemplatePicker', 'width=800,height=600'); }
     function RemoveSelected() { postGridAction('REMOVESELECTED'); }
     function RemoveAll() { postGridAction('REMOVEALL'); }
@@ -64,9 +106,9 @@
       </brz:TabControl>
       <brz:TabControl ID="tcPreview" runat="server">
         <brz:SectionHeadingControl ID="shcTemplatePreview" runat="server" />
-        <asp:Button ID="btnPreview" runat="server" OnClientClick="return false;" />
+        <asp:Button ID="btnPreview" runat="server" OnClientClick="showPreview(); return false;" />
         <div id="previewDisabledMsg" runat="server"></div>
-        <div id="previewArea"></div>
+        <div id="previewArea" class="Preview"></div>
       </brz:TabControl>
     </brz:TabHostControl>
     <brz:PageConfirmationControl ID="pageConfirmation" runat="server" OnClickApply="pageConfirmation_ClickApply" OnClickCancel="pageConfirmation_ClickCancel" />

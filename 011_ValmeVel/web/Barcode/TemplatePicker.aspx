@@ -10,6 +10,7 @@
     <brz:HelpControl ID="helpControl" runat="server" />
     <brz:DialogTitleControl ID="dialogTitle" runat="server" />
     <div id="treeDIV" runat="server"></div>
+    <iframe name="details_frame" width="100%" height="300"></iframe>
     <asp:Button ID="btnApply" runat="server" OnClick="btnApply_Click" />
     <asp:Button ID="btnCancel" runat="server" OnClick="btnCancel_Click" />
     <brz:StatusPanelControl ID="statusPanel" runat="server" />

@@ -4,6 +4,10 @@
 <head runat="server">
   <title>TemplatePickerDetails</title>
   <link rel="stylesheet" type="text/css" href="~/console.css" runat="server" />
+  <script type="text/javascript">
+    // A tick posts back at once and is kept for the picker's Apply: nothing to confirm here.
+    function showConfirmation(e) { }
+  </script>
 </head>
 <body>
   <form id="form1" runat="server">

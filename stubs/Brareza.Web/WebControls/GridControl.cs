@@ -1,12 +1,13 @@
 /*
  * Stands in for the platform console's grid (Brareza.WebControls.GridControl) and its columns. The
  * grid wraps a ComponentArt Grid (private field Grid, ID "CAGrid") and renders a plain HTML table:
- * its toolbar, one header row of the columns (or of the data's columns when none are declared),
- * one row per record with a check box carrying the record's key. Its data comes from the
- * DataSource a page binds, else from its DataProvider, and is kept in the session between
- * requests until ClearGridDataCache. A table bound as DataSource is held in a DataSet. The keys
- * the user checked come back with the post as SelectedKeys and SelectedItems; a request that
- * carries "<grid client id>_CallbackParameter" is the grid's callback.
+ * its toolbar, one header row of the columns, one row per record with a check box carrying the
+ * record's key (DataKeyField, kept in the view state). Its data comes from the DataSource a page
+ * binds, else from its DataProvider, and is kept in the session between requests until
+ * ClearGridDataCache; a grid without declared columns gets one per column of its data. A table
+ * bound as DataSource is held in a DataSet. The keys the user checked come back with the post as
+ * SelectedKeys and SelectedItems; a request that carries "<grid client id>_CallbackParameter" is
+ * the grid's callback.
  */
 using System;
 using System.Collections.Generic;
@@ -69,7 +70,14 @@ namespace Brareza.WebControls
 
         public string ClientSideOnDeleteButtonClick { get; set; }
 
-        public string DataKeyField { get; set; }
+        /// <summary>
+        /// Kept in the view state, so that the rows of a post-back carry their keys.
+        /// </summary>
+        public string DataKeyField
+        {
+            get { return (string)ViewState["DataKeyField"]; }
+            set { ViewState["DataKeyField"] = value; }
+        }
 
         public IGridProvider DataProvider { get; set; }
 
@@ -124,6 +132,7 @@ namespace Brareza.WebControls
                 dataSource = value;
                 if (Page != null && Page.Session != null)
                     Page.Session[CacheKey] = value;
+                AddColumnsFromData(value);
             }
         }
 
@@ -231,6 +240,20 @@ namespace Brareza.WebControls
                 data = DataProvider.GetGridData();
             Grid.DataSource = data;
             Grid.DataBind();
+            AddColumnsFromData(data);
+        }
+
+        /// <summary>
+        /// A grid without columns gets one per column of its data, named by it.
+        /// </summary>
+        private void AddColumnsFromData(object data)
+        {
+            DataTable table = data is DataSet && ((DataSet)data).Tables.Count > 0 ? ((DataSet)data).Tables[0]
+                : data is DataView ? ((DataView)data).Table : data as DataTable;
+            if (columns.Count > 0 || table == null)
+                return;
+            foreach (DataColumn column in table.Columns)
+                columns.Add(new GridControlColumn { DataField = column.ColumnName });
         }
 
         private string KeyOf(GridItem item)

@@ -1,10 +1,10 @@
 /*
  * Stands in for the platform console's page furniture (Brareza.WebControls): the breadcrumb and
- * page title that frame a console page, the help link, the virtual window manager, the
- * expandable sections, headings and tabs that group a page's controls, the OK / Apply / Cancel
- * bar and the page-dirty flag. Each renders as plain HTML; the confirmation bar's buttons submit
- * the form and raise ClickOK (ClickApply on a page that handles only Apply), ClickApply (shown
- * when a page handles it) or ClickCancel on the server.
+ * page title that frame a console page, the help link, the virtual window manager (the dialog
+ * windows' script), the expandable sections, headings and tabs that group a page's controls, the
+ * OK / Apply / Cancel bar and the page-dirty flag. Each renders as plain HTML; the confirmation
+ * bar's buttons submit the form and raise ClickOK (ClickApply on a page that handles only Apply),
+ * ClickApply (shown when a page handles it) or ClickCancel on the server.
  */
 using System;
 using System.Collections.Specialized;
@@ -70,13 +70,19 @@ namespace Brareza.WebControls
     }
 
     /// <summary>
-    /// Opens console dialogs as browser windows; nothing of it shows on the page.
+    /// Opens console dialogs as browser windows and gives a dialog its title; closing a dialog
+    /// posts its opener's page back, so that the opener shows what the dialog changed. Nothing of
+    /// it shows on the page.
     /// </summary>
     public class VirtualWindowManagerControl : WebControl
     {
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<script type=\"text/javascript\">function openVirtualWindow(url, name) { return window.open(url, name); }</script>");
+            writer.Write("<script type=\"text/javascript\">function openVirtualWindow(url, name) { return window.open(url, name); }"
+                + " window.setDialogWindowTitle = function (title) { document.title = title; };"
+                + " window.closeDialogWindow = function () {"
+                + " if (window.opener && !window.opener.closed && window.opener.document.forms.length > 0) window.opener.document.forms[0].submit();"
+                + " window.close(); };</script>");
         }
     }
 
