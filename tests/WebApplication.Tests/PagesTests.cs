@@ -27,6 +27,8 @@ namespace WebApplication.Tests
         [InlineData("Barcode/LicenseExpired.aspx", "The license of Barcode Solution has expired.")]
         [InlineData("Barcode/ProfilePickerControlDetails.aspx?asid=89e79a29-41d3-4a3e-97b8-113ddb709170", "<span>Asset</span>")]
         [InlineData("Barcode/ProfilePickerControlDetails.aspx?dcid=2fe46282-ad01-4323-bebf-8c0f2ddfa0fc", "<span class=\"txtFldLabel\">Audited By</span>")]
+        [InlineData("Barcode/AddToExportList.aspx", "<span id=\"LabelResources\">Resources to add: 0</span>")]
+        [InlineData("Barcode/VersionSelector.aspx", "Your session has timed out. Open the resource uploads again.")]
         public void APageOfTheConsoleShowsItsContent(string page, string content)
         {
             string html = ServerFixture.Get(page, new CookieContainer());
