@@ -1,8 +1,9 @@
 /*
  * The preferences screen: the scan action of picker fields and of text fields, the language of
- * the synchronized data and the data location. UIInstantiated shows the stored preferences, and
- * Ok_Click writes the choices back to Program.Preferences and saves them; Cancel_Click leaves them
- * as they were. A new data location is used from the next start, when the data store is opened.
+ * the synchronized data and the data location. UIInstantiated and UILayoutCompleted show the
+ * stored preferences, and Ok_Click writes the choices back to Program.Preferences and saves them;
+ * Cancel_Click leaves them as they were. A new data location is used from the next start, when the
+ * data store is opened.
  */
 using System;
 using System.Collections.Generic;
@@ -60,11 +61,22 @@ namespace Brareza.Barcoder
             GetControls();
 
             Preferences preferences = Program.Preferences;
+            txtDataDevice.Text = preferences.DataDevice;
+            txtDataPath.Text = preferences.DataPath;
+        }
+
+        /// <summary>
+        /// The lists are filled from their sources once the screen is laid out, so their choices
+        /// are shown from here.
+        /// </summary>
+        protected override void UILayoutCompleted()
+        {
+            base.UILayoutCompleted();
+
+            Preferences preferences = Program.Preferences;
             cmbPickerScanMode.SelectedValue = preferences.PickerAutoScanMode;
             cmbTextScanMode.SelectedValue = preferences.TextScanMode;
             cmbLanguage.SelectedValue = preferences.Language;
-            txtDataDevice.Text = preferences.DataDevice;
-            txtDataPath.Text = preferences.DataPath;
         }
 
         public void Ok_Click(object sender, EventArgs e)

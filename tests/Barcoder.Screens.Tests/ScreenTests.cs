@@ -167,7 +167,7 @@ namespace Barcoder.Screens.Tests
         }
 
         [Fact]
-        public void PreferencesAreSavedAndReloaded()
+        public void PreferencesAreSavedReloadedAndShownAgain()
         {
             TestClient.Run(client =>
             {
@@ -188,6 +188,16 @@ namespace Barcoder.Screens.Tests
                 reloaded.Load();
                 Assert.Equal(new object[] { PickerScanMode.Append, TextScanMode.Insert, "de-DE", client.Device, "Barcodes" },
                     new object[] { reloaded.PickerAutoScanMode, reloaded.TextScanMode, reloaded.Language, reloaded.DataDevice, reloaded.DataPath });
+
+                // Opened again, the screen shows what was saved.
+                client.WhenShown("PreferencesState", () =>
+                {
+                    Assert.Equal(new object[] { PickerScanMode.Append, TextScanMode.Insert, "de-DE", "Barcodes" }, new object[] { client.Find<ComboBox>("cmbPickerScanMode").SelectedValue,
+                        client.Find<ComboBox>("cmbTextScanMode").SelectedValue, client.Find<ComboBox>("cmbLanguage").SelectedValue, client.Find<TextBox>("txtDataPath").Text });
+                    client.Screenshot("/tmp/preferences.png");
+                    TestClient.Click(client.Find<Button>("mnuCancel"));
+                });
+                TestClient.Click(client.Find<Label>("lblPreferences"));
             });
         }
 
