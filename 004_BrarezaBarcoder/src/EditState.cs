@@ -1273,8 +1273,7 @@ namespace Brareza.Barcoder
         }
 
         /// <summary>
-        /// Works like the barcode check with the roles swapped, except that an empty value is still
-        /// looked up instead of being accepted at once.
+        /// Works like the barcode check with the roles swapped.
         /// </summary>
         protected void SystemNumberValidator_Validating(object sender, CustomValidator.ValidationCancelEventArgs e)
         {
@@ -1291,8 +1290,9 @@ namespace Brareza.Barcoder
                 errorMessage = Properties.Resources.Error_BarcodeSystemNumberAlreadyInUse;
             }
 
-            // The edited resource's Id goes with the search, as in the barcode check.
-            ResourceProxy resourceWithSameSystemNumber = Program.DataManager.GetSingleResourceBySearchFields(value, searchOptions, m_resource.Id);
+            // The edited resource's Id goes with the search, as in the barcode check; an empty
+            // value is accepted without a lookup.
+            ResourceProxy resourceWithSameSystemNumber = string.IsNullOrEmpty(value) ? null : Program.DataManager.GetSingleResourceBySearchFields(value, searchOptions, m_resource.Id);
             if (resourceWithSameSystemNumber != null)
             {
                 control.ErrorMessage = string.Format(errorMessage, value, resourceWithSameSystemNumber.Name, resourceWithSameSystemNumber.TypeName);

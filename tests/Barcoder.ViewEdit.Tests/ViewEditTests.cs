@@ -4,7 +4,8 @@
  * stores them, and run by the client's ViewState, EditState and Quick*State on a started client:
  * all tabs shown and related records opened once, Edit from View, fields, rows, owners, cost
  * centers and links changed by pickers and scans and saved with the resource's ChangeLog entry,
- * invalid values refused, and one scan on an update template's screen.
+ * invalid values refused, a new asset refused without a name and saved without a system number,
+ * and one scan on an update template's screen.
  */
 using System;
 using System.Collections.Generic;
@@ -281,6 +282,34 @@ namespace Barcoder.ViewEdit.Tests
                     command.Parameters.Add("Id", Note9);
                     Assert.Equal(1, Convert.ToInt32(command.ExecuteScalar()));
                 }
+            });
+        }
+
+        [Fact]
+        public void ANewAssetNeedsANameButNoSystemNumber()
+        {
+            TestClient.Run(client =>
+            {
+                List<string> dialogs = Answer();
+                Download();
+                client.Current.Manager.Enter(TestClient.Search);
+                TestClient.Click(client.Find<Button>("mnuNew"));
+                client.Find<ListBox>("assetListBox").SelectedValue = Notebook;
+                TestClient.Click(client.Find<Button>("mnuNext"));
+                Assert.Equal("Edit_" + Notebook, client.Current.Name);
+
+                client.Find<Control>("txtName").Text = "";
+                TestClient.Click(client.Find<Button>("mnuSave"));
+                Assert.Equal("Edit_" + Notebook, client.Current.Name);
+                Assert.Equal(Brareza.Barcoder.Properties.Resources.Edit_Error_ResourceNameRequired, client.Find<FenriNor.Forms.Validation.ValidatorProxy>("txtName_ValidatorProxy").ErrorMessage.Trim());
+
+                client.Find<Control>("txtName").Text = "Notebook 10";
+                dialogs.Clear();
+                TestClient.Click(client.Find<Button>("mnuSave"));
+                Assert.Empty(dialogs);
+                Assert.Equal(TestClient.Search, client.Current.Name);
+                System.Data.DataRow row = Program.DataManager.GetResourcesByType(Notebook).Rows.Cast<System.Data.DataRow>().Single(r => (string)r["Name"] == "Notebook 10");
+                Assert.True(string.IsNullOrEmpty(Program.DataManager.LoadResource((Guid)row["Id"]).GetSystemNumber()));
             });
         }
 

@@ -1,7 +1,7 @@
 /*
  * Base of the validators that read the text as a value of a data type (ValidationDataType).
  * Format normalises the text for the type and CanConvert tells whether it reads as that type in the
- * current culture.
+ * current culture; an empty text reads as none.
  */
 using System;
 using System.Globalization;
@@ -54,7 +54,7 @@ namespace FenriNor.Forms.Validation
 					int integer;
 					return int.TryParse(value, NumberStyles.Integer, culture, out integer);
 				default:
-					return true;
+					return value.Length > 0;
 			}
 		}
 	}
