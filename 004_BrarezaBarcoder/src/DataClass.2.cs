@@ -657,8 +657,9 @@ namespace Brareza.Barcoder
 					strStoredName = reader["sname"];
 					strLabel = reader["label"];
 					strType = reader["type"].ToLower();
-					// A missing size gives -1, which DataColumn treats as no length limit.
-					iSize = string.IsNullOrEmpty(reader["size"]) ? -1 : Convert.ToInt32(reader["size"]);
+					// A missing size, or one that is no length (a decimal's "10,3"), gives -1, which
+					// DataColumn treats as no length limit.
+					iSize = int.TryParse(reader["size"], out iSize) ? iSize : -1;
 					bRequired = reader["req"].Equals("true", StringComparison.InvariantCultureIgnoreCase);
 					strDefaultValue = reader["def"];
 					strControl = reader["ctrl"];

@@ -4,8 +4,8 @@
  * stores them, and run by the client's ViewState, EditState and Quick*State on a started client:
  * all tabs shown and related records opened once, Edit from View, fields, rows, owners, cost
  * centers and links changed by pickers and scans and saved with the resource's ChangeLog entry,
- * invalid values refused, a new asset refused without a name and saved without a system number,
- * and one scan on an update template's screen.
+ * invalid values refused, a decimal column, a new asset refused without a name and saved without
+ * a system number, and one scan on an update template's screen.
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,7 @@ using Brareza.Barcoder.Synchronization;
 using FenriNor.Forms;
 using FenriNor.Scanning;
 using Barcoder.Screens.Tests;
+using ValmeVel.Barcode.Synchronization.Command;
 using Xunit;
 using Label = FenriNor.Forms.Label;
 using Sync = Barcoder.Data.Tests.TestClient;
@@ -36,20 +37,22 @@ namespace Barcoder.ViewEdit.Tests
         static readonly Guid Lab = new Guid("e6000000-0000-0000-0000-000000000001");
         static DialogResult s_answer = DialogResult.OK;
 
-        // The type's download template as GetResourceTypes builds it: identity (system number),
-        // barcode, details with a number and a location foreign key, multi-row comments, the owner
-        // and cost center shares, and the owner, cost center, location and docking associations.
+        // The type's download template as GetResourceTypes builds it (size from SqlType): identity
+        // (system number), barcode, details with a number, a location foreign key and a
+        // decimal(10,3), multi-row comments, the owner and cost center shares, and the owner, cost
+        // center, location and docking associations.
         static string Schema()
         {
             Func<Guid, string, string, string> dc = (dcId, max, columns) => "<dc guid=\"" + dcId + "\" max=\"" + max + "\"><name>" + (dcId == Details ? "Details" : dcId == DataClass.ID_COMMENT ? "Comments" : dcId == DataClass.ID_BARCODE ? "Barcode" : dcId == DataClass.ID_OWNERSHIP_DETAILS ? "Owners" : dcId == DataClass.ID_OWNERSHIP_COSTCENTER ? "Cost centers" : "Identity")
                 + "</name><desc/><cs>" + columns + "</cs></dc>";
-            Func<string, string, string, string, string> c = (sname, label, type, extra) => "<c id=\"" + sname + "\" name=\"" + label + "\" sname=\"" + sname + "\" label=\"" + label
-                + "\" type=\"" + type + "\" size=\"\" req=\"False\" def=\"\" " + extra + "</c>";
+            Func<string, string, string, string, string> c = (sname, label, sqlType, extra) => "<c id=\"" + sname + "\" name=\"" + label + "\" sname=\"" + sname + "\" label=\"" + label
+                + "\" type=\"" + SqlType.Parse(sqlType).Type + "\" size=\"" + SqlType.Parse(sqlType).Size + "\" req=\"False\" def=\"\" " + extra + "</c>";
             Func<Guid, string, Guid, string> a = (aId, aName, type) => "<a guid=\"" + aId + "\" max=\"1\" state=\"\"><name>" + aName + "</name><ref guid=\"" + type + "\"/></a>";
             return "<rt guid=\"" + Notebook + "\"><name>Notebook</name><desc/><dcs>"
                 + dc(DataClass.ID_IDENTITY, "1", c("c1", "System number", "nvarchar", "ctrl=\"None\">"))
                 + dc(DataClass.ID_BARCODE, "1", c("c1", "Barcode", "nvarchar", "ctrl=\"None\">") + c("c2", "Scanned", "datetime", "ctrl=\"None\">"))
-                + dc(Details, "1", c("c1", "Warranty years", "int", "ctrl=\"None\">") + c("c2", "Kept at", "uniqueidentifier", "ctrl=\"ForeignKey\"><ref guid=\"" + ResourceType.Location + "\" strict=\"true\"/>"))
+                + dc(Details, "1", c("c1", "Warranty years", "int", "ctrl=\"None\">") + c("c2", "Kept at", "uniqueidentifier", "ctrl=\"ForeignKey\"><ref guid=\"" + ResourceType.Location + "\" strict=\"true\"/>")
+                    + c("c3", "Weight", "decimal(10,3)", "ctrl=\"None\">"))
                 + dc(DataClass.ID_COMMENT, "", c("c1", "Comment", "nvarchar", "ctrl=\"None\">"))
                 + dc(DataClass.ID_OWNERSHIP_DETAILS, "", c("c1", "Owner", "uniqueidentifier", "ctrl=\"ForeignKey\"><ref guid=\"" + ResourceType.User + "\" strict=\"false\"/>")
                     + c("c2", "Percentage", "float", "ctrl=\"None\">"))
@@ -68,7 +71,7 @@ namespace Barcoder.ViewEdit.Tests
             Func<Guid, Guid, string> a = (aId, item) => "<a guid=\"" + aId + "\" state=\"\"><r guid=\"" + item + "\"/></a>";
             string data = "<r guid=\"" + id + "\" state=\"\" type=\"" + Notebook + "\"><name><![CDATA[" + name + "]]></name><dcs>"
                 + dc(DataClass.ID_IDENTITY, r(c("c1", "S" + barcode))) + dc(DataClass.ID_BARCODE, r(c("c1", barcode) + c("c2", "")))
-                + dc(Details, r(c("c1", "3") + c("c2", TestClient.Warehouse.ToString()))) + dc(DataClass.ID_COMMENT, r(c("c1", "Dented")) + r(c("c1", "New battery")))
+                + dc(Details, r(c("c1", "3") + c("c2", TestClient.Warehouse.ToString()) + c("c3", "2.125"))) + dc(DataClass.ID_COMMENT, r(c("c1", "Dented")) + r(c("c1", "New battery")))
                 + dc(DataClass.ID_OWNERSHIP_DETAILS, r(c("c1", TestClient.Sales.ToString()) + c("c2", "100")))
                 + "</dcs><as>" + a(Association.DepartmentOwners, TestClient.Sales) + a(Association.Location, TestClient.Warehouse) + a(Docked, docked) + "</as></r>";
             return "<r guid=\"" + id + "\" name=\"" + name + "\" type=\"" + Notebook + "\" bc=\"" + barcode + "\" sys=\"S" + barcode + "\" ser=\"\" loc=\"" + TestClient.Warehouse
@@ -310,6 +313,29 @@ namespace Barcoder.ViewEdit.Tests
                 Assert.Equal(TestClient.Search, client.Current.Name);
                 System.Data.DataRow row = Program.DataManager.GetResourcesByType(Notebook).Rows.Cast<System.Data.DataRow>().Single(r => (string)r["Name"] == "Notebook 10");
                 Assert.True(string.IsNullOrEmpty(Program.DataManager.LoadResource((Guid)row["Id"]).GetSystemNumber()));
+            });
+        }
+
+        [Fact]
+        public void ADecimalColumnIsViewedEditedAndSaved()
+        {
+            TestClient.Run(client =>
+            {
+                List<string> dialogs = Answer();
+                Download();
+                client.Current.Manager.Enter(TestClient.Search);
+                client.Find<FenriNor.Forms.TextBox>("txtBarcode").Text = "B-9";
+                TestClient.Click(client.Find<Button>("mnuFind"));
+                client.Find<FenriNor.Forms.TabControl>("tabDataClasses").SelectedIndex = 3;
+                Assert.Equal("2.125", client.Find<Label>("DC_" + Details + "_c3").Text);
+
+                TestClient.Click(client.Find<Button>("mnuEdit"));
+                client.Find<FenriNor.Forms.TabControl>("tabDataClasses").SelectedIndex = 3;
+                client.Find<Control>("DC_" + Details + "_c3").Text = "1.5";
+                TestClient.Click(client.Find<Button>("mnuSave"));
+                Assert.Equal("View_" + Notebook, client.Current.Name);
+                Assert.Equal(1.5m, Program.DataManager.LoadResource(Note9).GetDataClassValue<decimal>(Details, "c3"));
+                Assert.Empty(dialogs);
             });
         }
 
