@@ -243,8 +243,10 @@ namespace FenriNor.Forms
 				}
 				break;
 			case ListChangedType.Reset:
-				// Reset keeps the existing columns and only reloads the items.
-				BindDataSource(false);
+				// Reset keeps the existing columns and reloads the items, read with the properties
+				// of the list now bound: under Mono a binding source given a new list raises Reset
+				// before PropertyDescriptorChanged.
+				BindDataSource(true);
 				break;
 			default:
 				// Any other change type, such as a property descriptor change, also reloads the

@@ -3,8 +3,9 @@
  * a synchronisation downloads it: a folder tree, an asset type with the data classes and
  * associations the workflows write (barcode, serial, system number, maker, comment, ownership,
  * cost items; location, status, cost center, owners), the status values, a stock room, the
- * receiving slip and purchase order types, assets, a purchase order with one open line, and the
- * workflow templates. The screens are registered as Program.InitAndStart registers them.
+ * receiving slip and purchase order types, assets, a purchase order and an invoice with one open
+ * line each, and the workflow templates. The screens are registered as Program.InitAndStart
+ * registers them.
  */
 using System;
 using System.Collections.Generic;
@@ -27,6 +28,7 @@ namespace Barcoder.Workflows.Tests
         public static readonly Guid Order = new Guid("d0000000-0000-0000-0000-000000000005");
         public static readonly Guid OrderLine = new Guid("d0000000-0000-0000-0000-000000000006");
         public static readonly Guid Supplier = new Guid("d0000000-0000-0000-0000-000000000007");
+        public static readonly Guid Invoice = new Guid("d0000000-0000-0000-0000-000000000008");
 
         public const string QuickScan = "ba67814f-df24-405c-999a-be1462d46f78";
         public const string LocationScan = "b3f49764-2477-47a2-9ef6-4309feedc361";
@@ -80,14 +82,16 @@ namespace Barcoder.Workflows.Tests
                 + Item(Brareza.Barcoder.Resource.STATUS_INSTOCK, "In Stock", ResourceType.Status, "", "", "")
                 + Item(StockRoom, "Main Stock Room", ResourceType.StockRoom, "", "", "")
                 + Item(Order, "PO-1001", ResourceType.PurchaseOrder, "", "", "")
+                + Item(Invoice, "INV-2001", ResourceType.Invoice, "", "", "")
                 + Item(OldNotebook, "Notebook 1", Notebook, "N-1", "NS-1", Asset("N-1", "NS-1", Client.Warehouse, Brareza.Barcoder.Resource.STATUS_ACTIVE, Client.Sales))
                 + Item(NewNotebook, "Notebook 2", Notebook, "N-2", "NS-2", Asset("N-2", "NS-2", null, null, null))
                 + Item(Unlabelled, "Notebook 3", Notebook, "", "NS-3", Asset("", "NS-3", null, null, null))
                 + "</rs>");
 
-            Store.Download(new DownloadProcurementLineItemsBatchTask(null, parameters, null, 0), "<ls><l c0=\"" + Order + "\" c1=\"" + OrderLine
+            Func<Guid, Guid, string> line = (id, lineId) => "<l c0=\"" + id + "\" c1=\"" + lineId
                 + "\" c2=\"2\" c3=\"0\" c4=\"" + Supplier + "\" c5=\"Contoso\" c6=\"2026-12-01\" c7=\"Notebook 14\" c8=\"14 inch notebook\" c9=\"" + Notebook
-                + "\" c10=\"\" c11=\"500\" c12=\"50\" c13=\"\" c14=\"\" c15=\"\" c16=\"" + Order + "\" c17=\"" + StockRoom + "\" c18=\"Fabrikam\" c19=\"FN-14\"/></ls>");
+                + "\" c10=\"\" c11=\"500\" c12=\"50\" c13=\"\" c14=\"\" c15=\"\" c16=\"" + Order + "\" c17=\"" + StockRoom + "\" c18=\"Fabrikam\" c19=\"FN-14\"/>";
+            Store.Download(new DownloadProcurementLineItemsBatchTask(null, parameters, null, 0), "<ls>" + line(Order, OrderLine) + line(Invoice, Guid.NewGuid()) + "</ls>");
 
             Store.Download(new DownloadTemplatesBatchTask(null, parameters, null, 0), "<ts>"
                 + Template(QuickScan, "Quick Scan", Update, "QuickScanState", true) + Template(LocationScan, "Location Scan", Update, "LocationScanState", true)

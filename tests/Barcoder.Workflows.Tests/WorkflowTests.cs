@@ -3,7 +3,7 @@
  * through its job with typed scans, the stored result read back: quick, location and owner scans
  * applying the ticked template values, asset scan, receiving, assigning a barcode, replacing an
  * asset, a location audit, browsing the inventory to the results, receiving a purchase order
- * line, and the template menu.
+ * line, the purchase order list switched to the invoices and back, and the template menu.
  */
 using System;
 using System.Collections.Generic;
@@ -234,6 +234,27 @@ namespace Barcoder.Workflows.Tests
                 Assert.Equal("1", client.Find<EnhancedListView>("LineItemList").Items[0].SubItems[1].Text);
                 Resource slip = Program.DataManager.LoadResource((Guid)Program.DataManager.GetResourcesByType(ResourceType.ReceivingSlip).Rows[0]["Id"]);
                 Assert.Equal(asset.Id, ((ItemProxy)slip.DataClasses[DataClass.ID_RECEIVED_LINE_ITEMS].Rows.Cast<DataRow>().Single()["c9"]).Id);
+            });
+        }
+
+        [Fact]
+        public void ThePurchaseOrderListShowsTheInvoicesAndTheOrdersAgain()
+        {
+            Run(WorkflowStore.PurchaseOrders, (client, dialogs) =>
+            {
+                EnhancedListView list = client.Find<EnhancedListView>("enhancedListView");
+                client.Find<RadioButton>("rBtnInv").Checked = true;
+                Assert.Equal("INV-2001", list.Items.Cast<ListViewItem>().Single().Text);
+                client.Screenshot("/tmp/po_invoices.png");
+                client.Find<RadioButton>("rBtnPO").Checked = true;
+                Assert.Equal("PO-1001", list.Items.Cast<ListViewItem>().Single().Text);
+
+                client.Find<RadioButton>("rBtnInv").Checked = true;
+                list.Items[0].Selected = true;
+                Client.Click(client.Find<Button>("mnuNext"));
+                Client.Pump();
+                Assert.Equal("POReceivingState", client.Current.Name);
+                Assert.Empty(dialogs);
             });
         }
 
