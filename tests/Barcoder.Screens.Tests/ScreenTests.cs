@@ -1,7 +1,8 @@
 /*
  * Each client screen rendered from its XPD with its controller and driven through its job on a
  * filled store: home's menu groups, about, search by barcode and by name, the results' pages, a
- * new asset, the pickers, an ambiguous scan and the preferences.
+ * new asset, the home button of search, results and new, the pickers, an ambiguous scan and the
+ * preferences.
  */
 using System;
 using System.Linq;
@@ -113,6 +114,31 @@ namespace Barcoder.Screens.Tests
                 ViewState.Data data = (ViewState.Data)((OpenedState)client.Current).Data;
                 Assert.Equal(TestClient.Printer, data.Resource.TypeId);
                 Assert.True(data.FromNewState);
+            });
+        }
+
+        [Fact]
+        public void TheHomeButtonLeadsHomeFromSearchResultsAndNew()
+        {
+            TestClient.Run(client =>
+            {
+                client.Current.Manager.Enter(TestClient.Search);
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
+
+                client.Current.Manager.Enter(TestClient.Search);
+                client.Find<TextBox>("txtName").Text = "Lap";
+                TestClient.Click(client.Find<Button>("mnuFind"));
+                Assert.Equal("ResultsState", client.Current.Name);
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
+
+                client.Current.Manager.Enter(TestClient.Search);
+                TestClient.Click(client.Find<Button>("mnuNew"));
+                Assert.Equal(BarcodeState.STATE_NEW, client.Current.Name);
+                client.Screenshot("/tmp/new.png");
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
             });
         }
 

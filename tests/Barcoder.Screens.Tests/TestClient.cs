@@ -16,6 +16,7 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Serialization;
@@ -212,6 +213,15 @@ namespace Barcoder.Screens.Tests
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// Clicks the home button that the template menu adds beside itself.
+        /// </summary>
+        public void Home()
+        {
+            Find<MenuStrip>("mnuMain").Items.OfType<ToolStripButton>().Single().PerformClick();
+            Pump();
         }
 
         public static void Click(Control control)

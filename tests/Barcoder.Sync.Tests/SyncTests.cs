@@ -2,7 +2,8 @@
  * The client's synchronisation without the server: what the download tasks store where the server
  * leaves parts off (a root folder's parent, a type's hierarchy bounds) or writes amounts in the
  * invariant culture, a cancelled run, and the sync screens: the profiles to choose from, the run
- * with its profile, and its settings menu back to the login.
+ * with its profile, its settings menu back to the login, and the login's and settings' home
+ * button.
  */
 using System;
 using System.Collections.Generic;
@@ -115,6 +116,23 @@ namespace Barcoder.Sync.Tests
 
                 client.Find<ToolStripMenuItem>("mnuSettings").PerformClick();
                 Assert.Equal(BarcodeState.STATE_SYNCHRONIZE, client.Current.Name);
+            });
+        }
+
+        [Fact]
+        public void TheHomeButtonLeadsHomeFromTheSyncLoginAndSettings()
+        {
+            ScreenClient.Run(client =>
+            {
+                Controller();
+                SyncState.ProfileList = new List<ListItem<Guid>> { new ListItem<Guid>("Field staff", Guid.NewGuid()) };
+                foreach (string state in new[] { BarcodeState.STATE_SYNCHRONIZE, "SyncSettingState" })
+                {
+                    client.Current.Manager.Enter(state);
+                    Assert.Equal(state, client.Current.Name);
+                    client.Home();
+                    Assert.Equal("HomeState", client.Current.Name);
+                }
             });
         }
 

@@ -5,7 +5,7 @@
  * all tabs shown and related records opened once, Edit from View, fields, rows, owners, cost
  * centers and links changed by pickers and scans and saved with the resource's ChangeLog entry,
  * invalid values refused, a decimal column, a new asset refused without a name and saved without
- * a system number, and one scan on an update template's screen.
+ * a system number, the home button of both screens, and one scan on an update template's screen.
  */
 using System;
 using System.Collections.Generic;
@@ -335,6 +335,28 @@ namespace Barcoder.ViewEdit.Tests
                 TestClient.Click(client.Find<Button>("mnuSave"));
                 Assert.Equal("View_" + Notebook, client.Current.Name);
                 Assert.Equal(1.5m, Program.DataManager.LoadResource(Note9).GetDataClassValue<decimal>(Details, "c3"));
+                Assert.Empty(dialogs);
+            });
+        }
+
+        [Fact]
+        public void TheHomeButtonLeadsHomeFromViewAndEdit()
+        {
+            TestClient.Run(client =>
+            {
+                List<string> dialogs = Answer();
+                Download();
+                foreach (bool edit in new[] { false, true })
+                {
+                    client.Current.Manager.Enter(TestClient.Search);
+                    client.Find<FenriNor.Forms.TextBox>("txtBarcode").Text = "B-9";
+                    TestClient.Click(client.Find<Button>("mnuFind"));
+                    if (edit)
+                        TestClient.Click(client.Find<Button>("mnuEdit"));
+                    Assert.Equal((edit ? "Edit_" : "View_") + Notebook, client.Current.Name);
+                    client.Home();
+                    Assert.Equal("HomeState", client.Current.Name);
+                }
                 Assert.Empty(dialogs);
             });
         }

@@ -2,8 +2,9 @@
 <!--
   Builds the device's view and edit screens of one resource type from its download template
   (rt with name, dcs/dc/cs/c and as/a): one XPD with the presentations View_<type> (ViewState) and
-  Edit_<type> (EditState). The first tab holds the name and the associations, every other tab one
-  data class, its BindingSource in the tab's Tag. Controls are named as the states look them up:
+  Edit_<type> (EditState), each with the template menu. The first tab holds the name and the
+  associations, every other tab one data class, its BindingSource in the tab's Tag. Controls are
+  named as the states look them up:
   DC_<dataclass>_<column>, DC_<dataclass>_nudRows, _pnlFields, _Validator and A_<association>_value;
   the ownership classes show a grid (DC_<dataclass>_grid), and the edit screen checks each typed-in
   column, the name and the shares with <name>_ValidatorProxy.
@@ -144,6 +145,15 @@
             <xsl:attribute name="Click">Edit_Click</xsl:attribute>
           </xsl:otherwise>
         </xsl:choose>
+      </xsl:element>
+      <!-- The template menu and its home button, added last so that it docks first, above the
+           tabs. -->
+      <xsl:element name="swf:MenuStrip" namespace="{$swf}">
+        <xsl:attribute name="Name">mnuMain</xsl:attribute>
+        <xsl:attribute name="Dock">Top</xsl:attribute>
+        <bm:MenuStrip.Items>
+          <ab:TemplateMenu Name="mnuTemplate"/>
+        </bm:MenuStrip.Items>
       </xsl:element>
     </bm:Display.Controls>
     <xsl:if test="$edit">
