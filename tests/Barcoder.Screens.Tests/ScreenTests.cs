@@ -1,7 +1,8 @@
 /*
  * Each client screen rendered from its XPD with its controller and driven through its job on a
  * filled store: home's menu groups, about, search by barcode and by name, the results' pages, a
- * new asset, the pickers, an ambiguous scan and the preferences.
+ * new asset, the home button of search, results and new, the pickers, an ambiguous scan and the
+ * preferences.
  */
 using System;
 using System.Linq;
@@ -117,6 +118,31 @@ namespace Barcoder.Screens.Tests
         }
 
         [Fact]
+        public void TheHomeButtonLeadsHomeFromSearchResultsAndNew()
+        {
+            TestClient.Run(client =>
+            {
+                client.Current.Manager.Enter(TestClient.Search);
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
+
+                client.Current.Manager.Enter(TestClient.Search);
+                client.Find<TextBox>("txtName").Text = "Lap";
+                TestClient.Click(client.Find<Button>("mnuFind"));
+                Assert.Equal("ResultsState", client.Current.Name);
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
+
+                client.Current.Manager.Enter(TestClient.Search);
+                TestClient.Click(client.Find<Button>("mnuNew"));
+                Assert.Equal(BarcodeState.STATE_NEW, client.Current.Name);
+                client.Screenshot("/tmp/new.png");
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
+            });
+        }
+
+        [Fact]
         public void PickersWriteTheChoiceBack()
         {
             TestClient.Run(client =>
@@ -167,7 +193,7 @@ namespace Barcoder.Screens.Tests
         }
 
         [Fact]
-        public void PreferencesAreSavedAndReloaded()
+        public void PreferencesAreSavedReloadedAndShownAgain()
         {
             TestClient.Run(client =>
             {
@@ -188,6 +214,16 @@ namespace Barcoder.Screens.Tests
                 reloaded.Load();
                 Assert.Equal(new object[] { PickerScanMode.Append, TextScanMode.Insert, "de-DE", client.Device, "Barcodes" },
                     new object[] { reloaded.PickerAutoScanMode, reloaded.TextScanMode, reloaded.Language, reloaded.DataDevice, reloaded.DataPath });
+
+                // Opened again, the screen shows what was saved.
+                client.WhenShown("PreferencesState", () =>
+                {
+                    Assert.Equal(new object[] { PickerScanMode.Append, TextScanMode.Insert, "de-DE", "Barcodes" }, new object[] { client.Find<ComboBox>("cmbPickerScanMode").SelectedValue,
+                        client.Find<ComboBox>("cmbTextScanMode").SelectedValue, client.Find<ComboBox>("cmbLanguage").SelectedValue, client.Find<TextBox>("txtDataPath").Text });
+                    client.Screenshot("/tmp/preferences.png");
+                    TestClient.Click(client.Find<Button>("mnuCancel"));
+                });
+                TestClient.Click(client.Find<Label>("lblPreferences"));
             });
         }
 
