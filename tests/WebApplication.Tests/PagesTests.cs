@@ -74,28 +74,6 @@ namespace WebApplication.Tests
         }
 
         [Fact]
-        public void TheTemplateEditorRefusesABarcodeScanWithTheBarcodeColumnAsAField()
-        {
-            var cookies = new CookieContainer();
-            string editor = ServerFixture.Get("Console/NewItem.ashx?classGuid=6c3d5c3e-7c86-4864-bffc-9d9bb1682002&name=Relabel", cookies);
-            string page = "Barcode/Template.aspx?ItemGuid=" + Regex.Match(editor, "action=\"Template.aspx\\?ItemGuid=([0-9a-f-]+)\"").Groups[1].Value;
-            // The field picker: its tree needs the platform database, its details page and Apply do not.
-            ServerFixture.Get("Barcode/TemplatePicker.aspx", cookies);
-            const string details = "Barcode/TemplatePickerDetails.aspx?dcid=304d685b-9f1a-47c8-bc94-ea9dd69634b3";
-            string barcodeClass = ServerFixture.Get(details, cookies);
-            Assert.Contains("id=\"c2\" type=\"checkbox\" name=\"c2\" disabled=\"disabled\"", barcodeClass);
-            ServerFixture.Post(details, cookies, "__VIEWSTATE=" + ViewState(barcodeClass) + "&__EVENTTARGET=c1&c1=on");
-            ServerFixture.Post("Barcode/TemplatePicker.aspx", cookies, "__VIEWSTATE=&btnApply=Apply");
-            // The editor's post-back after the picker closes shows the picked field.
-            string fields = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
-
-            string applied = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(fields) + EditorFields + "&pageConfirmation%24apply=Apply");
-
-            Assert.Contains("<b>Warning:</b> Remove the barcode from the fields: the handheld scans it.", applied);
-            Assert.Contains("<b>Error:</b> The template was not saved.", applied);
-        }
-
-        [Fact]
         public void TheFieldPickerDetailsListADataClassesColumns()
         {
             var cookies = new CookieContainer();
@@ -120,19 +98,23 @@ namespace WebApplication.Tests
         }
 
         /// <summary>
-        /// A new template, with Name and Asset Tag of the Identity data class ticked in the field
+        /// A new template, with the columns of a data class ticked one after the other in the field
         /// picker's details page; gives the editor's page and the picker's answer to its Apply.
         /// </summary>
-        private static string PickNameAndAssetTag(CookieContainer cookies, out string itemGuid, out string applied)
+        private static string Pick(CookieContainer cookies, string dataClass, out string itemGuid, out string applied, params string[] columns)
         {
             string editor = ServerFixture.Get("Console/NewItem.ashx?classGuid=6c3d5c3e-7c86-4864-bffc-9d9bb1682002&name=Audit", cookies);
             itemGuid = Regex.Match(editor, "action=\"Template.aspx\\?ItemGuid=([0-9a-f-]+)\"").Groups[1].Value;
+            // The picker's tree needs the platform database; its details page and Apply do not.
             ServerFixture.Get("Barcode/TemplatePicker.aspx", cookies);
-            string details = ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=" + Identity, cookies);
-            details = ServerFixture.Post("Barcode/TemplatePickerDetails.aspx?dcid=" + Identity, cookies,
-                "__VIEWSTATE=" + ViewState(details) + "&__EVENTTARGET=c1&c1=on");
-            ServerFixture.Post("Barcode/TemplatePickerDetails.aspx?dcid=" + Identity, cookies,
-                "__VIEWSTATE=" + ViewState(details) + "&__EVENTTARGET=c3&c1=on&c3=on");
+            string details = ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=" + dataClass, cookies);
+            string ticked = "";
+            foreach (string column in columns)
+            {
+                ticked += "&" + column + "=on";
+                details = ServerFixture.Post("Barcode/TemplatePickerDetails.aspx?dcid=" + dataClass, cookies,
+                    "__VIEWSTATE=" + ViewState(details) + "&__EVENTTARGET=" + column + ticked);
+            }
             applied = ServerFixture.Post("Barcode/TemplatePicker.aspx", cookies, "__VIEWSTATE=&btnApply=Apply");
             return editor;
         }
@@ -144,7 +126,7 @@ namespace WebApplication.Tests
         {
             var cookies = new CookieContainer();
             string itemGuid, applied;
-            string editor = PickNameAndAssetTag(cookies, out itemGuid, out applied);
+            string editor = Pick(cookies, Identity, out itemGuid, out applied, "c1", "c3");
 
             // Closing the dialog posts the editor back, as the console's dialog script does.
             Assert.Contains("window.closeDialogWindow();", applied);
@@ -160,7 +142,7 @@ namespace WebApplication.Tests
         {
             var cookies = new CookieContainer();
             string itemGuid, applied;
-            string editor = PickNameAndAssetTag(cookies, out itemGuid, out applied);
+            string editor = Pick(cookies, Identity, out itemGuid, out applied, "c1", "c3");
             string page = "Barcode/Template.aspx?ItemGuid=" + itemGuid;
             string refreshed = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
 
@@ -174,6 +156,24 @@ namespace WebApplication.Tests
             Assert.Matches("<td>Asset Tag</td>.*<td>Name</td>", moved);
             Assert.Contains("checked=\"checked\"/></td><td>Name</td>", moved);
             Assert.Matches("<td>Asset Tag</td>.*<td>Name</td>", reopened);
+        }
+
+        [Fact]
+        public void TheTemplateEditorRefusesABarcodeScanWithTheBarcodeColumnAsAField()
+        {
+            var cookies = new CookieContainer();
+            const string barcode = "304d685b-9f1a-47c8-bc94-ea9dd69634b3";
+            string itemGuid, applied;
+            string editor = Pick(cookies, barcode, out itemGuid, out applied, "c1");
+            string page = "Barcode/Template.aspx?ItemGuid=" + itemGuid;
+            string fields = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
+
+            string saved = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(fields) + EditorFields + "&pageConfirmation%24apply=Apply");
+
+            Assert.Contains("<b>Warning:</b> Remove the barcode from the fields: the handheld scans it.", saved);
+            Assert.Contains("<b>Error:</b> The template was not saved.", saved);
+            // The last scan's column of the Barcode class is locked in the picker.
+            Assert.Contains("id=\"c2\" type=\"checkbox\" name=\"c2\" disabled=\"disabled\"", ServerFixture.Get("Barcode/TemplatePickerDetails.aspx?dcid=" + barcode, cookies));
         }
     }
 }
