@@ -104,6 +104,14 @@ namespace Barcoder.ViewEdit.Tests
                 + TestClient.Resource(Lab, "Lab", ResourceType.Location, "L-2", "") + "</rs>");
         }
 
+        // Searches Notebook 9 by its barcode, which opens its View screen.
+        static void FindNotebook9(TestClient client)
+        {
+            client.Current.Manager.Enter(TestClient.Search);
+            client.Find<FenriNor.Forms.TextBox>("txtBarcode").Text = "B-9";
+            TestClient.Click(client.Find<Button>("mnuFind"));
+        }
+
         [Fact]
         public void AResourceIsViewedOnAllTabsEditedAndSavedWithItsChangeLog()
         {
@@ -111,9 +119,7 @@ namespace Barcoder.ViewEdit.Tests
             {
                 List<string> dialogs = Answer();
                 Download();
-                client.Current.Manager.Enter(TestClient.Search);
-                client.Find<FenriNor.Forms.TextBox>("txtBarcode").Text = "B-9";
-                TestClient.Click(client.Find<Button>("mnuFind"));
+                FindNotebook9(client);
                 Assert.Equal("View_" + Notebook, client.Current.Name);
                 Assert.IsType<ViewState>(client.Current);
 
@@ -323,9 +329,7 @@ namespace Barcoder.ViewEdit.Tests
             {
                 List<string> dialogs = Answer();
                 Download();
-                client.Current.Manager.Enter(TestClient.Search);
-                client.Find<FenriNor.Forms.TextBox>("txtBarcode").Text = "B-9";
-                TestClient.Click(client.Find<Button>("mnuFind"));
+                FindNotebook9(client);
                 client.Find<FenriNor.Forms.TabControl>("tabDataClasses").SelectedIndex = 3;
                 Assert.Equal("2.125", client.Find<Label>("DC_" + Details + "_c3").Text);
 
@@ -348,9 +352,7 @@ namespace Barcoder.ViewEdit.Tests
                 Download();
                 foreach (bool edit in new[] { false, true })
                 {
-                    client.Current.Manager.Enter(TestClient.Search);
-                    client.Find<FenriNor.Forms.TextBox>("txtBarcode").Text = "B-9";
-                    TestClient.Click(client.Find<Button>("mnuFind"));
+                    FindNotebook9(client);
                     if (edit)
                         TestClient.Click(client.Find<Button>("mnuEdit"));
                     Assert.Equal((edit ? "Edit_" : "View_") + Notebook, client.Current.Name);
