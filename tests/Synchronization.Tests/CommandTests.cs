@@ -2,10 +2,12 @@
  * The synchronization commands as the web service runs them: the factory's command for every
  * action the device sends, the session values every command demands, the reply framing the
  * client's SyncServer reads (its data, or the server's message), the permissions the device is
- * given from the profile in session, and the commands that read the platform database ending at
- * the connection, which SQL Server would serve.
+ * given from the profile in session, a console data class in the download template of a type, and
+ * the commands that read the platform database ending at the connection, which SQL Server would
+ * serve.
  */
 using System;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using Brareza.Resource;
@@ -102,6 +104,27 @@ namespace Synchronization.Tests
             Assert.Equal("<permissions><allow guid=\"756ffffe-127f-4440-b9a3-427923618209\" /><allow guid=\"0cd0318b-ad51-4d38-8ea3-2612d12189de\" />" +
                 "<allow guid=\"367e49de-0083-409a-b24f-80a02cb0c44e\" /><autopopulate field=\"SystemNumber\" value=\"BarcodeToSystemNumber\" /></permissions>",
                 SyncHarness.Run("GetPermissions", "", session));
+        }
+
+        [Fact]
+        public void GetResourceTypesSendsTheColumnsOfAConsoleDataClassAsTheSchemaExportsIt()
+        {
+            // The command reads the type's associations from the database next, so its data
+            // class step is run on its own, on the session's schema.
+            var session = SyncHarness.Session();
+            Fixtures.AddDownload(session);
+            var command = new GetResourceTypes();
+            command.Initialize(new CommandContext { InXmlDocument = Fixtures.Load("<sync><action>GetResourceTypes</action><data/></sync>"), User = "DOMAIN\\operator", SessionValues = session, ApplicationValues = new MinimalDictionary() });
+            var doc = new XmlDocument();
+            XmlElement dataClasses = doc.CreateElement("dcs");
+
+            typeof(GetResourceTypes).GetMethod("AppendDataClass", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(command, new object[] { dataClasses, ValmeVel.Barcode.Base.SharedData.Guids.DataClass.Barcode, doc });
+
+            Assert.Equal("<dc guid=\"304d685b-9f1a-47c8-bc94-ea9dd69634b3\" max=\"1\"><name><![CDATA[Barcode]]></name><desc><![CDATA[Data class Barcode]]></desc><cs>" +
+                "<c id=\"1\" name=\"Barcode\" sname=\"c1\" label=\"Barcode\" type=\"nvarchar\" size=\"128\" req=\"True\" def=\"\" ctrl=\"None\" />" +
+                "<c id=\"2\" name=\"Last Barcode Scan\" sname=\"c2\" label=\"Last Barcode Scan\" type=\"datetime\" size=\"\" req=\"True\" def=\"\" ctrl=\"None\" /></cs></dc>",
+                dataClasses.InnerXml);
         }
 
         [Theory]

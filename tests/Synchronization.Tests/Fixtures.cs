@@ -1,12 +1,15 @@
 /*
  * A download in progress as the manifest command leaves it in the session (the profile, the
- * device's platform and language, the barcode schema and hierarchy), the platform items the
- * template commands look up, and a resource type's download template (rt) as GetResourceTypes
- * builds it from that schema.
+ * device's platform and language, the barcode schema and hierarchy), the console's own items
+ * (App_Data/Items) that the template commands look up, and a resource type's download template
+ * (rt) as GetResourceTypes builds it from that schema.
  */
 using System;
+using System.IO;
 using System.Xml;
 using Brareza.NS.ItemManagement;
+using Brareza.NS.UI;
+using ValmeVel.Barcode.Base.SharedData;
 using ValmeVel.Barcode.SharedData.Constants;
 using ValmeVel.Barcode.SMPIntegration;
 using ValmeVel.Barcode.Synchronization;
@@ -22,12 +25,13 @@ namespace Synchronization.Tests
         public static readonly Guid Model = new Guid("d2000000-0000-0000-0000-000000000002");
         public static readonly Guid Status = new Guid("d4000000-0000-0000-0000-000000000001");
         public static readonly Guid Location = new Guid("05de450f-39ea-4aae-8c5f-77817889c27c");
-        public static readonly Guid Place = new Guid("d2000000-0000-0000-0000-000000000003");
+        public static readonly Guid LocationType = new Guid("834bc951-d70f-48f4-9e8e-d7e32c68788d");
         public static readonly Guid MoveTemplate = new Guid("d5000000-0000-0000-0000-000000000001");
         public static readonly Guid SearchTemplate = new Guid("b40ee27d-7b25-4960-bc9e-4e44ac0965bb");
 
         public static void AddDownload(IMinimalDictionary session)
         {
+            ConsoleItems.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../011_ValmeVel/web/App_Data/Items"));
             var profile = new BarcodeSyncProfile { Guid = Profile, Name = "Stock take" };
             profile.Model.ResourceTypes.Add(Computer);
             profile.Model.Associations.Add(Location);
@@ -37,8 +41,11 @@ namespace Synchronization.Tests
             session["A65F8545-53BC-4cd3-9285-09B3D79FA01BObj"] = profile;
             session["syncClientPlatform"] = ClientPlatform.ConsoleActiveX;
             session["syncLanguage"] = "en-US";
-            session["syncSchemaXml"] = Load(
-                "<items><item guid='{" + Computer + "}'><name>Computer</name><description>A computer</description>" +
+            // The Identity and Barcode data classes, which every template carries, as the schema
+            // exports the console's items; then a type with a data class of static list and
+            // foreign key columns, which the console's items have none of.
+            session["syncSchemaXml"] = Load("<items>" + Item.GetItem(Guids.DataClass.Identity).Export() + Item.GetItem(Guids.DataClass.Barcode).Export() +
+                "<item guid='{" + Computer + "}'><name>Computer</name><description>A computer</description>" +
                 "<parentFolderGuid>" + Folder + "</parentFolderGuid><dataClasses><dataClass dataClassGuid='" + Status + "'/></dataClasses></item>" +
                 "<item guid='{" + Status + "}'><name>Status</name><description>State of use</description>" +
                 "<dataClass><multiRow>false</multiRow><schema><columns>" +
@@ -51,9 +58,6 @@ namespace Synchronization.Tests
                 "<column columnName='Leased' displayName='Leased' displayOrder='3' displayListType='None'/></columns></dataClassPresentation>" +
                 "<itemReferences><itemReference><item><ForeignKey><KeyObject columnName='Model'/><ForeignObject resourceTypeGuid='" + Model + "' includeDerivedTypes='false'/></ForeignKey></item></itemReference></itemReferences></item></items>");
             session["syncHierarchyXml"] = Load("<rows><row><sguidtype>" + Computer + "</sguidtype><sbaseguidtype></sbaseguidtype><ileft>1</ileft><iright>2</iright></row></rows>");
-
-            new ExportedItem(Location, "<item><name>Location</name><description/><childResourceTypeGuid>" + Place + "</childResourceTypeGuid><cardinality maximum='1'/></item>").Save();
-            new ExportedItem(Place, "<item><name>Place</name><description/></item>").Save();
 
             var move = new BarcoderWorkflowTemplate { Guid = MoveTemplate, Name = "Move", Description = "Moves assets" };
             move.DataModel.Type = TemplateModel.TemplateType.Update;
@@ -85,25 +89,6 @@ namespace Synchronization.Tests
             var doc = new XmlDocument();
             doc.LoadXml(xml);
             return doc;
-        }
-
-        /// <summary>
-        /// A platform item whose export is the given XML.
-        /// </summary>
-        private class ExportedItem : Item
-        {
-            private readonly string m_xml;
-
-            public ExportedItem(Guid guid, string xml)
-            {
-                Guid = guid;
-                m_xml = xml;
-            }
-
-            public override string Export()
-            {
-                return m_xml;
-            }
         }
     }
 }

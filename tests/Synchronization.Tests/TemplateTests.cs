@@ -83,7 +83,7 @@ namespace Synchronization.Tests
             XmlDocument xml = Fixtures.Load(Inflate(t["xml"].InnerText));
             Assert.Equal("Move", xml.SelectSingleNode("t/name").InnerText);
             Assert.Equal("State", ((XmlElement)xml.SelectSingleNode("t/dcs/dc[@guid='" + Fixtures.Status + "']/cs/c[@sname='c1']")).GetAttribute("label"));
-            Assert.NotNull(xml.SelectSingleNode("t/as/a[@guid='" + Fixtures.Location + "']/ref[@guid='" + Fixtures.Place + "']"));
+            Assert.NotNull(xml.SelectSingleNode("t/as/a[@guid='" + Fixtures.Location + "'][@max='1']/ref[@guid='" + Fixtures.LocationType + "']"));
             Assert.Null(xml.SelectSingleNode("t/template"));
 
             XmlDocument xpd = Fixtures.Load(Inflate(t["xpd"].InnerText));

@@ -1,8 +1,9 @@
 /*
  * Stands in for what the console's pages read of a data class (Brareza.Resource): whether it holds
  * several rows per resource, whether users edit it, the name of its table and its invariant name.
- * A resource data class's item XML carries the first two as <resourceDataClass multiRow=
- * userEditable=/>, and a generated column's pattern as its attribute's autoGenerate=.
+ * A data class's item XML carries the first in <dataClass><multiRow/>, a resource data class's the
+ * second as <resourceDataClass userEditable=/>, with each generated column's pattern in it as
+ * <autoGenerate columnName= pattern=/>.
  */
 using System.Linq;
 using System.Xml;
@@ -38,7 +39,6 @@ namespace Brareza.Resource
         {
             base.OnToXml(itemXmlBuilder);
             itemXmlBuilder.WriteStartElement("resourceDataClass");
-            itemXmlBuilder.WriteAttributeString("multiRow", MultiRow.ToString());
             itemXmlBuilder.WriteAttributeString("userEditable", UserEditable.ToString());
             foreach (DataClassAttribute attribute in Attributes.Where(a => a.autoGeneratePattern != null))
             {
@@ -56,7 +56,6 @@ namespace Brareza.Resource
             var node = itemNode.SelectSingleNode("resourceDataClass") as XmlElement;
             if (node == null)
                 return;
-            MultiRow = bool.Parse(node.GetAttribute("multiRow"));
             UserEditable = bool.Parse(node.GetAttribute("userEditable"));
             foreach (XmlElement generated in node.SelectNodes("autoGenerate"))
             {

@@ -1,8 +1,11 @@
 /*
  * Stands in for the platform's data classes (Brareza.Resource: DataClass, ResourceDataClass,
  * EditableResourceDataClass) and their column descriptions (DataClassAttribute), as the platform
- * keeps them in item XML: <attributes><attribute columnName= shortName= sqlType= isNullable=
- * displayName= displayList=/></attributes>. Each data class keeps its rows in its own table.
+ * keeps them in item XML and the sync commands read its export: <dataClass><multiRow/><schema>
+ * <columns><column name= id= shortName= sqlType= isNullable= defaultValue=/></columns></schema>
+ * </dataClass> and <dataClassPresentation><columns><column columnName= displayName= displayOrder=
+ * displayListType=/></columns></dataClassPresentation>, a column's id and display order being its
+ * place. Each data class keeps its rows in its own table.
  */
 using System;
 using System.Collections.Generic;
@@ -72,36 +75,63 @@ namespace Brareza.Resource
 
         protected override void OnToXml(XmlTextWriter itemXmlBuilder)
         {
-            itemXmlBuilder.WriteStartElement("attributes");
-            foreach (DataClassAttribute attribute in attributes)
+            itemXmlBuilder.WriteStartElement("dataClass");
+            itemXmlBuilder.WriteElementString("multiRow", MultiRow.ToString());
+            itemXmlBuilder.WriteStartElement("schema");
+            itemXmlBuilder.WriteStartElement("columns");
+            for (int i = 0; i < attributes.Count; i++)
             {
-                itemXmlBuilder.WriteStartElement("attribute");
-                itemXmlBuilder.WriteAttributeString("columnName", attribute.columnName);
+                DataClassAttribute attribute = attributes[i];
+                itemXmlBuilder.WriteStartElement("column");
+                itemXmlBuilder.WriteAttributeString("name", attribute.columnName);
+                itemXmlBuilder.WriteAttributeString("id", (i + 1).ToString());
                 itemXmlBuilder.WriteAttributeString("shortName", attribute.shortName);
                 itemXmlBuilder.WriteAttributeString("sqlType", attribute.sqlType);
                 itemXmlBuilder.WriteAttributeString("isNullable", attribute.isNullable.ToString());
-                if (attribute.displayName != null)
-                    itemXmlBuilder.WriteAttributeString("displayName", attribute.displayName);
-                itemXmlBuilder.WriteAttributeString("displayList", attribute.displayList.ToString());
+                if (attribute.HasDefaultValueSpecified && !attribute.IsDefaultValueNull)
+                    itemXmlBuilder.WriteAttributeString("defaultValue", attribute.DefaultValue);
                 itemXmlBuilder.WriteEndElement();
             }
+            itemXmlBuilder.WriteEndElement();
+            itemXmlBuilder.WriteEndElement();
+            itemXmlBuilder.WriteEndElement();
+
+            itemXmlBuilder.WriteStartElement("dataClassPresentation");
+            itemXmlBuilder.WriteStartElement("columns");
+            for (int i = 0; i < attributes.Count; i++)
+            {
+                DataClassAttribute attribute = attributes[i];
+                itemXmlBuilder.WriteStartElement("column");
+                itemXmlBuilder.WriteAttributeString("columnName", attribute.columnName);
+                if (attribute.displayName != null)
+                    itemXmlBuilder.WriteAttributeString("displayName", attribute.displayName);
+                itemXmlBuilder.WriteAttributeString("displayOrder", (i + 1).ToString());
+                itemXmlBuilder.WriteAttributeString("displayListType", attribute.displayList.ToString());
+                itemXmlBuilder.WriteEndElement();
+            }
+            itemXmlBuilder.WriteEndElement();
             itemXmlBuilder.WriteEndElement();
         }
 
         protected override void OnFromXml(XmlNode itemNode)
         {
+            XmlNode multiRow = itemNode.SelectSingleNode("dataClass/multiRow");
+            MultiRow = multiRow != null && bool.Parse(multiRow.InnerText);
             attributes.Clear();
-            foreach (XmlElement node in itemNode.SelectNodes("attributes/attribute"))
+            foreach (XmlElement node in itemNode.SelectNodes("dataClass/schema/columns/column"))
             {
+                var presentation = (XmlElement)itemNode.SelectSingleNode(string.Format("dataClassPresentation/columns/column[@columnName=\"{0}\"]", node.GetAttribute("name")));
                 attributes.Add(new DataClassAttribute
                 {
-                    columnName = node.GetAttribute("columnName"),
+                    columnName = node.GetAttribute("name"),
                     shortName = node.GetAttribute("shortName"),
                     sqlType = node.GetAttribute("sqlType"),
                     isNullable = bool.Parse(node.GetAttribute("isNullable")),
-                    displayName = node.HasAttribute("displayName") ? node.GetAttribute("displayName") : null,
-                    displayList = node.HasAttribute("displayList")
-                        ? (DataClassColumnPresentation.DisplayList)Enum.Parse(typeof(DataClassColumnPresentation.DisplayList), node.GetAttribute("displayList"))
+                    HasDefaultValueSpecified = node.HasAttribute("defaultValue"),
+                    DefaultValue = node.HasAttribute("defaultValue") ? node.GetAttribute("defaultValue") : null,
+                    displayName = presentation != null && presentation.HasAttribute("displayName") ? presentation.GetAttribute("displayName") : null,
+                    displayList = presentation != null && presentation.HasAttribute("displayListType")
+                        ? (DataClassColumnPresentation.DisplayList)Enum.Parse(typeof(DataClassColumnPresentation.DisplayList), presentation.GetAttribute("displayListType"))
                         : DataClassColumnPresentation.DisplayList.None
                 });
             }

@@ -3,7 +3,8 @@
  * (Brareza.Resource.ResourceAssociationType and EditableResourceAssociationType): its parent and
  * child resource types, its least cardinality, whether users edit it, its editors and reverse
  * name; and the association types of a resource type, found among the saved items. The item XML
- * carries them as <association parent= child= minimum= maximum= userEditable=/>.
+ * carries them as the sync commands read its export: <parentResourceTypeGuid>,
+ * <childResourceTypeGuid>, <cardinality minimum= maximum=/> and <userEditable>.
  */
 using System;
 using System.Collections.Generic;
@@ -26,25 +27,25 @@ namespace Brareza.Resource
 
         protected override void OnToXml(XmlTextWriter itemXmlBuilder)
         {
-            itemXmlBuilder.WriteStartElement("association");
-            itemXmlBuilder.WriteAttributeString("parent", ParentResourceType.ToString());
-            itemXmlBuilder.WriteAttributeString("child", ChildResourceType.ToString());
+            itemXmlBuilder.WriteElementString("parentResourceTypeGuid", ParentResourceType.ToString());
+            itemXmlBuilder.WriteElementString("childResourceTypeGuid", ChildResourceType.ToString());
+            itemXmlBuilder.WriteStartElement("cardinality");
             itemXmlBuilder.WriteAttributeString("minimum", MinimumCardinality.ToString());
             itemXmlBuilder.WriteAttributeString("maximum", MaximumCardinality.ToString());
-            itemXmlBuilder.WriteAttributeString("userEditable", IsUserEditable.ToString());
             itemXmlBuilder.WriteEndElement();
+            itemXmlBuilder.WriteElementString("userEditable", IsUserEditable.ToString());
         }
 
         protected override void OnFromXml(XmlNode itemNode)
         {
-            var node = itemNode.SelectSingleNode("association") as XmlElement;
-            if (node == null)
+            var cardinality = itemNode.SelectSingleNode("cardinality") as XmlElement;
+            if (cardinality == null)
                 return;
-            ParentResourceType = new Guid(node.GetAttribute("parent"));
-            ChildResourceType = new Guid(node.GetAttribute("child"));
-            MinimumCardinality = int.Parse(node.GetAttribute("minimum"));
-            MaximumCardinality = int.Parse(node.GetAttribute("maximum"));
-            IsUserEditable = bool.Parse(node.GetAttribute("userEditable"));
+            ParentResourceType = new Guid(itemNode.SelectSingleNode("parentResourceTypeGuid").InnerText);
+            ChildResourceType = new Guid(itemNode.SelectSingleNode("childResourceTypeGuid").InnerText);
+            MinimumCardinality = int.Parse(cardinality.GetAttribute("minimum"));
+            MaximumCardinality = int.Parse(cardinality.GetAttribute("maximum"));
+            IsUserEditable = bool.Parse(itemNode.SelectSingleNode("userEditable").InnerText);
         }
 
         /// <summary>
