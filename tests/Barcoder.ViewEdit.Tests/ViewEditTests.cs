@@ -5,7 +5,9 @@
  * all tabs shown and related records opened once, Edit from View, fields, rows, owners, cost
  * centers and links changed by pickers and scans and saved with the resource's ChangeLog entry,
  * invalid values refused, a decimal column, a new asset refused without a name and saved without
- * a system number, the home button of both screens, and one scan on an update template's screen.
+ * a system number, the home button of both screens and of the custom templates' screens, and the
+ * custom templates' scans: an update applied by barcode with every field selected and by serial
+ * number with a ticked field, and an asset created.
  */
 using System;
 using System.Collections.Generic;
@@ -38,19 +40,20 @@ namespace Barcoder.ViewEdit.Tests
         static DialogResult s_answer = DialogResult.OK;
 
         // The type's download template as GetResourceTypes builds it (size from SqlType): identity
-        // (system number), barcode, details with a number, a location foreign key and a
-        // decimal(10,3), multi-row comments, the owner and cost center shares, and the owner, cost
-        // center, location and docking associations.
+        // (system number), barcode (its columns required, as GetResourceTypes sends them), details
+        // with a number, a location foreign key and a decimal(10,3), multi-row comments, the owner
+        // and cost center shares, the serial number, and the owner, cost center, location and
+        // docking associations.
         static string Schema()
         {
-            Func<Guid, string, string, string> dc = (dcId, max, columns) => "<dc guid=\"" + dcId + "\" max=\"" + max + "\"><name>" + (dcId == Details ? "Details" : dcId == DataClass.ID_COMMENT ? "Comments" : dcId == DataClass.ID_BARCODE ? "Barcode" : dcId == DataClass.ID_OWNERSHIP_DETAILS ? "Owners" : dcId == DataClass.ID_OWNERSHIP_COSTCENTER ? "Cost centers" : "Identity")
+            Func<Guid, string, string, string> dc = (dcId, max, columns) => "<dc guid=\"" + dcId + "\" max=\"" + max + "\"><name>" + (dcId == Details ? "Details" : dcId == DataClass.ID_COMMENT ? "Comments" : dcId == DataClass.ID_BARCODE ? "Barcode" : dcId == DataClass.ID_OWNERSHIP_DETAILS ? "Owners" : dcId == DataClass.ID_OWNERSHIP_COSTCENTER ? "Cost centers" : dcId == DataClass.ID_SERIALNUMBER ? "Serial number" : "Identity")
                 + "</name><desc/><cs>" + columns + "</cs></dc>";
             Func<string, string, string, string, string> c = (sname, label, sqlType, extra) => "<c id=\"" + sname + "\" name=\"" + label + "\" sname=\"" + sname + "\" label=\"" + label
                 + "\" type=\"" + SqlType.Parse(sqlType).Type + "\" size=\"" + SqlType.Parse(sqlType).Size + "\" req=\"False\" def=\"\" " + extra + "</c>";
             Func<Guid, string, Guid, string> a = (aId, aName, type) => "<a guid=\"" + aId + "\" max=\"1\" state=\"\"><name>" + aName + "</name><ref guid=\"" + type + "\"/></a>";
             return "<rt guid=\"" + Notebook + "\"><name>Notebook</name><desc/><dcs>"
                 + dc(DataClass.ID_IDENTITY, "1", c("c1", "System number", "nvarchar", "ctrl=\"None\">"))
-                + dc(DataClass.ID_BARCODE, "1", c("c1", "Barcode", "nvarchar", "ctrl=\"None\">") + c("c2", "Scanned", "datetime", "ctrl=\"None\">"))
+                + dc(DataClass.ID_BARCODE, "1", c("c1", "Barcode", "nvarchar", "ctrl=\"None\">") + c("c2", "Scanned", "datetime", "ctrl=\"None\">")).Replace("req=\"False\"", "req=\"True\"")
                 + dc(Details, "1", c("c1", "Warranty years", "int", "ctrl=\"None\">") + c("c2", "Kept at", "uniqueidentifier", "ctrl=\"ForeignKey\"><ref guid=\"" + ResourceType.Location + "\" strict=\"true\"/>")
                     + c("c3", "Weight", "decimal(10,3)", "ctrl=\"None\">"))
                 + dc(DataClass.ID_COMMENT, "", c("c1", "Comment", "nvarchar", "ctrl=\"None\">"))
@@ -58,6 +61,7 @@ namespace Barcoder.ViewEdit.Tests
                     + c("c2", "Percentage", "float", "ctrl=\"None\">"))
                 + dc(DataClass.ID_OWNERSHIP_COSTCENTER, "", c("c1", "Cost center", "uniqueidentifier", "ctrl=\"ForeignKey\"><ref guid=\"" + ResourceType.Department + "\" strict=\"true\"/>")
                     + c("c2", "Percentage", "float", "ctrl=\"None\">"))
+                + dc(DataClass.ID_SERIALNUMBER, "1", c("c1", "Serial number", "nvarchar", "ctrl=\"None\">"))
                 + "</dcs><as>" + a(Association.UserOwners, "User owner", ResourceType.User) + a(Association.DepartmentOwners, "Department owner", ResourceType.Department)
                 + a(Association.CostCenter, "Cost center", ResourceType.Department) + a(Association.Location, "Location", ResourceType.Location) + a(Docked, "Docked with", Notebook) + "</as></rt>";
         }
@@ -72,9 +76,9 @@ namespace Barcoder.ViewEdit.Tests
             string data = "<r guid=\"" + id + "\" state=\"\" type=\"" + Notebook + "\"><name><![CDATA[" + name + "]]></name><dcs>"
                 + dc(DataClass.ID_IDENTITY, r(c("c1", "S" + barcode))) + dc(DataClass.ID_BARCODE, r(c("c1", barcode) + c("c2", "")))
                 + dc(Details, r(c("c1", "3") + c("c2", TestClient.Warehouse.ToString()) + c("c3", "2.125"))) + dc(DataClass.ID_COMMENT, r(c("c1", "Dented")) + r(c("c1", "New battery")))
-                + dc(DataClass.ID_OWNERSHIP_DETAILS, r(c("c1", TestClient.Sales.ToString()) + c("c2", "100")))
+                + dc(DataClass.ID_OWNERSHIP_DETAILS, r(c("c1", TestClient.Sales.ToString()) + c("c2", "100"))) + dc(DataClass.ID_SERIALNUMBER, r(c("c1", "SN-" + barcode)))
                 + "</dcs><as>" + a(Association.DepartmentOwners, TestClient.Sales) + a(Association.Location, TestClient.Warehouse) + a(Docked, docked) + "</as></r>";
-            return "<r guid=\"" + id + "\" name=\"" + name + "\" type=\"" + Notebook + "\" bc=\"" + barcode + "\" sys=\"S" + barcode + "\" ser=\"\" loc=\"" + TestClient.Warehouse
+            return "<r guid=\"" + id + "\" name=\"" + name + "\" type=\"" + Notebook + "\" bc=\"" + barcode + "\" sys=\"S" + barcode + "\" ser=\"SN-" + barcode + "\" loc=\"" + TestClient.Warehouse
                 + "\" own=\"" + TestClient.Sales + "\" md5=\"0123456789abcdef0123456789abcdef\">" + Sync.Pack(data) + "</r>";
         }
 
@@ -101,7 +105,7 @@ namespace Barcoder.ViewEdit.Tests
             Sync.Download(new DownloadResourceHierarchyBatchTask(null, parameters, null, 0), "<rts><rt guid=\"" + Notebook + "\" name=\"Notebook\" fldr=\"" + Guid.NewGuid()
                 + "\" prnt=\"" + ResourceType.Asset + "\" lft=\"2\" rgt=\"3\" crt=\"True\" bid=\"" + ResourceType.Asset + "\"><xml>" + Sync.Pack(schema) + "</xml><xpd>" + Sync.Pack(xpd) + "</xpd></rt></rts>");
             Sync.Download(new DownloadResourcesBatchTask(null, parameters, null, 0), "<rs>" + Resource(Note9, "Notebook 9", "B-9", Note8) + Resource(Note8, "Notebook 8", "B-8", Note9)
-                + TestClient.Resource(Lab, "Lab", ResourceType.Location, "L-2", "") + "</rs>");
+                + TestClient.Resource(Lab, "Lab", ResourceType.Location, "L-2", "SN-L-2") + "</rs>");
         }
 
         // Searches Notebook 9 by its barcode, which opens its View screen.
@@ -124,7 +128,7 @@ namespace Barcoder.ViewEdit.Tests
                 Assert.IsType<ViewState>(client.Current);
 
                 FenriNor.Forms.TabControl tabs = client.Find<FenriNor.Forms.TabControl>("tabDataClasses");
-                Assert.Equal(new[] { "Notebook", "Identity", "Barcode", "Details", "Comments", "Owners", "Cost centers" }, tabs.TabPages.Cast<TabPage>().Select(page => page.Text));
+                Assert.Equal(new[] { "Notebook", "Identity", "Barcode", "Details", "Comments", "Owners", "Cost centers", "Serial number" }, tabs.TabPages.Cast<TabPage>().Select(page => page.Text));
                 Assert.Equal("Notebook 9", client.Find<Label>("lblName").Text);
                 client.Screenshot("/tmp/view.png");
                 Assert.Equal("Warehouse", client.Find<BindableListView>("A_" + Association.Location + "_value").Items[0].Text);
@@ -182,7 +186,7 @@ namespace Barcoder.ViewEdit.Tests
                 Assert.Equal("Edit_" + Notebook, client.Current.Name);
                 Assert.IsType<EditState>(client.Current);
                 tabs = client.Find<FenriNor.Forms.TabControl>("tabDataClasses");
-                Assert.Equal(7, tabs.TabPages.Count);
+                Assert.Equal(8, tabs.TabPages.Count);
                 Assert.Equal("Notebook 9", client.Find<Control>("txtName").Text);
                 Assert.Equal("Sales", ((ItemProxy)client.Find<Picker>("A_" + Association.DepartmentOwners + "_value").Items[0]).Name);
 
@@ -313,6 +317,8 @@ namespace Barcoder.ViewEdit.Tests
                 Assert.Equal(Brareza.Barcoder.Properties.Resources.Edit_Error_ResourceNameRequired, client.Find<FenriNor.Forms.Validation.ValidatorProxy>("txtName_ValidatorProxy").ErrorMessage.Trim());
 
                 client.Find<Control>("txtName").Text = "Notebook 10";
+                client.Find<FenriNor.Forms.TabControl>("tabDataClasses").SelectedIndex = 2;
+                client.Find<Control>("DC_" + DataClass.ID_BARCODE + "_c1").Text = "B-10";
                 dialogs.Clear();
                 TestClient.Click(client.Find<Button>("mnuSave"));
                 Assert.Empty(dialogs);
@@ -364,13 +370,16 @@ namespace Barcoder.ViewEdit.Tests
         }
 
         // A custom template as GetTemplates sends it: its data description (none for a view
-        // template) and its screen made from that and its configuration by the type's stylesheet;
-        // then opened from Home's menu of its group, as a user opens it.
-        static void OpenTemplate(TestClient client, string stylesheet, string menu, string group)
+        // template), with the Identity and Barcode classes that it adds to every template as the
+        // console has them (nullable), and its screen made from that and its configuration by the
+        // type's stylesheet; then opened from Home's menu of its group, as a user opens it.
+        static void OpenTemplate(TestClient client, string stylesheet, string menu, string group, string scanField = "Barcode", bool selection = true)
         {
-            string schema = "<t guid=\"" + Move + "\"><name>Move</name><desc/><dcs/><as><a guid=\"" + Association.Location + "\" max=\"1\" state=\"\"><name>Location</name><ref guid=\""
+            string required = string.Concat(Sync.Xml(Schema()).SelectNodes("rt/dcs/dc[@guid='" + DataClass.ID_IDENTITY + "' or @guid='" + DataClass.ID_BARCODE + "']")
+                .Cast<XmlNode>().Select(node => node.OuterXml)).Replace("req=\"True\"", "req=\"False\"");
+            string schema = "<t guid=\"" + Move + "\"><name>Move</name><desc/><dcs>" + required + "</dcs><as><a guid=\"" + Association.Location + "\" max=\"1\" state=\"\"><name>Location</name><ref guid=\""
                 + ResourceType.Location + "\"/></a></as></t>";
-            string xpd = Generate(stylesheet, schema.Replace("</t>", "<template scanField=\"Barcode\"><options><option name=\"Selection\" default=\"True\" visible=\"True\"/>"
+            string xpd = Generate(stylesheet, schema.Replace("</t>", "<template scanField=\"" + scanField + "\"><options><option name=\"Selection\" default=\"" + selection + "\" visible=\"True\"/>"
                 + "<option name=\"CreateOnUnknown\" default=\"False\" visible=\"False\"/></options><action values=\"Edit,View\"/><fields><field type=\"Association\" guid=\""
                 + Association.Location + "\" columnName=\"\" visible=\"True\"/></fields></template></t>"), "platform", 2);
             Sync.Download(new DownloadTemplatesBatchTask(null, new Dictionary<string, object>(), null, 0), "<ts><t guid=\"" + Move + "\" name=\"Move\" sys=\"0\" ord=\"1\" grp=\""
@@ -383,10 +392,16 @@ namespace Barcoder.ViewEdit.Tests
             Assert.Equal(Move.ToString(), client.Current.Name);
         }
 
+        static void Scan(string code)
+        {
+            Program.ScanManager.OnScannerDataReceived(null, new ScanDataReceivedEventArgs(new ScanData(code, ScanDataTypes.Unknown)));
+        }
+
         [Theory]
         [InlineData("CreateTemplateXPDGenerator.xsl", "ctxMnuCreate", "5eec5f5c-bf2e-4e51-a6b0-fee436d2f731", typeof(QuickCreateState))]
+        [InlineData("UpdateTemplateXPDGenerator.xsl", "ctxMnuUpdate", "eb4ab1bf-251f-4963-8fa1-ab59709a4bbd", typeof(QuickUpdateState))]
         [InlineData("ViewTemplateXPDGenerator.xsl", "ctxMnuView", "08870c44-1785-421b-892c-0169132002c3", typeof(QuickViewState))]
-        public void ACustomTemplateRendersWithTheScreenOfItsType(string stylesheet, string menu, string group, Type state)
+        public void ACustomTemplateRendersWithTheScreenOfItsTypeAndLeadsHome(string stylesheet, string menu, string group, Type state)
         {
             TestClient.Run(client =>
             {
@@ -394,12 +409,14 @@ namespace Barcoder.ViewEdit.Tests
                 Download();
                 OpenTemplate(client, stylesheet, menu, group);
                 Assert.IsType(state, client.Current);
+                client.Home();
+                Assert.Equal("HomeState", client.Current.Name);
                 Assert.Empty(dialogs);
             });
         }
 
         [Fact]
-        public void ACustomUpdateTemplateAppliesItsValuesToAScannedAsset()
+        public void ACustomUpdateTemplateAppliesItsValuesToAScannedAssetAndKeepsItsBarcode()
         {
             TestClient.Run(client =>
             {
@@ -408,12 +425,55 @@ namespace Barcoder.ViewEdit.Tests
                 OpenTemplate(client, "UpdateTemplateXPDGenerator.xsl", "ctxMnuUpdate", "eb4ab1bf-251f-4963-8fa1-ab59709a4bbd");
                 Assert.IsType<QuickUpdateState>(client.Current);
 
-                Program.ScanManager.OnScannerDataReceived(null, new ScanDataReceivedEventArgs(new ScanData("L-2", ScanDataTypes.Unknown)));
+                Scan("L-2");
                 Assert.Equal("Lab", ((ItemProxy)client.Find<Picker>("A_" + Association.Location + "_value").Items[0]).Name);
-                Program.ScanManager.OnScannerDataReceived(null, new ScanDataReceivedEventArgs(new ScanData("B-9", ScanDataTypes.Unknown)));
+                Scan("B-9");
+                Assert.Equal("Notebook 9", client.Find<Label>("lblNameValue").Text);
+                Assert.Empty(dialogs);
+                Resource saved = Program.DataManager.LoadResource(Note9);
+                Assert.Equal(Lab, saved.GetLocation());
+                Assert.Equal("B-9", saved.GetBarcode());
+            });
+        }
+
+        [Fact]
+        public void ACustomUpdateTemplateScanningSerialNumbersFindsTheAssetByItsSerial()
+        {
+            TestClient.Run(client =>
+            {
+                List<string> dialogs = Answer();
+                Download();
+                OpenTemplate(client, "UpdateTemplateXPDGenerator.xsl", "ctxMnuUpdate", "eb4ab1bf-251f-4963-8fa1-ab59709a4bbd", "Serial", false);
+
+                // Every scan is looked up by serial number, the location's too.
+                Scan("SN-L-2");
+                Assert.Equal("Lab", ((ItemProxy)client.Find<Picker>("A_" + Association.Location + "_value").Items[0]).Name);
+                client.Find<FenriNor.Forms.CheckBox>("A_" + Association.Location + "_label").Checked = true;
+                Scan("SN-B-9");
                 Assert.Equal("Notebook 9", client.Find<Label>("lblNameValue").Text);
                 Assert.Equal(Lab, Program.DataManager.LoadResource(Note9).GetLocation());
+                Scan("SN-404");
+                Assert.Equal(Brareza.Barcoder.Properties.Resources.Scanning_Value_UnknownResourceName, client.Find<Label>("lblNameValue").Text);
                 Assert.Empty(dialogs);
+            });
+        }
+
+        [Fact]
+        public void ACustomCreateTemplateCreatesTheScannedAssetInTheScannedLocation()
+        {
+            TestClient.Run(client =>
+            {
+                List<string> dialogs = Answer();
+                Download();
+                OpenTemplate(client, "CreateTemplateXPDGenerator.xsl", "ctxMnuCreate", "5eec5f5c-bf2e-4e51-a6b0-fee436d2f731");
+                client.Find<ComboBox>("cbAssetType").SelectedValue = Notebook;
+
+                Scan("L-2");
+                Scan("NEW-9001");
+                Assert.Empty(dialogs);
+                Resource created = Program.DataManager.LoadResource(Program.DataManager.GetSingleResourceByBarcode("NEW-9001").Id);
+                Assert.Equal(Notebook, created.TypeId);
+                Assert.Equal(Lab, created.GetLocation());
             });
         }
 

@@ -5,7 +5,9 @@
   fields): one XPD whose presentation, named by the template's guid, is a QuickCreateState, with
   the creatable resource types to choose from (cbAssetType) and the scan field (txtScan). Each
   visible field is a check box that selects it (DC_<dataclass>_<column>_label, A_<association>_label,
-  N_ResourceName_label) next to the value it applies, bound to the controller's Template.
+  N_ResourceName_label) next to the value it applies, bound to the controller's Template. The
+  template menu comes first; a Serial scan field makes the state search serial numbers, and with
+  Selection on, where every field starts ticked, empty values are not applied.
   Parameter: platform (the device's ClientPlatform number; 2, the console control, takes the
   desktop System.Windows.Forms).
 -->
@@ -35,6 +37,12 @@
     <bm:Presentation>
       <ab:QuickCreateState Name="{@guid}" InitialSelection="{$selection}">
         <xsl:attribute name="Text"><xsl:call-template name="text"><xsl:with-param name="value" select="name"/></xsl:call-template></xsl:attribute>
+        <xsl:if test="template/@scanField = 'Serial'">
+          <xsl:attribute name="SearchFields">SerialNumber</xsl:attribute>
+        </xsl:if>
+        <xsl:if test="$selection">
+          <xsl:attribute name="ApplyToFlags">Replace, IgnoreEmpty</xsl:attribute>
+        </xsl:if>
         <bm:Display.AutoScroll>true</bm:Display.AutoScroll>
         <bm:Display.Resources>
           <xsl:for-each select="dcs/dc">
@@ -45,6 +53,15 @@
           </xsl:for-each>
         </bm:Display.Resources>
         <bm:Display.Controls>
+          <!-- The template menu and its home button. -->
+          <xsl:element name="swf:MenuStrip" namespace="{$swf}">
+            <xsl:attribute name="Name">mnuMain</xsl:attribute>
+            <xsl:attribute name="Dock">Top</xsl:attribute>
+            <xsl:attribute name="bm:ZOrder" namespace="FenriNor.Forms">ByDesign</xsl:attribute>
+            <bm:MenuStrip.Items>
+              <ab:TemplateMenu Name="mnuTemplate"/>
+            </bm:MenuStrip.Items>
+          </xsl:element>
           <bm:Label Text="#string:Receiving_Caption_AssetType" AutoSize="true" bm:Margin="4,4,4,0"/>
           <xsl:element name="swf:ComboBox" namespace="{$swf}">
             <xsl:attribute name="Name">cbAssetType</xsl:attribute>

@@ -4,7 +4,9 @@
   dcs/dc/cs/c, as/a and the template configuration: scanField, options, action and fields): one XPD
   whose presentation, named by the template's guid, is a QuickUpdateState. Each visible field is a
   check box that selects it (DC_<dataclass>_<column>_label, A_<association>_label,
-  N_ResourceName_label) next to the value it applies, bound to the controller's Template.
+  N_ResourceName_label) next to the value it applies, bound to the controller's Template. The
+  template menu comes first; a Serial scan field makes the state search serial numbers, and with
+  Selection on, where every field starts ticked, empty values are not applied.
   Parameter: platform (the device's ClientPlatform number; 2, the console control, takes the
   desktop System.Windows.Forms).
 -->
@@ -34,6 +36,12 @@
     <bm:Presentation>
       <ab:QuickUpdateState Name="{@guid}" InitialSelection="{$selection}">
         <xsl:attribute name="Text"><xsl:call-template name="text"><xsl:with-param name="value" select="name"/></xsl:call-template></xsl:attribute>
+        <xsl:if test="template/@scanField = 'Serial'">
+          <xsl:attribute name="SearchFields">SerialNumber</xsl:attribute>
+        </xsl:if>
+        <xsl:if test="$selection">
+          <xsl:attribute name="ApplyToFlags">Replace, IgnoreEmpty</xsl:attribute>
+        </xsl:if>
         <xsl:attribute name="CreateOnUnknown"><xsl:value-of select="translate($options[@name = 'CreateOnUnknown']/@default, $upper, $lower) = 'true'"/></xsl:attribute>
         <bm:Display.AutoScroll>true</bm:Display.AutoScroll>
         <bm:Display.Resources>
@@ -45,6 +53,15 @@
           </xsl:for-each>
         </bm:Display.Resources>
         <bm:Display.Controls>
+          <!-- The template menu and its home button. -->
+          <xsl:element name="swf:MenuStrip" namespace="{$swf}">
+            <xsl:attribute name="Name">mnuMain</xsl:attribute>
+            <xsl:attribute name="Dock">Top</xsl:attribute>
+            <xsl:attribute name="bm:ZOrder" namespace="FenriNor.Forms">ByDesign</xsl:attribute>
+            <bm:MenuStrip.Items>
+              <ab:TemplateMenu Name="mnuTemplate"/>
+            </bm:MenuStrip.Items>
+          </xsl:element>
           <bm:Label Name="lblName" Text="#string:QuickUpdate_Caption_Name" AutoSize="true" bm:Margin="4,4,4,0"/>
           <bm:Label Name="lblNameValue" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>
           <bm:Label Name="lblResourceTypeValue" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>

@@ -2,9 +2,10 @@
 <!--
   Builds the device's screen of a custom view template from its download template (t with name,
   dcs/dc/cs/c, as/a and the template configuration: options, action and fields): one XPD whose
-  presentation, named by the template's guid, is a QuickViewState. It shows the scanned resource's
-  name and type and, in pnlAssetDetails, one row panel per visible field, named after the field
-  (DC_<dataclass>_<column>, A_<association>), with the caption first and the value second.
+  presentation, named by the template's guid, is a QuickViewState under the template menu. It
+  shows the scanned resource's name and type and, in pnlAssetDetails, one row panel per visible
+  field, named after the field (DC_<dataclass>_<column>, A_<association>), with the caption first
+  and the value second.
   Parameter: platform (the device's ClientPlatform number; 2, the console control, takes the
   desktop System.Windows.Forms).
 -->
@@ -37,6 +38,15 @@
         <xsl:attribute name="UpdateLastScannedDate"><xsl:value-of select="translate($options[@name = 'UpdateLastScanDate']/@default, $upper, $lower) = 'true'"/></xsl:attribute>
         <bm:Display.AutoScroll>true</bm:Display.AutoScroll>
         <bm:Display.Controls>
+          <!-- The template menu and its home button. -->
+          <xsl:element name="swf:MenuStrip" namespace="{$swf}">
+            <xsl:attribute name="Name">mnuMain</xsl:attribute>
+            <xsl:attribute name="Dock">Top</xsl:attribute>
+            <xsl:attribute name="bm:ZOrder" namespace="FenriNor.Forms">ByDesign</xsl:attribute>
+            <bm:MenuStrip.Items>
+              <ab:TemplateMenu Name="mnuTemplate"/>
+            </bm:MenuStrip.Items>
+          </xsl:element>
           <bm:Label Name="lblBarcode" Text="#string:AssetScan_Caption_Barcode" AutoSize="true" bm:Margin="4,4,4,0"/>
           <ctrl:ScanControl Name="txtBarcode" bm:Size="FillWidth" bm:Margin="4,2,4,0"/>
           <xsl:if test="translate($options[@name = 'CreateOnUnknown']/@visible, $upper, $lower) = 'true'">
