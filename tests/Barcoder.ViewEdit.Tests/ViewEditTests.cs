@@ -191,7 +191,7 @@ namespace Barcoder.ViewEdit.Tests
                 Assert.Equal("Sales", ((ItemProxy)client.Find<Picker>("A_" + Association.DepartmentOwners + "_value").Items[0]).Name);
 
                 // A linked record by scan: a location sets the location.
-                Program.ScanManager.OnScannerDataReceived(null, new ScanDataReceivedEventArgs(new ScanData("L-2", ScanDataTypes.Unknown)));
+                Scan("L-2");
                 Assert.Equal("Lab", ((ItemProxy)client.Find<Picker>("A_" + Association.Location + "_value").Items[0]).Name);
 
                 // An owner by the owner picker: a user replaces the department, and the owner
