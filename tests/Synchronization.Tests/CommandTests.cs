@@ -2,7 +2,7 @@
  * The synchronization commands as the web service runs them: the factory's command for every
  * action the device sends, the session values every command demands, the reply framing the
  * client's SyncServer reads (its data, or the server's message), the permissions the device is
- * given from the profile in session, a console data class in the download template of a type, and
+ * given from the profile in session, the console's data classes in the download template of a type, and
  * the commands that read the platform database ending at the connection, which SQL Server would
  * serve.
  */
@@ -107,7 +107,7 @@ namespace Synchronization.Tests
         }
 
         [Fact]
-        public void GetResourceTypesSendsTheColumnsOfAConsoleDataClassAsTheSchemaExportsIt()
+        public void GetResourceTypesSendsTheColumnsOfTheConsolesDataClassesAsTheSchemaExportsThem()
         {
             // The command reads the type's associations from the database next, so its data
             // class step is run on its own, on the session's schema.
@@ -117,14 +117,23 @@ namespace Synchronization.Tests
             command.Initialize(new CommandContext { InXmlDocument = Fixtures.Load("<sync><action>GetResourceTypes</action><data/></sync>"), User = "DOMAIN\\operator", SessionValues = session, ApplicationValues = new MinimalDictionary() });
             var doc = new XmlDocument();
             XmlElement dataClasses = doc.CreateElement("dcs");
+            MethodInfo append = typeof(GetResourceTypes).GetMethod("AppendDataClass", BindingFlags.Instance | BindingFlags.NonPublic);
 
-            typeof(GetResourceTypes).GetMethod("AppendDataClass", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(command, new object[] { dataClasses, ValmeVel.Barcode.Base.SharedData.Guids.DataClass.Barcode, doc });
+            foreach (Guid dataClass in new[] { ValmeVel.Barcode.Base.SharedData.Guids.DataClass.Barcode, ValmeVel.Barcode.Base.SharedData.Guids.DataClass.Identity, ValmeVel.Barcode.Base.SharedData.Guids.DataClass.OwnershipDetails, ValmeVel.Barcode.Base.SharedData.Guids.DataClass.CostCenterOwnership })
+                append.Invoke(command, new object[] { dataClasses, dataClass, doc });
 
             Assert.Equal("<dc guid=\"304d685b-9f1a-47c8-bc94-ea9dd69634b3\" max=\"1\"><name><![CDATA[Barcode]]></name><desc><![CDATA[Data class Barcode]]></desc><cs>" +
                 "<c id=\"1\" name=\"Barcode\" sname=\"c1\" label=\"Barcode\" type=\"nvarchar\" size=\"128\" req=\"True\" def=\"\" ctrl=\"None\" />" +
                 "<c id=\"2\" name=\"Last Barcode Scan\" sname=\"c2\" label=\"Last Barcode Scan\" type=\"datetime\" size=\"\" req=\"True\" def=\"\" ctrl=\"None\" /></cs></dc>",
-                dataClasses.InnerXml);
+                dataClasses.FirstChild.OuterXml);
+            Assert.Equal("System Number", ((XmlElement)dataClasses.SelectSingleNode("dc[@guid='cfbb6c2e-5240-4cf5-a764-868a44df708b']/cs/c[@sname='c1']")).GetAttribute("name"));
+            // Each owner is a pick of its resource type, one row per owner, beside its percentage.
+            Assert.Equal("<c id=\"1\" name=\"Owner\" sname=\"c1\" label=\"Owner\" type=\"uniqueidentifier\" size=\"\" req=\"False\" def=\"\" ctrl=\"ForeignKey\"><ref guid=\"4e638fc6-0de4-4ea1-aeb9-d5d1e14a124f\" strict=\"false\" /></c>" +
+                "<c id=\"2\" name=\"Percentage\" sname=\"c2\" label=\"Percentage\" type=\"float\" size=\"\" req=\"False\" def=\"\" ctrl=\"None\" />",
+                dataClasses.SelectSingleNode("dc[@guid='0cd0318b-ad51-4d38-8ea3-2612d12189de' and @max='']/cs").InnerXml);
+            Assert.Equal("<c id=\"1\" name=\"Cost Center\" sname=\"c1\" label=\"Cost Center\" type=\"uniqueidentifier\" size=\"\" req=\"False\" def=\"\" ctrl=\"ForeignKey\"><ref guid=\"03e525d8-43b1-4ae3-8592-9a9e5ae9c8c0\" strict=\"true\" /></c>" +
+                "<c id=\"2\" name=\"Percentage\" sname=\"c2\" label=\"Percentage\" type=\"float\" size=\"\" req=\"False\" def=\"\" ctrl=\"None\" />",
+                dataClasses.SelectSingleNode("dc[@guid='4aafad02-4ef3-48ef-82e6-6822a82f8da5' and @max='']/cs").InnerXml);
         }
 
         [Theory]

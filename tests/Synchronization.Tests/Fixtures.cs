@@ -41,10 +41,11 @@ namespace Synchronization.Tests
             session["A65F8545-53BC-4cd3-9285-09B3D79FA01BObj"] = profile;
             session["syncClientPlatform"] = ClientPlatform.ConsoleActiveX;
             session["syncLanguage"] = "en-US";
-            // The Identity and Barcode data classes, which every template carries, as the schema
-            // exports the console's items; then a type with a data class of static list and
-            // foreign key columns, which the console's items have none of.
+            // The Identity and Barcode data classes, which every template carries, and the
+            // ownership classes, which the schema always carries, as it exports the console's
+            // items; then a type with a data class of static list and foreign key columns.
             session["syncSchemaXml"] = Load("<items>" + Item.GetItem(Guids.DataClass.Identity).Export() + Item.GetItem(Guids.DataClass.Barcode).Export() +
+                Item.GetItem(Guids.DataClass.OwnershipDetails).Export() + Item.GetItem(Guids.DataClass.CostCenterOwnership).Export() +
                 "<item guid='{" + Computer + "}'><name>Computer</name><description>A computer</description>" +
                 "<parentFolderGuid>" + Folder + "</parentFolderGuid><dataClasses><dataClass dataClassGuid='" + Status + "'/></dataClasses></item>" +
                 "<item guid='{" + Status + "}'><name>Status</name><description>State of use</description>" +

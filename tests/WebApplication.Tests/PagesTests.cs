@@ -126,14 +126,14 @@ namespace WebApplication.Tests
         {
             var cookies = new CookieContainer();
             string itemGuid, applied;
-            string editor = Pick(cookies, Identity, out itemGuid, out applied, "c1", "c3");
+            string editor = Pick(cookies, Identity, out itemGuid, out applied, "c2", "c3");
 
             // Closing the dialog posts the editor back, as the console's dialog script does.
             Assert.Contains("window.closeDialogWindow();", applied);
             Assert.Contains("window.closeDialogWindow = function () { if (window.opener && !window.opener.closed && window.opener.document.forms.length > 0) window.opener.document.forms[0].submit(); window.close(); };", applied);
             string refreshed = ServerFixture.Post("Barcode/Template.aspx?ItemGuid=" + itemGuid, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
 
-            Assert.Contains("value=\"" + Identity + "c1\"/></td><td>Name</td><td>Identity</td><td>Text</td>", refreshed);
+            Assert.Contains("value=\"" + Identity + "c2\"/></td><td>Name</td><td>Identity</td><td>Text</td>", refreshed);
             Assert.Contains("value=\"" + Identity + "c3\"/></td><td>Asset Tag</td><td>Identity</td><td>Text</td>", refreshed);
         }
 
@@ -142,12 +142,12 @@ namespace WebApplication.Tests
         {
             var cookies = new CookieContainer();
             string itemGuid, applied;
-            string editor = Pick(cookies, Identity, out itemGuid, out applied, "c1", "c3");
+            string editor = Pick(cookies, Identity, out itemGuid, out applied, "c2", "c3");
             string page = "Barcode/Template.aspx?ItemGuid=" + itemGuid;
             string refreshed = ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(editor) + EditorFields);
 
             // The page's script posts the grid action in the background, then posts the page back.
-            string ticked = "__VIEWSTATE=" + ViewState(refreshed) + EditorFields + "&gridFields%24selected=" + Identity + "c1";
+            string ticked = "__VIEWSTATE=" + ViewState(refreshed) + EditorFields + "&gridFields%24selected=" + Identity + "c2";
             ServerFixture.Post(page, cookies, ticked + "&gridAction=DOWN");
             string moved = ServerFixture.Post(page, cookies, ticked + "&gridAction=");
             ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(moved) + EditorFields + "&pageConfirmation%24apply=Apply");

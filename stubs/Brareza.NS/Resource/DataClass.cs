@@ -5,7 +5,10 @@
  * <columns><column name= id= shortName= sqlType= isNullable= defaultValue=/></columns></schema>
  * </dataClass> and <dataClassPresentation><columns><column columnName= displayName= displayOrder=
  * displayListType=/></columns></dataClassPresentation>, a column's id and display order being its
- * place. Each data class keeps its rows in its own table.
+ * place, and a guid column's reference to a resource type as <itemReferences><itemReference><item>
+ * <ForeignKey><KeyObject columnName=/><ForeignObject resourceTypeGuid= includeDerivedTypes=/>
+ * </ForeignKey></item></itemReference></itemReferences>. Each data class keeps its rows in its own
+ * table.
  */
 using System;
 using System.Collections.Generic;
@@ -22,6 +25,11 @@ namespace Brareza.Resource
         public bool isNullable;
         public string displayName;
         public DataClassColumnPresentation.DisplayList displayList;
+        /// <summary>
+        /// The resource type a guid column refers to; null when it refers to none.
+        /// </summary>
+        public string foreignResourceTypeGuid;
+        public bool includeDerivedTypes;
 
         public bool IsGuid
         {
@@ -111,6 +119,25 @@ namespace Brareza.Resource
             }
             itemXmlBuilder.WriteEndElement();
             itemXmlBuilder.WriteEndElement();
+
+            itemXmlBuilder.WriteStartElement("itemReferences");
+            foreach (DataClassAttribute attribute in attributes.Where(a => a.foreignResourceTypeGuid != null))
+            {
+                itemXmlBuilder.WriteStartElement("itemReference");
+                itemXmlBuilder.WriteStartElement("item");
+                itemXmlBuilder.WriteStartElement("ForeignKey");
+                itemXmlBuilder.WriteStartElement("KeyObject");
+                itemXmlBuilder.WriteAttributeString("columnName", attribute.columnName);
+                itemXmlBuilder.WriteEndElement();
+                itemXmlBuilder.WriteStartElement("ForeignObject");
+                itemXmlBuilder.WriteAttributeString("resourceTypeGuid", attribute.foreignResourceTypeGuid);
+                itemXmlBuilder.WriteAttributeString("includeDerivedTypes", attribute.includeDerivedTypes.ToString().ToLowerInvariant());
+                itemXmlBuilder.WriteEndElement();
+                itemXmlBuilder.WriteEndElement();
+                itemXmlBuilder.WriteEndElement();
+                itemXmlBuilder.WriteEndElement();
+            }
+            itemXmlBuilder.WriteEndElement();
         }
 
         protected override void OnFromXml(XmlNode itemNode)
@@ -121,6 +148,7 @@ namespace Brareza.Resource
             foreach (XmlElement node in itemNode.SelectNodes("dataClass/schema/columns/column"))
             {
                 var presentation = (XmlElement)itemNode.SelectSingleNode(string.Format("dataClassPresentation/columns/column[@columnName=\"{0}\"]", node.GetAttribute("name")));
+                var foreignObject = (XmlElement)itemNode.SelectSingleNode(string.Format("itemReferences/itemReference/item/ForeignKey[KeyObject/@columnName=\"{0}\"]/ForeignObject", node.GetAttribute("name")));
                 attributes.Add(new DataClassAttribute
                 {
                     columnName = node.GetAttribute("name"),
@@ -132,7 +160,9 @@ namespace Brareza.Resource
                     displayName = presentation != null && presentation.HasAttribute("displayName") ? presentation.GetAttribute("displayName") : null,
                     displayList = presentation != null && presentation.HasAttribute("displayListType")
                         ? (DataClassColumnPresentation.DisplayList)Enum.Parse(typeof(DataClassColumnPresentation.DisplayList), presentation.GetAttribute("displayListType"))
-                        : DataClassColumnPresentation.DisplayList.None
+                        : DataClassColumnPresentation.DisplayList.None,
+                    foreignResourceTypeGuid = foreignObject == null ? null : foreignObject.GetAttribute("resourceTypeGuid"),
+                    includeDerivedTypes = foreignObject != null && bool.Parse(foreignObject.GetAttribute("includeDerivedTypes"))
                 });
             }
         }
