@@ -2,9 +2,9 @@
  * The synchronization commands as the web service runs them: the factory's command for every
  * action the device sends, the session values every command demands, the reply framing the
  * client's SyncServer reads (its data, or the server's message), the permissions the device is
- * given from the profile in session, the console's data classes in the download template of a type, and
- * the commands that read the platform database ending at the connection, which SQL Server would
- * serve.
+ * given from the profile in session, the console's data classes in the download template of a
+ * type, and the commands that read the platform database ending at the connection, which SQL
+ * Server would serve.
  */
 using System;
 using System.Reflection;

@@ -147,11 +147,12 @@ namespace Brareza.Resource
             attributes.Clear();
             foreach (XmlElement node in itemNode.SelectNodes("dataClass/schema/columns/column"))
             {
-                var presentation = (XmlElement)itemNode.SelectSingleNode(string.Format("dataClassPresentation/columns/column[@columnName=\"{0}\"]", node.GetAttribute("name")));
-                var foreignObject = (XmlElement)itemNode.SelectSingleNode(string.Format("itemReferences/itemReference/item/ForeignKey[KeyObject/@columnName=\"{0}\"]/ForeignObject", node.GetAttribute("name")));
+                string name = node.GetAttribute("name");
+                var presentation = (XmlElement)itemNode.SelectSingleNode(string.Format("dataClassPresentation/columns/column[@columnName=\"{0}\"]", name));
+                var foreignObject = (XmlElement)itemNode.SelectSingleNode(string.Format("itemReferences/itemReference/item/ForeignKey[KeyObject/@columnName=\"{0}\"]/ForeignObject", name));
                 attributes.Add(new DataClassAttribute
                 {
-                    columnName = node.GetAttribute("name"),
+                    columnName = name,
                     shortName = node.GetAttribute("shortName"),
                     sqlType = node.GetAttribute("sqlType"),
                     isNullable = bool.Parse(node.GetAttribute("isNullable")),
