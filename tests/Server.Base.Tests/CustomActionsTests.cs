@@ -31,6 +31,18 @@ namespace Server.Base.Tests
         }
 
         [Fact]
+        public void ProcessLauncherReadsALongStandardErrorWhileTheToolRuns()
+        {
+            var log = new List<string>();
+            var run = System.Threading.Tasks.Task.Run(() => ProcessLauncher.StartProcess(log.Add, "/bin/sh", Path.GetTempPath(),
+                @"DOMAIN\svc", "secret", "-c", "\"yes err 2>/dev/null | head -n 100000 >&2; echo out\""));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("out", log[log.IndexOf("StandardOutput:") + 1].Trim());
+            Assert.Equal(400000, log[log.IndexOf("StandardError:") + 1].Length);
+        }
+
+        [Fact]
         public void WithoutTheServiceAccountNothingRuns()
         {
             var log = new List<string>();

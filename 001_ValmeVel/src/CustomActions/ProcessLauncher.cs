@@ -46,6 +46,7 @@ namespace ValmeVel.CustomActions
             // output once the process exits.
             using (var process = Process.Start(psi))
             {
+                var standardErrorText = process.StandardError.ReadToEndAsync();
 
                 using (process.StandardOutput)
                 {
@@ -55,7 +56,7 @@ namespace ValmeVel.CustomActions
                 using (process.StandardError)
                 {
                     logger("StandardError:");
-                    logger(process.StandardError.ReadToEnd());
+                    logger(standardErrorText.Result);
                 }
 
                 process.WaitForExit();
