@@ -17,7 +17,7 @@ namespace ValmeVel.CustomActions
     {
         public static ServiceHelperOperationStatus StartService(string serviceName, TimeSpan timeout, Action<string> logger)
         {
-            ServiceController sc = new ServiceController(serviceName);
+            using (ServiceController sc = new ServiceController(serviceName))
 
             try
             {
@@ -70,7 +70,7 @@ namespace ValmeVel.CustomActions
 
         public static ServiceHelperOperationStatus StopService(string serviceName, TimeSpan timeout, Action<string> logger)
         {
-            ServiceController sc = new ServiceController(serviceName);
+            using (ServiceController sc = new ServiceController(serviceName))
 
             try
             {
