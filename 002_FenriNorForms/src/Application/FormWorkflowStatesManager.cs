@@ -388,7 +388,7 @@ namespace FenriNor.Forms.Application
                 return;
 
             var oldState = Pop();
-            var args = new FenriNor.Application.StateLeaveArgs(FenriNor.Application.StateTransitionReason.BackTo, oldState, data);
+            var args = new FenriNor.Application.StateLeaveArgs(FenriNor.Application.StateTransitionReason.BackTo, m_states[0], data);
 
             while (m_states.Count > 1)
             {
