@@ -238,6 +238,7 @@ namespace FenriNor.Forms
 				{
 					BeginUpdate();
 					ListViewItem oldItem = this.Items[e.OldIndex];
+					this.Items.RemoveAt(e.OldIndex);
 					this.Items.Insert(e.NewIndex, oldItem);
 					EndUpdate();
 				}
@@ -526,7 +527,7 @@ namespace FenriNor.Forms
 					{
 						if (m_properties[j].Name.Equals(cm.Name, StringComparison.Ordinal))
 						{
-							item.Text = m_properties[j].GetValue(row).ToString();
+							item.Text = Convert.ToString(m_properties[j].GetValue(row), CultureInfo.CurrentUICulture);
 							break;
 						}
 					}
@@ -537,7 +538,7 @@ namespace FenriNor.Forms
 						{
 							if (m_properties[j].Name.Equals(cm.Name, StringComparison.Ordinal))
 							{
-								item.SubItems[index].Text = m_properties[j].GetValue(row).ToString();
+								item.SubItems[index].Text = Convert.ToString(m_properties[j].GetValue(row), CultureInfo.CurrentUICulture);
 								break;
 							}
 						}
@@ -580,7 +581,7 @@ namespace FenriNor.Forms
 			
 			foreach (string subItemName in subItemNames)
 			{
-				item.SubItems.Add(subItemName, item.BackColor, item.ForeColor, item.Font);
+				item.SubItems.Add(subItemName, item.ForeColor, item.BackColor, item.Font);
 			}
 			Items.Add(item);
 			AdjustHeight(Items.Count);
