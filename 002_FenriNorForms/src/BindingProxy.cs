@@ -1,7 +1,8 @@
 /*
  * Holds binding settings from markup and turns them into a Windows Forms Binding on demand.
  * CreateBinding copies the property name, source, member, update mode and formatting options. For
- * any direction with no Parse or Format subscriber it attaches a tolerant converter, which tries
+ * any direction with no Parse or Format subscriber (and, for Format, no format string or format
+ * provider) it attaches a tolerant converter, which tries
  * Convert.ChangeType with the current UI culture and, when conversion fails, leaves the value
  * unchanged for the binding to handle. Each call returns a new, independent Binding.
  */
@@ -67,9 +68,17 @@ namespace FenriNor.Forms
                 binding.Parse += new ConvertEventHandler(Binding_Parse);
             }
 
-            if (Format == null)
+            if (Format == null && m_formatString == null && m_formatInfo == null)
             {
                 binding.Format += new ConvertEventHandler(Binding_Format);
+            }
+            if (NullValue != null)
+            {
+                binding.NullValue = NullValue;
+            }
+            if (DataSourceNullValue != null)
+            {
+                binding.DataSourceNullValue = DataSourceNullValue;
             }
 
             // A format string turns formatting on even when FormattingEnabled is false.
