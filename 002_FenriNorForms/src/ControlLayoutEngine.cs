@@ -219,7 +219,7 @@ namespace FenriNor.Forms
         void DynamicLable_Resize(Object sender, EventArgs e)
         {
             Panel pnl = sender as Panel;
-            if (pnl.Tag != null)
+            if (pnl != null && pnl.Tag != null)
             {
                 List<Label> list = (pnl.Tag as List<Label>);
                 pnl.SuspendLayout();
