@@ -57,5 +57,11 @@ namespace FenriNor.Forms.Controls
     {
       timer.Enabled = false;
     }
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing) timer.Dispose();
+      base.Dispose(disposing);
+    }
   }
 }
