@@ -80,7 +80,11 @@ namespace FenriNor.Forms
         {
             m_eventManager.DetachAll();
             m_resources.Clear();
+            List<Control> disposeList = new List<Control>();
+            foreach (Control child in Controls)
+                BuildControlsList(child, ref disposeList);
             Controls.Clear();
+            ThreadPool.QueueUserWorkItem(state => DisposeAllControls(disposeList));
             while (components.Components.Count > 0)
             {
                 IComponent c = components.Components[0];
