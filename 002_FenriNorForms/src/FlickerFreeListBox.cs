@@ -70,8 +70,11 @@ namespace FenriNor.Forms
                 }
 
                 // Draw the item
-                e.Graphics.DrawString(Items[e.Index].ToString(),
-                    e.Font, new SolidBrush(e.ForeColor), new PointF((float)e.Bounds.X, (float)e.Bounds.Y));
+                using (SolidBrush brush = new SolidBrush(e.ForeColor))
+                {
+                    e.Graphics.DrawString(Items[e.Index].ToString(),
+                        e.Font, brush, new PointF((float)e.Bounds.X, (float)e.Bounds.Y));
+                }
             }
 
             base.OnDrawItem(e);
@@ -85,7 +88,10 @@ namespace FenriNor.Forms
         {
             // Create a region (piece of drawable surface) and fill it with the background color
             Region region = new Region(e.ClipRectangle);
-            e.Graphics.FillRegion(new SolidBrush(BackColor), region);
+            using (SolidBrush brush = new SolidBrush(BackColor))
+            {
+                e.Graphics.FillRegion(brush, region);
+            }
 
             // No need to draw anything if the ListBox is empty
             if (Items.Count > 0)
@@ -126,6 +132,8 @@ namespace FenriNor.Forms
                     }
                 }
             }
+
+            region.Dispose();
 
             base.OnPaint(e);
         }
