@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 
 namespace FenriNor.Forms
 {
@@ -16,8 +17,9 @@ namespace FenriNor.Forms
         {
             if (value != null)
             {
-                // All spaces are removed before parsing and before the text is used as the cache
-                // key, so "Tahoma, 9" and "Tahoma,9" hit the same entry.
+                // All spaces are removed before the text is used as the cache key, so "Tahoma, 9"
+                // and "Tahoma,9" hit the same entry; fields are read from the original text, trimmed.
+                string text = value;
                 value = value.Replace(" ", "");
                 if (value.Length > 0)
                 {
@@ -46,20 +48,22 @@ namespace FenriNor.Forms
 
                             if (!s_fontCache.TryGetValue(value, out font))
                             {
-                                var values = value.Split(',');
+                                var values = text.Split(',');
+                                for (int i = 0; i < values.Length; i++)
+                                    values[i] = values[i].Trim();
                                 switch (values.Length)
                                 {
                                     case 2:
                                         // "Tahoma,9" gives a regular Tahoma of 9 points.
-                                        s_fontCache[value] = font = new Font(values[0], float.Parse(values[1]));
+                                        s_fontCache[value] = font = new Font(values[0], float.Parse(values[1], CultureInfo.InvariantCulture));
                                         break;
                                     case 3:
-                                        s_fontCache[value] = font = new Font(values[0], float.Parse(values[1]), Enum<GraphicsUnit>.Parse(values[2]));
+                                        s_fontCache[value] = font = new Font(values[0], float.Parse(values[1], CultureInfo.InvariantCulture), Enum<GraphicsUnit>.Parse(values[2]));
                                         break;
                                     case 4:
                                         // The unit comes third and the style fourth, so
                                         // "Tahoma,9,Point,Bold" makes a bold 9 point Tahoma.
-                                        s_fontCache[value] = font = new Font(values[0], float.Parse(values[1]), Enum<FontStyle>.Parse(values[3]), Enum<GraphicsUnit>.Parse(values[2]));
+                                        s_fontCache[value] = font = new Font(values[0], float.Parse(values[1], CultureInfo.InvariantCulture), Enum<FontStyle>.Parse(values[3]), Enum<GraphicsUnit>.Parse(values[2]));
                                         break;
                                     default:
                                         // Any other field count throws; a bad size also throws
