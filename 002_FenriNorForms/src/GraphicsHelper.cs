@@ -301,8 +301,9 @@ namespace FenriNor.Forms
                 bk = n;
             }
             // The line in hand when the loop ends, either the last line of text or the ellipsis
-            // line, is always added and its height counted.
+            // line, is always added and its width and height counted.
             result.Lines.Add(bk);
+            result.PreferredSize.Width = Math.Max(result.PreferredSize.Width, (int)Math.Ceiling(bk.Width));
             result.PreferredSize.Height += (int)bk.Height;
 
             return result;
@@ -360,13 +361,16 @@ namespace FenriNor.Forms
                 if (nextEndSpace == -1)
                     throw new Exception("Somehow executing unreachable code while drawing text.");
                 // Grows the line one character at a time from just past newIndex while the
-                // measured prefix fits. The line ends at the index where growth stopped, and its
-                // width is capped at the box width.
+                // measured prefix fits. The line ends after the last prefix that fit, or keeps one
+                // character when none fits, and its width is capped at the box width.
                 for (nextEndSpace = newIndex + 1; nextEndSpace <= text.Length && (curSize = GraphicsHelper.MeasureStringEx(g, font, (int)width, text.Substring(startIndex, nextEndSpace - startIndex))).Width <= width; nextEndSpace++)
                 {
                     result.Size = curSize;
                 }
-                result.Size = curSize;
+                if (nextEndSpace > startIndex + 1)
+                    nextEndSpace--;
+                else
+                    result.Size = curSize;
                 result.Width = Math.Min(result.Width, width);
 
                 string sub = text.Substring(startIndex, nextEndSpace - startIndex);
