@@ -115,16 +115,16 @@ namespace FenriNor.Forms
                 if (m_borderStyle != BorderStyle.None)
                 {
                     Color color = Enabled ? BorderColor : SystemColors.GrayText;
-                    Pen pen = new Pen(color, 1);
-                    rg.DrawRectangle(pen, 0, 0, size.Width - 1, size.Height - 1);
+                    using (Pen pen = new Pen(color, 1))
+                        rg.DrawRectangle(pen, 0, 0, size.Width - 1, size.Height - 1);
                 }
 
                 // Drawn over the same one-pixel edge as the border, so while the control has focus
                 // the highlight color replaces the border color.
                 if (m_bHasFocus)
                 {
-                    Pen pen = new Pen(SystemColors.Highlight, 1);
-                    rg.DrawRectangle(pen, 0, 0, size.Width - 1, size.Height - 1);
+                    using (Pen pen = new Pen(SystemColors.Highlight, 1))
+                        rg.DrawRectangle(pen, 0, 0, size.Width - 1, size.Height - 1);
                 }
 
                 if (Text.Length > 0)
@@ -220,6 +220,8 @@ namespace FenriNor.Forms
         protected override void OnResize(EventArgs e)
         {
             // Drops the buffer; Render builds a new one at the next ClientSize.
+            if (m_renderedImage != null)
+                m_renderedImage.Dispose();
             m_renderedImage = null;
             base.OnResize(e);
         }
