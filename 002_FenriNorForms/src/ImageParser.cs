@@ -47,6 +47,7 @@ namespace FenriNor.Forms
                         value = value.Substring(1);
                         break;
                     case '"' /* Absolute pathname (quoted to account for any spaces, etc) */:
+                        value = value.Trim('"');
                         break;
                 }
 
