@@ -46,8 +46,8 @@ namespace FenriNor.Forms
 			{
 				using (new WaitCursor())
 				{
-					// Any exception from the state's Validate is caught and the method falls
-					// through to return true, so the click goes ahead.
+					// Any exception from the state's Validate is caught and the method returns
+					// false, so the click does not go ahead.
 					try
 					{
 						if (m_stateManager != null && m_stateManager.Current != null)
@@ -55,7 +55,7 @@ namespace FenriNor.Forms
 							return m_stateManager.Current.Validate();
 						}
 					}
-					catch {}
+					catch { return false; }
 				}
 			}
 
