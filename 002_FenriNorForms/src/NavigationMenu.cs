@@ -92,7 +92,7 @@ namespace FenriNor.Forms
 			set 
 			{
 				m_enabled = value;
-				base.Enabled = (m_enabled && (DropDownItems.Count > 1));
+				base.Enabled = (m_enabled && (DropDownItems.Count > 0));
 			}
 		}
 
