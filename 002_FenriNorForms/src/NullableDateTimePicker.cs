@@ -100,6 +100,7 @@ namespace FenriNor.Forms
 						// Other formats are cast by number, so they must share numeric values with
 						// DateTimePickerFormat.
 						base.Format = (System.Windows.Forms.DateTimePickerFormat)Format;
+						base.CustomFormat = m_userCustomFormat;
 					}
 				}
 			}
@@ -149,7 +150,12 @@ namespace FenriNor.Forms
 					}
 
 					m_isNull = false;
-					base.Value = value;
+					if (base.Value != value)
+					{
+						// The base setter raises ValueChanged itself when the date changes.
+						base.Value = value;
+						return;
+					}
 				}
 
 				// Raised on every set, including empty and unchanged values.
@@ -223,7 +229,7 @@ namespace FenriNor.Forms
 		{
 			base.OnParentChanged(e);
 
-			if(!DesignMode && this.Parent != null)
+			if(!DesignMode && this.Parent != null && m_messageHandler.Handle == IntPtr.Zero)
 				m_messageHandler.AssignHandle(this.Handle);
 		}
 		protected override void Dispose(bool disposing)
