@@ -139,7 +139,7 @@ namespace FenriNor.Forms
 		private void AutoResize()
 		{
 			// Does nothing unless AutoStretch is true and the mode is not None.
-			if (!m_isResizing && m_autoStretch && m_autoStretchMode != AutoStretchMode.None)
+			if (!m_isResizing && m_autoStretch && m_autoStretchMode != AutoStretchMode.None && Controls.Count > 0)
 			{
 				m_isResizing = true;
 
