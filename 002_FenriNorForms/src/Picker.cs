@@ -95,7 +95,7 @@ namespace FenriNor.Forms
       {
         if (value != btnClear.Visible)
         {
-          var gap = btnEdit.Left - listbox.Right;
+          var gap = btnEdit.Left - (listbox.Right - pnlBtns.Left);
           if (value)
           {
             btnEdit.Left = btnClear.Left - btnEdit.Width - gap;
@@ -104,7 +104,7 @@ namespace FenriNor.Forms
           {
             btnEdit.Left = btnClear.Left;
           }
-          listbox.Width = btnEdit.Left - gap;
+          listbox.Width = pnlBtns.Left + btnEdit.Left - gap;
           btnClear.Visible = value;
         }
       }
@@ -251,7 +251,7 @@ namespace FenriNor.Forms
       set
       {
         listbox.Items.Clear();
-        listbox.Items.Add(value);
+        if (value != null) listbox.Items.Add(value);
       }
     }
 
