@@ -191,6 +191,7 @@ namespace FenriNor.Forms
           // Search for the X.pd that was requested
           if (xpdReader.NodeType == XmlNodeType.Element &&
               xpdReader.Depth == 1 &&
+              xpdReader[Renderer.NAME_ATTRIBUTE_NAME] != null &&
               xpdReader[Renderer.NAME_ATTRIBUTE_NAME].Equals(name, StringComparison.Ordinal))
           {
             var renderElements = true;
