@@ -139,7 +139,7 @@ namespace FenriNor.Forms
                 g.DrawImage(rightImage, destBounds, sourceBounds, GraphicsUnit.Pixel);
 
                 // The center is drawn only when the caps leave space between them.
-                if (m_leftImage.Width * ratio + RightImage.Width * ratio < m_renderedImage.Width)
+                if (leftImage.Width * ratio + rightImage.Width * ratio < m_renderedImage.Width)
                 {
                     sourceBounds.Size = centerImage.Size;
 
@@ -169,7 +169,7 @@ namespace FenriNor.Forms
 
 			if (m_bHasFocus && !m_readOnly)
 			{
-				Pen focusPen = new Pen(SystemColors.Highlight, FOCUS_RECTANGLE_THICKNESS);
+				using (Pen focusPen = new Pen(SystemColors.Highlight, FOCUS_RECTANGLE_THICKNESS))
 				// The border is drawn one pixel in from the right and bottom edges so that all of
 				// it falls inside the client area.
 				g.DrawRectangle(focusPen, 0, 0, sz.Width - 1, sz.Height - 1);
@@ -280,6 +280,8 @@ namespace FenriNor.Forms
 		protected override void OnResize(EventArgs e)
 		{
 			// Drops the buffer so that the next paint allocates one matching the new size.
+			if (m_renderedImage != null)
+				m_renderedImage.Dispose();
 			m_renderedImage = null;
 			base.OnResize(e);
 		}
