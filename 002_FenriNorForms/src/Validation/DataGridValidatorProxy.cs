@@ -110,15 +110,17 @@ namespace FenriNor.Forms.Validation
         }
 
         /// <summary>
-        /// Adds up the widths of the columns whose Index is below columnIndex: with widths 50, 60
-        /// and 70, getLeft(2) is 110.
+        /// Adds the row header width, when shown, to the widths of the visible columns displayed
+        /// before the column at columnIndex: with no row headers and widths 50, 60 and 70 in
+        /// order, getLeft(2) is 110.
         /// </summary>
         private int getLeft(int columnIndex)
         {
-            int left = 0;
+            int left = m_grid.RowHeadersVisible ? m_grid.RowHeadersWidth : 0;
+            int displayIndex = m_grid.Columns[columnIndex].DisplayIndex;
             foreach (DataGridViewColumn col in m_grid.Columns)
             {
-                if (col.Index < columnIndex)
+                if (col.Visible && col.DisplayIndex < displayIndex)
                     left += col.Width;
             }
             return left;
@@ -150,20 +152,21 @@ namespace FenriNor.Forms.Validation
             {
                 m_indicator.Visible = true;
 
-                // Passing the next column index gives the right edge of the current column; past
+                // Adding the current column's width to its left edge gives its right edge; past
                 // the grid's width that edge is held 10 pixels inside.
-                int iLeft = getLeft(m_grid.CurrentCell.ColumnIndex + 1);
+                int iLeft = getLeft(m_grid.CurrentCell.ColumnIndex) + m_grid.CurrentCell.OwningColumn.Width;
                 if (iLeft > m_grid.Width)
                     iLeft = m_grid.Width - 10;
 
                 iLeft -= SystemInformation.VerticalScrollBarWidth;
+                iLeft += m_grid.Left;
 
                 int iTop = getTop(m_grid.CurrentCell.RowIndex);
                 // Subtracting the scroll offset keeps the icon on the cell's row after the grid
                 // scrolls.
                 iTop -= m_grid.VerticalScrollingOffset;
 
-                // Example: a right edge of 110, a scrollbar 13 wide and an icon 16 wide give Left
+                // Example: a grid at Left 0, a right edge of 110, a scrollbar 13 wide and an icon 16 wide give Left
                 // 110 - 13 - 16 = 81.
                 m_indicator.Left = iLeft - m_indicator.Width;
                 m_indicator.Top = iTop + 2;
