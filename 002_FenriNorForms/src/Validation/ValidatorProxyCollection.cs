@@ -390,6 +390,11 @@ namespace FenriNor.Forms.Validation {
                return m_collection.GetEnumerator();
          }
 
+         public override object Clone() {
+            lock (m_root)
+               return m_collection.Clone();
+         }
+
          public override int Capacity {
             get { lock (m_root) return m_collection.Capacity; }
             set { lock (m_root) m_collection.Capacity = value; }
@@ -480,6 +485,10 @@ namespace FenriNor.Forms.Validation {
 
          public override IValidatorProxyCollectionEnumerator GetEnumerator() {
             return m_collection.GetEnumerator();
+         }
+
+         public override object Clone() {
+            return m_collection.Clone();
          }
 
          public override int Capacity {
