@@ -45,11 +45,12 @@ namespace ValmeVel.Barcode.Synchronization.Command
                     var xFolders = foldersDoc.CreateElement("fs");
                     foldersDoc.AppendChild(xFolders);
 
-                    // With no folders the method returns before ResponseXml is set, so the client
-                    // receives whatever ResponseXml already held rather than an empty "fs"
-                    // element.
+                    // With no folders the method sends an empty "fs" element and returns.
                     if (dtFolders.Rows.Count == 0)
+                    {
+                        ResponseXml = Chunk.Encode(foldersDoc.OuterXml);
                         return;
+                    }
 
                     foreach (DataRow drFolder in dtFolders.Rows)
                     {
