@@ -313,11 +313,13 @@ namespace ValmeVel.Barcode.Synchronization.Command
 
         private void SortChildNodes(XmlNode xNode, string sortAttributeName, XmlSortOrder sortOrder, XmlDataType dataType)
         {
+            if (xNode == null || xNode.ChildNodes.Count == 0)
+                return;
+
             StringBuilder sortedXml = new StringBuilder();
             XPathNavigator navigator = xNode.CreateNavigator();
-            // Sorts by the first child's element name, so the node must have at least one child
-            // and all children should share that name. The node's content is replaced by the
-            // sorted copies.
+            // Sorts by the first child's element name, so all children should share that name. The
+            // node's content is replaced by the sorted copies.
             XPathExpression expression = navigator.Compile(xNode.ChildNodes[0].Name);
             expression.AddSort("@" + sortAttributeName, sortOrder, XmlCaseOrder.None, "", dataType);
 
