@@ -55,8 +55,8 @@ namespace ValmeVel.Barcode.Synchronization.Command.Helpers
             var htAssociationSchema = GetSingletonHashtableFromSession(sessionValues, "AssociationCache");
                                                                                                         
             ResourceTypeDetails resourceType;
-            // Contains followed by Add is not atomic even on a synchronized table; two concurrent
-            // calls for a new type can both miss, and the second Add throws on the duplicate key.
+            // Contains followed by a store is not atomic even on a synchronized table; two concurrent
+            // calls for a new type can both miss, and the later store overwrites the earlier entry.
             if (htResourceType.Contains(resourceTypeGuid))
                 resourceType = (ResourceTypeDetails)htResourceType[resourceTypeGuid];
             else
@@ -66,7 +66,7 @@ namespace ValmeVel.Barcode.Synchronization.Command.Helpers
                                       Associations = SyncHelper.GetEditableResourceAssociations(resourceTypeGuid, currentDownloadProfile.Model.Associations),
                                       DataClasses = SyncHelper.GetEditableResourceDataClasses(resourceTypeGuid, currentDownloadProfile.Model.DataClasses)
                                   };
-                htResourceType.Add(resourceTypeGuid, resourceType);
+                htResourceType[resourceTypeGuid] = resourceType;
             }
 
             // Populate the schema hashtables
