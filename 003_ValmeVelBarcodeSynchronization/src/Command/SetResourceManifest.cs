@@ -29,10 +29,11 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 throw new ApplicationException("XmlNode [sync/data] not found");
             }
 
-            // The data must not be empty
+            // Empty data means an empty resource list, so there is nothing to process
             if (string.IsNullOrEmpty(dataNode.InnerText))
             {
-                throw new ApplicationException("XmlNode [sync/data] contains no data");
+                ResponseXml = "true";
+                return;
             }
 
             var encodedChunkedXML = dataNode.InnerText;
