@@ -180,7 +180,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
         #region Retrieving data classes/assocaitions
 
         /// <summary>
-        /// Returns the data classes editable for the resource type and user settings, merged with
+        /// Returns the data classes editable for the resource type and user settings, filtered to
         /// the set the security cache grants DataClassWrite for.
         /// </summary>
         internal static Set<Guid> GetEditableResourceDataClasses(Guid resourceTypeGuid, Set<Guid> userSettingDataClasses)
@@ -191,14 +191,15 @@ namespace ValmeVel.Barcode.Synchronization.Command
             ISet<Guid> forDemand = new Set<Guid>();
             forDemand.Add(SecurityPermissionConstant.DataClassWrite);
             ISet<Guid> demandedDataClass = SecurityCache.Demand(editableDataClasses, forDemand);
+            ISet<Guid> permittedDataClasses = new Set<Guid>();
 
-            //Only add getable DataClass into the return result editableDataClasses
+            //Only add getable DataClass into the return result permittedDataClasses
             foreach (Guid guid in demandedDataClass)
             {
-               editableDataClasses.Add(guid);
+               permittedDataClasses.Add(guid);
             }
 
-            return (Set<Guid>)editableDataClasses;
+            return (Set<Guid>)permittedDataClasses;
         }
 
         /// <summary>
@@ -219,14 +220,15 @@ namespace ValmeVel.Barcode.Synchronization.Command
             ISet<Guid> forDemand = new Set<Guid>();
             forDemand.Add(SecurityPermissionConstant.ResourceAssociationWrite);
             ISet<Guid> demandedAssociations = SecurityCache.Demand(editableAssociations, forDemand);
+            ISet<Guid> permittedAssociations = new Set<Guid>();
 
-            //Only add getable Association into the return result editableAssociations
+            //Only add getable Association into the return result permittedAssociations
             foreach (Guid guid in demandedAssociations)
             {
-                editableAssociations.Add(guid);
+                permittedAssociations.Add(guid);
             }
 
-            return (Set<Guid>)editableAssociations;
+            return (Set<Guid>)permittedAssociations;
         }
         #endregion
     }
