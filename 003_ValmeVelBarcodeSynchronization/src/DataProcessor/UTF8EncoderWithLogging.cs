@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading;
 using ValmeVel.Barcode.Base.CodeQuality;
 
 namespace ValmeVel.Barcode.Synchronization.DataProcessor
@@ -29,11 +30,14 @@ namespace ValmeVel.Barcode.Synchronization.DataProcessor
 		}
 		#endregion
 
+		private static long s_nLogSequence;
+
 		private static void LogResourceXml(Direction direction, string resourceXml)
 		{
-			// Tick count in the file name gives each logged message its own file, e.g.
-			// InFile_Ticks_<ticks>.xml.
-			Logger.WriteDebugToFileInLogDirectory(direction + "File_Ticks_" + DateTime.Now.Ticks + ".xml", resourceXml, false);
+			// Tick count plus a sequence number in the file name gives each logged message its own file, e.g.
+			// InFile_Ticks_<ticks>_<sequence>.xml.
+			long nSequence = Interlocked.Increment(ref s_nLogSequence);
+			Logger.WriteDebugToFileInLogDirectory(direction + "File_Ticks_" + DateTime.Now.Ticks + "_" + nSequence + ".xml", resourceXml, false);
 		}
 
 		#region Direction
