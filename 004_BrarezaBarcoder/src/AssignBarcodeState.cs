@@ -53,7 +53,7 @@ namespace Brareza.Barcoder
 		/// </summary>
 		protected override void Enter(StateEnterArgs args)
 		{
-      m_isReturning = args.Reason == StateTransitionReason.Backward;
+      m_isReturning = args != null && args.Reason == StateTransitionReason.Backward;
 			base.Enter(args);
 
 			if (args != null)
