@@ -97,7 +97,7 @@ namespace Brareza.Barcoder
             // through the null check below rather than thrown to the scanner.
             m_results = Program.DataManager.GetResourcesBySearchFields(barcodeSearchExpression, DefaultSearchFields);
          }
-         catch {}
+         catch { m_results = null; }
 
          // A null list is treated as a data-layer failure, while an empty list takes the
          // unknown-code branch further down.
