@@ -399,7 +399,7 @@ namespace Brareza.Barcoder
         /// </summary>
         public static void Show( Exception error )
 		{
-            new UnhandledExceptionDialog {DetailsTextbox = {Text = FenriNor.StringHelper.ConvertExceptionToString(error)}}.ShowDialog();
+            using (var dialog = new UnhandledExceptionDialog {DetailsTextbox = {Text = FenriNor.StringHelper.ConvertExceptionToString(error)}}) dialog.ShowDialog();
 		}
 
         #region Button event handlers
