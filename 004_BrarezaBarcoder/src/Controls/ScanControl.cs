@@ -203,6 +203,11 @@ namespace Brareza.Barcoder.Controls
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+            {
+                if (m_editOnImage != null) m_editOnImage.Dispose();
+                if (m_editOffImage != null) m_editOffImage.Dispose();
+            }
         }
 
         /// <summary>
