@@ -805,16 +805,16 @@ namespace Brareza.Barcoder
 					}
 					else if (column.DataType == typeof(DateTime))
 					{
-						// Dates and IConvertible values below are parsed with the current UI
-						// culture, not the invariant culture that FormatDataClassRow writes with.
-						row[column.ColumnName] = DateTime.Parse(node.InnerText, CultureInfo.CurrentUICulture);
+						// Dates and IConvertible values below are parsed with the invariant
+						// culture, the same culture that FormatDataClassRow writes with.
+						row[column.ColumnName] = DateTime.Parse(node.InnerText, CultureInfo.InvariantCulture);
 					}
 					else if (Reflector.Is(column.DataType, typeof(IConvertible)))
 					{
 						// Covers numeric and bool columns; for example "3" in an int column
 						// becomes 3. Guid is not IConvertible, so Guid columns reach the next
 						// branch.
-						row[column.ColumnName] = Convert.ChangeType(node.InnerText, column.DataType, CultureInfo.CurrentUICulture);
+						row[column.ColumnName] = Convert.ChangeType(node.InnerText, column.DataType, CultureInfo.InvariantCulture);
 					}
 					else if (column.DataType == typeof(Guid))
 					{
