@@ -33,7 +33,7 @@ namespace Brareza.Barcoder
             StaticListDataColumn staticColumn = column as StaticListDataColumn;
             if (staticColumn != null)
             {
-                staticColumn.Options = m_options;
+                staticColumn.Options = m_options == null ? null : new List<string>(m_options);
             }
         }
 
