@@ -196,7 +196,7 @@ WHERE [Ancestor].Id = '" + ResourceType.Asset.ToString() + @"' AND RT.CanCreate 
 ORDER BY RT.Name";
 
 		private const string SQL_SELECT_RESOURCE_SCHEMA =
-@"SELECT RT.XML as [Schema], RT.Name as TypeName, RT.BaseId as BaseTypeId
+@"SELECT RT.XML as [Schema], RT.Name as TypeName, coalesce(RT.BaseId,0x0) as BaseTypeId
 FROM [ResourceType] as RT
 WHERE RT.Id = @Id";
 
@@ -294,13 +294,12 @@ WHERE Folder.ParentId = 0x0
 GROUP BY Folder.ParentId, Folder.Name, Folder.Id";
 
         private const string SQL_SELECT_CHILD_FOLDERS =
-@"SELECT Folder.Id, Folder.Name, Folder.ParentId, COUNT(Child.Id) as ChildCount, COUNT(Resource.Id) as ResourceCount
+@"SELECT Folder.Id, Folder.Name, Folder.ParentId, coalesce(Child.ChildCount, 0) as ChildCount, coalesce(Res.ResourceCount, 0) as ResourceCount
 FROM [Folder] as Folder 
-    LEFT JOIN [Folder] as Child on Folder.Id = Child.ParentId
-    LEFT JOIN [ResourceType] as ResourceType ON Folder.Id = ResourceType.FolderId
-    LEFT JOIN [Resource] as Resource ON Resource.TypeId = ResourceType.Id
+    LEFT JOIN (SELECT ParentId, COUNT(Id) as ChildCount FROM [Folder] GROUP BY ParentId) as Child on Folder.Id = Child.ParentId
+    LEFT JOIN (SELECT ResourceType.FolderId, COUNT(Resource.Id) as ResourceCount FROM [ResourceType] as ResourceType
+        INNER JOIN [Resource] as Resource ON Resource.TypeId = ResourceType.Id GROUP BY ResourceType.FolderId) as Res ON Folder.Id = Res.FolderId
 WHERE Folder.ParentId = @ParentId
-GROUP BY Folder.ParentId, Folder.Name, Folder.Id
 ORDER BY Folder.ParentId, Folder.Name";
 
 
@@ -724,6 +723,10 @@ WHERE T.Id = @Id";
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                if (cmd != null) cmd.Dispose();
             }
         }
 
@@ -1391,12 +1394,13 @@ FROM [Resource] as R
                       ResourceType AS ResourceType ON Resource.TypeId = ResourceType.Id ON Child.Id = ResourceType.FolderId
                     WHERE     (Folder.ParentId <> '00000000-0000-0000-0000-000000000000')";
 
-			SqlCeCommand cmd = new SqlCeCommand(SQL_SELECT_ASSET_TYPE_COUNT, this.m_dbConnection);
-
+			using (SqlCeCommand cmd = new SqlCeCommand(SQL_SELECT_ASSET_TYPE_COUNT, this.m_dbConnection))
+			{
 			object result = cmd.ExecuteScalar();
 
 			if(result == null) return 0;
 			return (Int32) result;
+			}
 		}
 		
 		/// <summary>
@@ -1817,7 +1821,7 @@ FROM [Resource] as R
 				command.Parameters.Add("@ServerName", profile.ServerName ?? string.Empty);
 				command.Parameters.Add("@Secure", profile.SecureMode);
 				command.Parameters.Add("@Language", profile.Language);
-				command.Parameters.Add("@Device", profile.Device);
+				command.Parameters.Add("@Device", (object)profile.Device ?? DBNull.Value);
                 command.Parameters.Add("@Platform", (int)profile.Platform);
 				
 				command.ExecuteNonQuery();
@@ -2405,6 +2409,8 @@ FROM [Resource] as R
 			SqlCeParameter parmChangeLogResourceID = cmdDeleteFromChangeLog.Parameters.Add("@Id", SqlDbType.UniqueIdentifier);
 			cmdDeleteFromChangeLog.Prepare();
 
+			try
+			{
 			foreach (XmlNode resourceNode in deltaManifest.SelectNodes("/rs/t/r[@state!='n']"))
 			{
 				Guid tResourceID = new Guid(resourceNode.Attributes["guid"].Value);
@@ -2437,6 +2443,13 @@ FROM [Resource] as R
 					transaction.Dispose();
 				}
 
+			}
+			}
+			finally
+			{
+				cmdDeleteResource.Dispose();
+				cmdDeleteOwnersForResource.Dispose();
+				cmdDeleteFromChangeLog.Dispose();
 			}
 		}
 

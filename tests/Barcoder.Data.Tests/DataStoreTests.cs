@@ -63,7 +63,7 @@ namespace Barcoder.Data.Tests
         {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             TestClient.Download(new DownloadFolderHierarchyTask(null, parameters), "<fs><f name=\"All\" guid=\"" + RootId + "\" prnt=\"" + Guid.Empty
-                + "\"/><f name=\"Hardware\" guid=\"" + FolderId + "\" prnt=\"" + RootId + "\"/></fs>");
+                + "\"/><f name=\"Hardware\" guid=\"" + FolderId + "\" prnt=\"" + RootId + "\"/><f name=\"Laptops\" guid=\"" + Guid.NewGuid() + "\" prnt=\"" + FolderId + "\"/></fs>");
             TestClient.Download(new DownloadResourceHierarchyBatchTask(null, parameters, null, 0), "<rts><rt guid=\"" + ResourceType.Asset + "\" name=\"Asset\" fldr=\""
                 + RootId + "\" prnt=\"\" lft=\"1\" rgt=\"4\" crt=\"False\" bid=\"\"/><rt guid=\"" + TypeId + "\" name=\"Computer\" fldr=\"" + FolderId + "\" prnt=\""
                 + ResourceType.Asset + "\" lft=\"2\" rgt=\"3\" crt=\"True\" bid=\"\"><xml>" + TestClient.Pack(Schema()) + "</xml><xpd>" + TestClient.Pack("<xpd/>") + "</xpd></rt></rts>");
@@ -113,7 +113,7 @@ namespace Barcoder.Data.Tests
             DataRow root = Data.GetRootFolder().Rows[0];
             Assert.Equal(new object[] { RootId, 1 }, new[] { root["Id"], root["ChildCount"] });
             DataRow folder = Data.GetInventorySummary(RootId).Rows[0];
-            Assert.Equal(new object[] { FolderId, "Hardware", 2 }, new[] { folder["Id"], folder["Name"], folder["ResourceCount"] });
+            Assert.Equal(new object[] { FolderId, "Hardware", 1, 2 }, new[] { folder["Id"], folder["Name"], folder["ChildCount"], folder["ResourceCount"] });
             using (SqlCeResultSet resources = Data.GetFolderResources(FolderId))
             {
                 Assert.Equal(2, resources.ResultSetView.Count);
