@@ -23,7 +23,8 @@ namespace Brareza.Barcoder
     /// <summary>
     /// Carries one resource through an edit session. The m_current* fields always describe the
     /// selected tab and are reset by Tab_SelectedIndexChanged. m_currentTabIndex and m_data survive
-    /// leaving and re-entering the state, so the same tab can be shown again on return.
+    /// leaving and re-entering the state unless a new Resource or Guid is passed, so the same tab
+    /// can be shown again on return.
     /// </summary>
     internal class EditState : ScanningState
     {
@@ -131,10 +132,16 @@ namespace Brareza.Barcoder
             if (resource != null)
             {
                 m_resource = resource;
+                m_data = null;
+                m_saved = false;
+                m_currentTabIndex = 0;
             }
             else if (args.Data is Guid)
             {
                 m_resource = Program.DataManager.LoadResource((Guid)args.Data);
+                m_data = null;
+                m_saved = false;
+                m_currentTabIndex = 0;
             }
             else if (args.Data is ViewState.Data)
             {
@@ -529,7 +536,7 @@ namespace Brareza.Barcoder
                 if (validatorResult)
                 {
                     // Try a second time, revalidating the tab if the commit edit is for some reason still false.
-                    if (commitEdit && ValidateTab())
+                    if (!commitEdit && ValidateTab())
                         commitEdit = dataGridView.EndEdit();
 
                     // Cancel the edit if the target control's data edit wasn't committed, not handled with the validator proxy.
@@ -1437,7 +1444,7 @@ namespace Brareza.Barcoder
                     {
                         control.DataBindings[0].WriteValue();
                     }
-                    else
+                    else if (!focusedOnly)
                     {
                         control.DataBindings[0].WriteValue();
                     }
