@@ -64,7 +64,7 @@ namespace Brareza.Barcoder
 			if ( args != null )
 				sArgs = args.Data as String;
 
-			if ( StateTransitionReason.Resume == args.Reason && sArgs != null ) {
+			if ( args != null && StateTransitionReason.Resume == args.Reason && sArgs != null ) {
                 Manager.Enter(sArgs);
 			}
 
@@ -142,6 +142,9 @@ namespace Brareza.Barcoder
             string sKeycode = "";
             bool boolSearch = false;
             ContextMenuStrip ctx = null;
+
+            foreach (ContextMenuStrip strip in this.ctxLookup.Values)
+                strip.Items.Clear();
 
             foreach (DataRow drow in dtMenuItems.Rows)
             {
@@ -282,7 +285,7 @@ namespace Brareza.Barcoder
             // The popup opens 20 pixels to the right of the label, level with its top; unknown ids
             // do nothing.
             if (this.ctxLookup.TryGetValue(id, out ctx))
-                ctx.Show(ctrl, new Point(ctrl.Location.X + ctrl.Width + 20, ctrl.Location.Y));
+                ctx.Show(ctrl, new Point(ctrl.Width + 20, 0));
         }
 
         /// <summary>
