@@ -5,6 +5,7 @@
  * string.
  */
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace Brareza.Barcoder
@@ -52,12 +53,12 @@ namespace Brareza.Barcoder
             ListItem<T> li = obj as ListItem<T>;
             // Names are ignored, so two items with equal values but different names are equal;
             // this keeps Equals consistent with GetHashCode.
-            return (li == null ? false : m_value.Equals(li.m_value));
+            return (li == null ? false : EqualityComparer<T>.Default.Equals(m_value, li.m_value));
         }
 
         public override int GetHashCode()
         {
-            return m_value.GetHashCode();
+            return EqualityComparer<T>.Default.GetHashCode(m_value);
         }
 
         public override string ToString()
