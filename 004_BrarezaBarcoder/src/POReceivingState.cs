@@ -628,6 +628,7 @@ namespace Brareza.Barcoder
 				{
 					m_template = Program.DataManager.LoadTemplate("#Brareza.Barcoder.States.POReceivingState.xml");
 					m_dataTable = (DataTable)args.Data;
+					isReturning = false;
 				}
 
 				if (args.Reason == StateTransitionReason.ReverseTransition)
@@ -820,9 +821,9 @@ namespace Brareza.Barcoder
 				this.eLV.Items[0].Selected = true;
 				this.eLV.Focus();
 			}
-			// Starts in barcode mode: the validator is off and the second-identifier checkbox is
-			// unchecked and editable.
-			this.SetEnableDisableValidation(false);
+			// Follows the selected mode: in barcode mode the validator is off and the
+			// second-identifier checkbox is unchecked and editable; in serial mode it is on and locked.
+			this.SetEnableDisableValidation(!this.isBarcodeRadioSelected());
 		}
 
 		#region IAutoScanAdapter Members
