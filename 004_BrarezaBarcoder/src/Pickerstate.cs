@@ -287,8 +287,8 @@ namespace Brareza.Barcoder
         /// <param name="e"></param>
         protected virtual void AutoScanAdapter_TargetResourceDataReceived(object sender, AutoScanResourceDataReceivedEventArgs e)
         {
-            // Both settings are read once per scan and combined below: clearing happens only when
-            // the list is multi-select and the preference is Replace.
+            // Both settings are read once per scan and combined below: clearing happens when the
+            // list is single-select or the preference is Replace.
             bool allowMultiSelects = m_enhancedListView.MultiSelect;
             PickerScanMode scanMode = Program.Preferences.PickerAutoScanMode;
 
@@ -310,13 +310,13 @@ namespace Brareza.Barcoder
                 {
                     // Example: with multi-select, Replace mode and A checked, scanning B unchecks
                     // A and then checks B. Scanning A again clears it and then toggles it back to
-                    // checked. In any other mode a second scan of A unchecks it.
-                    if (allowMultiSelects && scanMode == PickerScanMode.Replace)
+                    // checked. With multi-select in any other mode a second scan of A unchecks it.
+                    if (!allowMultiSelects || scanMode == PickerScanMode.Replace)
                     {
                         clearSelections();
                     }
                     // Checked is toggled rather than set, so repeated scans of the same barcode
-                    // alternate the check outside Replace mode. The item is always selected,
+                    // alternate the check when no clearing happens. The item is always selected,
                     // focused and scrolled into view.
                     lvi.Checked = !lvi.Checked;
                     lvi.Selected = true;
@@ -819,9 +819,9 @@ namespace Brareza.Barcoder
             this.m_userRef = this.m_ownerReference.User;
             this.m_deptRef = this.m_ownerReference.Department;
 
-            // Mode chooses only the initial scan target. GetData and SetMultiSelect choose the
-            // shown list from whether m_deptRef has entries, independent of Mode.
-            if (this.m_ownerReference.Mode == OwnerReferencesMode.User)
+            // The initial scan target follows the same rule GetData and SetMultiSelect use to
+            // choose the shown list: department when m_deptRef has entries, otherwise user.
+            if (this.m_deptRef.Count == 0)
             {
                 AutoScanAdapter.TargetBaseResourceType = this.m_userRef.TypeId;
             }
