@@ -144,7 +144,11 @@ namespace Brareza.Barcoder
                 {
                     // Create the new CLSID\<guid>
                     RegistryKey localMachine = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Classes\\CLSID", true);
-                    localMachine.DeleteSubKeyTree("{" + typeof(ProgramHost).GUID.ToString() + "}");
+                    using (RegistryKey userKey = Registry.CurrentUser.OpenSubKey("Software\\Classes\\CLSID\\{" + typeof(ProgramHost).GUID.ToString() + "}"))
+                    {
+                        if (userKey != null)
+                            localMachine.DeleteSubKeyTree("{" + typeof(ProgramHost).GUID.ToString() + "}", false);
+                    }
                     RegistryKey typeKeyLM = localMachine.CreateSubKey("{" + typeof(ProgramHost).GUID.ToString() + "}");
                     typeKeyLM.SetValue("", "Brareza.Barcoder.ProgramHost");
                     // Copy all subkeys and values
@@ -185,8 +189,9 @@ namespace Brareza.Barcoder
 
                 RegistryKey inprocServer32 = regKey.OpenSubKey("InprocServer32", true);
 
-                // Delete CodeBase key
-                regKey.DeleteSubKey("CodeBase", false);
+                // Delete CodeBase value
+                inprocServer32.DeleteValue("CodeBase", false);
+                inprocServer32.Close();
                 regKey.Close();
             }
             catch (Exception )
