@@ -35,6 +35,10 @@ namespace Brareza.Barcoder
         /// UI, so UIInstantiated can redraw the header from it without another scan.
         /// </summary>
         private ScannedItemSummary m_scannedItem;
+        /// <summary>
+        /// True when m_asset was loaded from a scan of the target (asset) type.
+        /// </summary>
+        private bool m_assetIsTarget = false;
         private ScanControl txtBarcode;
         private Label lblResourceNameValue;
         private Panel pnlAssetDetails;
@@ -94,7 +98,7 @@ namespace Brareza.Barcoder
             {
                 ShowScannedItemSummary();
 
-                if (m_asset != null)
+                if (m_asset != null && m_assetIsTarget)
                 {
                     SetAssetDetails();
                     SetEnableOnEditAndView(true);
@@ -156,7 +160,8 @@ namespace Brareza.Barcoder
                         lblResourceNameValue.Text = m_asset.Name.Value;
                         lblResourceTypeValue.Text = m_asset.TypeName;
 
-                        SetAssetDetails();
+                        if (m_assetIsTarget)
+                            SetAssetDetails();
                     }
                 }
             }
@@ -180,6 +185,7 @@ namespace Brareza.Barcoder
             // The full record is loaded by Id because the detail panel reads template field values
             // from it.
             m_asset = Program.DataManager.LoadResource(e.Resource.Id);
+            m_assetIsTarget = true;
             
             ShowScannedItemSummary();
             SetAssetDetails();
@@ -202,6 +208,7 @@ namespace Brareza.Barcoder
             // The resource is still loaded and held. The detail panel is cleared and Edit and View
             // are disabled, because the panel shows asset fields.
             m_asset = Program.DataManager.LoadResource(e.Resource.Id);
+            m_assetIsTarget = false;
             
             ShowScannedItemSummary();
             ClearAssetDetails();
