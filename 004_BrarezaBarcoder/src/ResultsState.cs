@@ -89,7 +89,7 @@ namespace Brareza.Barcoder
                 SetTabPages();
 
             // If the resultset had data
-            if (m_pageResult.Count > 0)
+            if (m_pageResult != null && m_pageResult.Count > 0)
             {
                     // Attach an event handler so we can view
                     // the details of the selected row
