@@ -416,12 +416,13 @@ namespace Brareza.Barcoder
 					// ForeignKeyPicker_Cleared uses.
 					if (reference.Count > 0)
 					{
-						((DataRowView)dataSourceBindingSource.Current).Row[dataMemberBindingSource.DataMember] = reference[0];
+						if (dataSourceBindingSource.Position >= 0)
+							((DataRowView)dataSourceBindingSource.Current).Row[dataMemberBindingSource.DataMember] = reference[0];
 						// If reference is not found in master data source, populate it.
 						if ((dataMemberBindingSource.List == null) || (!dataMemberBindingSource.List.Contains(reference[0])))
 							dataMemberBindingSource.List.Add(reference[0]);
 					}
-					else
+					else if (dataSourceBindingSource.Position >= 0)
 						((DataRowView)dataSourceBindingSource.Current).Row[dataMemberBindingSource.DataMember] = new ItemProxy(Guid.Empty, "");
 					dataMemberBindingSource.ResumeBinding();
 				}
