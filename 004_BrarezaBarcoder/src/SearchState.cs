@@ -247,10 +247,17 @@ namespace Brareza.Barcoder
             if (count == 1)
             {
                 // Automatically show the resource edit screen.
-                results.Read();
-                // Read moves onto the only row, and the Guids in columns 0 and 2 are passed to
-                // ViewResource.
-                ViewResource(results.GetGuid(0), results.GetGuid(2));
+                try
+                {
+                    results.Read();
+                    // Read moves onto the only row, and the Guids in columns 0 and 2 are passed to
+                    // ViewResource.
+                    ViewResource(results.GetGuid(0), results.GetGuid(2));
+                }
+                finally
+                {
+                    results.Dispose();
+                }
             }
             else
             {
