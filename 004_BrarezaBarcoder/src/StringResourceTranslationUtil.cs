@@ -108,7 +108,8 @@ namespace Brareza.Barcoder
             if (!cultureInfo.Equals(currentCultureInfo))
             {
                 //Need to be Returned into the root resource
-                return GetResourceValueFormCultureByStringRef(GetResourceStringRefByValue(str, currentCultureInfo), cultureInfo);
+                string resourceRef = GetResourceStringRefByValue(str, currentCultureInfo);
+                return String.IsNullOrEmpty(resourceRef) ? (str ?? "") : GetResourceValueFormCultureByStringRef(resourceRef, cultureInfo);
             }
             else
             {
