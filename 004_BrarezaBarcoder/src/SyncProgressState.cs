@@ -380,6 +380,8 @@ namespace Brareza.Barcoder
       {
          // Divides Value by the bar's range and rounds up. For example, Value 3 with Maximum 7 and
          // Minimum 0 gives 42.86, shown as 43%.
+         if ( progressBar.Maximum == progressBar.Minimum )
+            return 0;
          return (int) Math.Ceiling( ( (double) progressBar.Value / ( progressBar.Maximum - progressBar.Minimum ) ) * 100 );
       }
 
@@ -483,7 +485,7 @@ namespace Brareza.Barcoder
             // Maximum is set before Value so the new position fits. A negative Position shows an
             // empty bar and a blank percent.
             m_uploadProgress.Maximum = e.Length;
-            m_uploadProgress.Value = e.Position >= 0 ? e.Position : 0;
+            m_uploadProgress.Value = e.Position >= 0 && e.Position <= m_uploadProgress.Maximum ? e.Position : 0;
             m_uploadPercent.Text = ( e.Position >= 0 ? CalculatePercentage( m_uploadProgress ) + "%" : "" );
             // Refresh repaints the label at once instead of waiting for the next paint cycle.
             m_uploadPercent.Refresh();
