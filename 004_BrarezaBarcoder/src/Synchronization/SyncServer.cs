@@ -30,7 +30,7 @@ namespace Brareza.Barcoder.Synchronization
         private const char DOMAIN_DELIMITER = '\\';
 
         /// <summary>
-        /// Raw Set-Cookie header from the last response that carried one. It is resent on every
+        /// Name=value pairs from the Set-Cookie header of the last response that carried one. They are resent on every
         /// later request, shared by all calls on this instance and copied by Clone.
         /// </summary>
         private string m_cookie;
@@ -329,7 +329,8 @@ namespace Brareza.Barcoder.Synchronization
                         // only be appended to the document that owns it.
                         doc = new XmlDocument();
                         // Import the node
-                        XmlNode impData = doc.ImportNode(intDoc.SelectSingleNode("sync/data"), true);
+                        XmlNode srcData = intDoc.SelectSingleNode("sync/data");
+                        XmlNode impData = srcData == null ? null : doc.ImportNode(srcData, true);
 
                         // Bail if we don't have any data
                         if (impData == null)
@@ -494,10 +495,40 @@ namespace Brareza.Barcoder.Synchronization
             
             if (response.Headers["Set-Cookie"] != null)
             {
-                this.m_cookie = response.Headers["Set-Cookie"];
+                string cookieHeader = ToCookieHeader(response.Headers["Set-Cookie"]);
+                if (cookieHeader.Length > 0)
+                {
+                    this.m_cookie = cookieHeader;
+                }
             }
             
             return response;
+        }
+
+        private static string ToCookieHeader(string setCookie)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (string part in setCookie.Split(';', ','))
+            {
+                string item = part.Trim();
+                int eq = item.IndexOf('=');
+                if (eq <= 0)
+                {
+                    continue;
+                }
+                string name = item.Substring(0, eq).Trim().ToLower();
+                if (name == "path" || name == "domain" || name == "expires" || name == "max-age"
+                    || name == "version" || name == "comment" || name == "samesite")
+                {
+                    continue;
+                }
+                if (sb.Length > 0)
+                {
+                    sb.Append("; ");
+                }
+                sb.Append(item);
+            }
+            return sb.ToString();
         }
 
         #region ICloneable Members
