@@ -88,7 +88,10 @@ namespace Brareza.Barcoder.Synchronization
         /// </summary>
         public void Dispose()
         {
-            m_servers.Clear();
+            lock (m_servers)
+            {
+                m_servers.Clear();
+            }
         }
         #endregion
 
