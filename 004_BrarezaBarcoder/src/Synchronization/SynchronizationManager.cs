@@ -170,7 +170,7 @@ namespace Brareza.Barcoder.Synchronization
         #region Event Handlers
         protected void task_ProgressChanged(object sender, SyncProgressChangedEventArgs e)
         {
-            OnProgressChanged(++m_iPosition);
+            OnProgressChanged(Interlocked.Increment(ref m_iPosition));
         }
         #endregion
     }
