@@ -315,16 +315,16 @@ namespace Brareza.Barcoder {
 					profile.Device = null;
 				}
 				
-				// When creating a download profile, only the server, user name and secure mode are
-				// copied, not the password. The profile id chosen on Enter is then set on it.
+				// The download profile is created once; every login refreshes its server, user name
+				// and secure mode, not the password. The profile id chosen on Enter is then set on it.
 				if (ProfileId != Guid.Empty) {
 					if (controller.DownloadProfile == null) {
 						Profile profileLogin = new Profile();
-						profileLogin.ServerName = profile.ServerName;
-						profileLogin.UserName = profile.UserName;
-						profileLogin.SecureMode = profile.SecureMode;
 						controller.DownloadProfile = profileLogin;
 					}
+					controller.DownloadProfile.ServerName = profile.ServerName;
+					controller.DownloadProfile.UserName = profile.UserName;
+					controller.DownloadProfile.SecureMode = profile.SecureMode;
 					controller.DownloadProfile.ProfileId = ProfileId;
 				}
 

@@ -195,16 +195,16 @@ namespace Brareza.Barcoder
                 }
                 if (mobileProfile.ProfileId != Guid.Empty)
                 {
-                    // The download profile is created once with the connection details; later
-                    // logins only refresh its ProfileId.
+                    // The download profile is created once; every login refreshes its connection
+                    // details and ProfileId.
                     if (sc.DownloadProfile == null)
                     {
                         Profile p = new Profile();
-                        p.ServerName = mobileProfile.ServerName;
-                        p.UserName = mobileProfile.UserName;
-                        p.SecureMode = mobileProfile.SecureMode;
                         sc.DownloadProfile = p;
                     }
+                    sc.DownloadProfile.ServerName = mobileProfile.ServerName;
+                    sc.DownloadProfile.UserName = mobileProfile.UserName;
+                    sc.DownloadProfile.SecureMode = mobileProfile.SecureMode;
                     sc.DownloadProfile.ProfileId = mobileProfile.ProfileId;
                 }
 
