@@ -83,10 +83,13 @@ namespace FenriNor.Data.Synchronization
             var log = new DataSet("ChangeLog");
             // The DataSet and its table are both named ChangeLog, so callers can look the table up
             // by that name.
-            var da = new SqlCeDataAdapter("SELECT Id, Source, ChangeType FROM ChangeLog", connection);
-            // Fill opens a closed connection for the query and closes it again, leaving an already
-            // open one open.
-            da.Fill(log, "ChangeLog");
+            using (var da = new SqlCeDataAdapter("SELECT Id, Source, ChangeType FROM ChangeLog", connection))
+            using (da.SelectCommand)
+            {
+                // Fill opens a closed connection for the query and closes it again, leaving an already
+                // open one open.
+                da.Fill(log, "ChangeLog");
+            }
 
             return log;
         }
@@ -97,9 +100,10 @@ namespace FenriNor.Data.Synchronization
         public static void ClearLog(SqlCeConnection connection)
         {
             // Removes every row, including any logged after a preceding ReadLog.
-            var command = new SqlCeCommand("DELETE FROM ChangeLog", connection);
-            command.ExecuteNonQuery();
-            command.Dispose();
+            using (var command = new SqlCeCommand("DELETE FROM ChangeLog", connection))
+            {
+                command.ExecuteNonQuery();
+            }
         }
 
         //insert a new log entry
