@@ -81,8 +81,8 @@ namespace FenriNor.Data
                 try
                 {
                     // File.Open with only a mode takes read/write access without sharing. While
-                    // another process still holds the file, this throws, and the empty catch
-                    // leaves the file for the next tick.
+                    // another process still holds the file, this throws, and the catch traces
+                    // the error and leaves the file for the next tick.
                     fs = File.Open(m_fileName, FileMode.Open);
                     
                     using (StreamReader sr = new StreamReader(fs, Encoding.Unicode))
@@ -103,8 +103,9 @@ namespace FenriNor.Data
                         handler(this, new DataReceivedEventArgs(data));
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    System.Diagnostics.Trace.TraceWarning("TextFileCapture: polling {0} failed: {1}", m_fileName, ex);
                 }
 			}
 		}
