@@ -68,7 +68,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 }
                 XmlNode inventoryNode = doc.SelectSingleNode("message/body/inventory");
 
-                // Only deviceid is checked for presence; userid, devicename and profileid are read
+                // Only deviceid is checked for presence; userid and devicename are read
                 // through .Value and throw if their attribute is absent.
                 XmlNode deviceId = inventoryNode.Attributes["deviceid"];
                 string userId = inventoryNode.Attributes["userid"].Value;
@@ -82,7 +82,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 CheckLicense(inventoryNode, scannerId);
 
                 Hashtable htbl = new Hashtable();
-                string profileId = inventoryNode.Attributes["profileid"].Value;
+                string profileId = inventoryNode.Attributes["profileid"]?.Value;
 
                 // The attribute match is case-sensitive in XPath, so both the upper and lower case
                 // spellings of the guid are listed.
@@ -254,8 +254,10 @@ namespace ValmeVel.Barcode.SMPIntegration
                             userParam.Value = userId;
                             machineParam.Value = deviceName;
                             // Every ref here comes from a data class row or an association parent;
-                            // one not listed among the message resources leaves htbl empty for it,
-                            // and new Guid then throws.
+                            // one not listed among the message resources has no guid in htbl and
+                            // is skipped.
+                            if (!htbl.ContainsKey(auditTupple.Key))
+                                continue;
                             parentResParam.Value = new Guid((string)htbl[auditTupple.Key]);
                             typeGuidParam.Value = CommonUtilities.SetGuidToString(auditTupple.Value);
 
