@@ -96,7 +96,9 @@ namespace ValmeVel.Barcode.SMPIntegration
                     // Any field that is not a data field is taken to be an association type; its
                     // data type shows as N/A.
                     Brareza.Resource.ResourceAssociationType dataClassAssociation = Brareza.NS.ItemManagement.Item.GetItem(field.Id) as Brareza.Resource.ResourceAssociationType;
-                    dataClassAssocName = dataClassAssociation.Name;
+                    fieldMissing = dataClassAssociation == null;
+                    if (fieldMissing) missingFields.Add(field.Id);
+                    else dataClassAssocName = dataClassAssociation.Name;
                     fieldName = dataClassAssocName;
                     dataType = "N/A";
                     if (resMgr != null) dataType = SMPEnvironment.GetLocalizedSQLTypeName(dataType, resMgr);
