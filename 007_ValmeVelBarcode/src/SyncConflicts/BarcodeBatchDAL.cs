@@ -27,7 +27,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                 Set<Guid> relatedBatchesSet = new Set<Guid>();
                 var resGuidsOfRelatedBatches = dataContext.BarcodeResource.Where(x => x.BatchGuid == primaryBatchId).Select(x => x.ResourceGuid);
                 var relatedBatches = dataContext.BarcodeResource.Where(x => (from y in resGuidsOfRelatedBatches where y.Equals(x.ResourceGuid) select y).Count() > 0).Distinct().Select(x => x.BatchGuid).ToList();
-                relatedBatches.Remove(primaryBatchId);
+                relatedBatches.RemoveAll(x => x == primaryBatchId);
                 // The set collapses the repeated batch ids that come from resources shared across
                 // several rows.
                 relatedBatchesSet.AddRange(relatedBatches);
