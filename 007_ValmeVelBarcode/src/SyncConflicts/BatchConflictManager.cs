@@ -136,7 +136,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                     BEM.AppendBatches(relatedBatches);
 
                     // State is cleared only on success. On failure IsInProgress stays true, and
-                    // Dispose or the finalizer will try to commit again.
+                    // Dispose will try to commit again.
                     this.IsInProgress = false;
                     this.BatchId = Guid.Empty;
                 }
@@ -445,7 +445,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                                 {
                                     var dt = Convert.ToDateTime(value);
                                     const string DATEFORMATFORDB = "yyyy-MM-dd HH:mm:ss";
-                                    c.InnerText = dt.ToString(DATEFORMATFORDB);
+                                    c.InnerText = dt.ToString(DATEFORMATFORDB, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception ex)
                                 {
@@ -696,7 +696,8 @@ namespace ValmeVel.Barcode.SyncConflicts
                     //Add in last row if there is one...
                     if (newRow != null)
                     {
-                        table.Rows.Add(newRow);
+                        if (newRow.Table.TableName != "Inv_Received_Line_Items" || newRow[2] != DBNull.Value) // RefQTY = 2
+                            table.Rows.Add(newRow);
                         newRow = null;
                     }
 
@@ -727,8 +728,8 @@ namespace ValmeVel.Barcode.SyncConflicts
                         if (newRow != null)
                         {
                             // For received line items, a row with DBNull in column index 2 (marked
-                            // RefQTY in the code) is dropped instead of added. This check is made
-                            // only here, not when the last row is flushed after the loop.
+                            // RefQTY in the code) is dropped instead of added. The same check is
+                            // made when a row is flushed at a class switch or after the loop.
                             if (newRow.Table.TableName == "Inv_Received_Line_Items")
                             {
                                 if (newRow[2] != DBNull.Value) // RefQTY = 2
@@ -768,7 +769,7 @@ namespace ValmeVel.Barcode.SyncConflicts
             }
 
             //Add last new row...
-            if (newRow != null)
+            if (newRow != null && (newRow.Table.TableName != "Inv_Received_Line_Items" || newRow[2] != DBNull.Value)) // RefQTY = 2
             {
                 table.Rows.Add(newRow);
             }
@@ -1246,7 +1247,7 @@ namespace ValmeVel.Barcode.SyncConflicts
         {
 
             //Obtain the upload directory...
-            var randomfilename = String.Format("barcode{0}.nse", DateTime.Now.Ticks);
+            var randomfilename = String.Format("barcode{0}{1}.nse", DateTime.Now.Ticks, Guid.NewGuid().ToString("N"));
             // The NSE is written as a file into the server's NSCap\EvtInBox folder. Delivery is
             // only as reliable as that folder being picked up. Nothing here waits for the message
             // to be processed.
@@ -1471,12 +1472,12 @@ namespace ValmeVel.Barcode.SyncConflicts
 
         public void Dispose()
         {
-            Destruct();
             GC.SuppressFinalize(this);
+            Destruct();
         }
 
         /// <summary>
-        /// Disposing, or finalizing, an instance with an open batch commits that batch instead of
+        /// Disposing an instance with an open batch commits that batch instead of
         /// discarding it.
         /// </summary>
         void Destruct()
@@ -1489,7 +1490,7 @@ namespace ValmeVel.Barcode.SyncConflicts
 
         ~BatchConflictManager()
         {
-            Destruct();
+            // No database work runs here. An open batch stays in the in-progress tables.
         }
         #endregion
         
