@@ -25,6 +25,8 @@ namespace ValmeVel.Barcode.SyncConflicts
         private int _queueCount;
         private int _retryCount;
         private Thread _processThread;
+        private volatile bool _evaluating;
+        private bool _evaluateFailed;
 
         public Guid Version { get; private set; }
         public string ErrorMessage { get; private set; }
@@ -123,23 +125,25 @@ namespace ValmeVel.Barcode.SyncConflicts
             try
             {
                 // The first call creates the thread. A later call reuses it unless it has reached
-                // Stopped.
+                // Stopped or has left its loop.
                 if (_processThread == null)
                 {
                     ThreadStart ts = Evaluate;
                     _processThread = new Thread(ts);
                     _processThread.IsBackground = true;
+                    _evaluating = true;
                     _processThread.Start();
                 }
 
                 // the thread may have ended, if so we should start a new one
                 // process should still be queued in the DB as the evaluation isn't required
-                if (_processThread.ThreadState == ThreadState.Stopped)
+                if (_processThread.ThreadState == ThreadState.Stopped || !_evaluating)
                 {
                     _processThread.Abort();
                     ThreadStart ts = Evaluate;
                     _processThread= new Thread(ts);
                     _processThread.IsBackground = true;
+                    _evaluating = true;
                     _processThread.Start();
                 }
 
@@ -177,6 +181,7 @@ namespace ValmeVel.Barcode.SyncConflicts
             lock (_readWriteLock)
             {
                 ReadFromDBInttoBatchQueue();
+                if (_queueCount <= 0) _evaluating = false;
             }
 
             while (_queueCount > 0)
@@ -187,6 +192,8 @@ namespace ValmeVel.Barcode.SyncConflicts
                 lock (_readWriteLock)
                 {
                     ReadFromDBInttoBatchQueue();
+                    if (_evaluateFailed) _queueCount = 0;
+                    if (_queueCount <= 0) _evaluating = false;
                 }
             }
 
@@ -198,7 +205,7 @@ namespace ValmeVel.Barcode.SyncConflicts
         }     
 
         /// <summary>
-        /// If the count fails, _queueCount keeps its previous value and the failure is recorded in
+        /// If the count fails, _queueCount is set to zero and the failure is recorded in
         /// ErrorMessage.
         /// </summary>
         private void ReadFromDBInttoBatchQueue()
@@ -215,6 +222,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                 }
                 catch (Exception ex)
                 {
+                    _queueCount = 0;
                     ErrorMessage = "Error while reading from batchQueue";
                     EventLog.ReportException("Error while reading from batchQueue", ex);
                 }
@@ -222,12 +230,13 @@ namespace ValmeVel.Barcode.SyncConflicts
         }
 
         /// <summary>
-        /// A database error is logged and stored in ErrorMessage but not rethrown, so the loop in
-        /// Evaluate goes on.
+        /// A database error is logged and stored in ErrorMessage but not rethrown; the loop in
+        /// Evaluate then ends.
         /// </summary>
         private void EvaluateConflictForBatch()
         {
             Logger.LogInfoToBrarezaLog("Evaluating...");
+            _evaluateFailed = false;
             using (Impersonate.ImpersonateAsSvc())
             using (var context = DatabaseContext.GetContext())
             {
@@ -239,6 +248,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                 }
                 catch (Exception ex)
                 {
+                    _evaluateFailed = true;
                     ErrorMessage = "DB Error while evaluating";
                     Logger.LogExceptionToBrarezaLog("DB Error while evaluating", ex);
                 }
