@@ -42,7 +42,7 @@ namespace ValmeVel.Barcode.SyncProfiles
         {
             if (m_allStandardTemplatesCache == null)
             {
-                m_allStandardTemplatesCache = new Dictionary<Guid, TemplateDefinition>
+                Dictionary<Guid, TemplateDefinition> cache = new Dictionary<Guid, TemplateDefinition>
                 {
                     {
                         new Guid("B40EE27D-7B25-4960-BC9E-4E44AC0965BB"),
@@ -144,7 +144,7 @@ namespace ValmeVel.Barcode.SyncProfiles
                 // available.
                 if (ValmeVel.Barcode.SMPIntegration.SMPEnvironment.IsProcurementFeatureAvailable())
                 {
-                    m_allStandardTemplatesCache.Add(
+                    cache.Add(
                         PURCHASE_ORDER_RECEIVING_TEMPLATE,
                         new TemplateDefinition(
                             PURCHASE_ORDER_RECEIVING_TEMPLATE,
@@ -154,6 +154,7 @@ namespace ValmeVel.Barcode.SyncProfiles
                             "#Brareza.Barcoder.States.POListState.xpd")
                             );
                 }
+                m_allStandardTemplatesCache = cache;
             }
 
             return m_allStandardTemplatesCache;
