@@ -153,7 +153,7 @@ namespace FenriNor.Application
             {
                 throw new ArgumentException("Invalid state name."); 
             }
-            if (m_states.Count > 0 && m_states[0].Name == stateName)
+            if (m_states.Count > 0 && m_states[m_states.Count - 1].Name == stateName)
             {
                 throw new ArgumentException("Already at specified state.");
             }
