@@ -79,7 +79,8 @@ namespace FenriNor.Configuration
             }
             // Returns the first child element of the root with that name, or null when there is no
             // such child.
-            return this.m_xmlConfiguration.DocumentElement[sectionName];
+            XmlElement root = this.m_xmlConfiguration.DocumentElement;
+            return root == null ? null : root[sectionName];
         }
 
         public NameValueCollection AppSettings
@@ -126,6 +127,11 @@ namespace FenriNor.Configuration
             {
                 lock (m_synclock)
                 {
+                    if (m_isLoaded)
+                    {
+                        return;
+                    }
+
                     try
                     {
                         // A null resolver stops the document from fetching external resources such
@@ -159,6 +165,7 @@ namespace FenriNor.Configuration
         {
             // With no loaded file, Save starts from the FenriNor.Core.Config.xml resource embedded
             // in this assembly; if that fails, the document stays unloaded and nothing is written.
+            this.Load();
             if (!m_isLoaded)
             {
                 try
