@@ -58,11 +58,16 @@ namespace FenriNor
                 }
 
                 // use directory services to resolve the SID of the first local account
-                DirectoryEntry de = new DirectoryEntry("WinNT://" + Name + ",Computer");
-                foreach (DirectoryEntry d in de.Children)
+                using (DirectoryEntry de = new DirectoryEntry("WinNT://" + Name + ",Computer"))
                 {
-                    wsid = new SecurityIdentifier((byte[])d.InvokeGet("objectSID"), 0);
-                    break;
+                    foreach (DirectoryEntry d in de.Children)
+                    {
+                        using (d)
+                        {
+                            wsid = new SecurityIdentifier((byte[])d.InvokeGet("objectSID"), 0);
+                        }
+                        break;
+                    }
                 }
 
                 if (wsid != null)
