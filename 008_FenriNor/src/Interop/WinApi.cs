@@ -18,10 +18,10 @@ namespace FenriNor.Interop
         private const string KERNEL_DLL = "kernel32.dll";
         private const string USER_DLL = "user32.dll";
         private const string GDI_DLL = "gdi32.dll";
+        private const string WINMM_DLL = "winmm.dll";
 
         /// <summary>
-        /// Reads the calling thread's last error code directly; it is private and used only by the
-        /// parameterless GetErrorMessage.
+        /// Reads the calling thread's last error code directly; it is private and currently unused.
         /// </summary>
         [DllImport(KERNEL_DLL)]
         private static extern uint GetLastError();
@@ -32,6 +32,11 @@ namespace FenriNor.Interop
         /// Flag that tells FormatMessage to look the message id up in the system message table.
         /// </summary>
         const uint FORMAT_MESSAGE_FROM_SYSTEM = 0x1000;
+
+        /// <summary>
+        /// Flag that tells FormatMessage to leave insert markers in the text as they are.
+        /// </summary>
+        const uint FORMAT_MESSAGE_IGNORE_INSERTS = 0x200;
 
         /// <summary>
         /// Writes the message text into lpBuffer, up to nSize characters, and returns the number of
@@ -110,8 +115,8 @@ namespace FenriNor.Interop
         }
 
         /// <summary>
-        /// Layout filled by GlobalMemoryStatus. dwLength must hold the struct size before the call,
-        /// and GetMemoryStatus sets it; the 32-bit fields limit the byte counts to the uint range.
+        /// Layout returned by GetMemoryStatus, which copies it from GlobalMemoryStatus and sets
+        /// dwLength to the struct size; the 32-bit fields limit the byte counts to the uint range.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct MEMORYSTATUS
@@ -124,6 +129,22 @@ namespace FenriNor.Interop
             public uint dwAvailPageFile;
             public uint dwTotalVirtual;
             public uint dwAvailVirtual;
+        }
+
+        /// <summary>
+        /// Native layout of MEMORYSTATUS, whose byte counts are pointer-sized.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct MEMORYSTATUS_NATIVE
+        {
+            public uint dwLength;
+            public uint dwMemoryLoad;
+            public UIntPtr dwTotalPhys;
+            public UIntPtr dwAvailPhys;
+            public UIntPtr dwTotalPageFile;
+            public UIntPtr dwAvailPageFile;
+            public UIntPtr dwTotalVirtual;
+            public UIntPtr dwAvailVirtual;
         }
 
         #endregion
@@ -151,7 +172,7 @@ namespace FenriNor.Interop
 
         #region Sound
 
-        [DllImport(USER_DLL, SetLastError = true)]
+        [DllImport(WINMM_DLL, SetLastError = true)]
         public static extern bool PlaySound(string sound,
                                             IntPtr hmodule,
                                             PlaySoundFlags flags);
@@ -298,12 +319,22 @@ namespace FenriNor.Interop
 
         /// <summary>
         /// Returns the number of characters copied into the buffer, or zero on failure;
-        /// FindChildWindow passes a preallocated 255-character string.
+        /// FindChildWindow reads class names through a StringBuilder buffer instead.
         /// </summary>
         [DllImport(USER_DLL, SetLastError = true)]
         public static extern int GetClassName(IntPtr hWnd,
                                               string sClassName,
                                               int iLength);
+
+        [DllImport(USER_DLL, EntryPoint = "GetClassName", SetLastError = true)]
+        private static extern int GetClassNameBuffer(IntPtr hWnd,
+                                                     StringBuilder sClassName,
+                                                     int iLength);
+
+        [DllImport(USER_DLL, EntryPoint = "GetWindowText", SetLastError = true)]
+        private static extern int GetWindowTextBuffer(IntPtr hWnd,
+                                                      StringBuilder sText,
+                                                      int iLength);
 
         [DllImport(USER_DLL, SetLastError = true)]
         public static extern int ShowWindow(IntPtr hwnd,
@@ -349,28 +380,54 @@ namespace FenriNor.Interop
         /// GetWindowLongParam selects which window value is read or written, and the SetWindowLong
         /// overloads return the previous value.
         /// </summary>
-        [DllImport(USER_DLL, SetLastError = true)]
-        public static extern IntPtr GetWindowLong(IntPtr hWnd,
-                                                  GetWindowLongParam getWindowLongParam);
+        [DllImport(USER_DLL, EntryPoint = "GetWindowLong", SetLastError = true)]
+        private static extern IntPtr GetWindowLong32(IntPtr hWnd,
+                                                     GetWindowLongParam getWindowLongParam);
 
-        [DllImport(USER_DLL, SetLastError = true)]
-        public static extern IntPtr SetWindowLong(IntPtr hWnd,
-                                                  GetWindowLongParam getWindowLongParam,
-                                                  int nValue);
+        [DllImport(USER_DLL, EntryPoint = "GetWindowLongPtr", SetLastError = true)]
+        private static extern IntPtr GetWindowLongPtr64(IntPtr hWnd,
+                                                        GetWindowLongParam getWindowLongParam);
 
-        [DllImport(USER_DLL, SetLastError = true)]
-        public static extern IntPtr SetWindowLong(IntPtr hWnd,
-                                                  GetWindowLongParam getWindowLongParam,
-                                                  IntPtr nValue);
+        [DllImport(USER_DLL, EntryPoint = "SetWindowLong", SetLastError = true)]
+        private static extern IntPtr SetWindowLong32(IntPtr hWnd,
+                                                     GetWindowLongParam getWindowLongParam,
+                                                     IntPtr nValue);
+
+        [DllImport(USER_DLL, EntryPoint = "SetWindowLongPtr", SetLastError = true)]
+        private static extern IntPtr SetWindowLongPtr64(IntPtr hWnd,
+                                                        GetWindowLongParam getWindowLongParam,
+                                                        IntPtr nValue);
+
+        public static IntPtr GetWindowLong(IntPtr hWnd,
+                                           GetWindowLongParam getWindowLongParam)
+        {
+            return IntPtr.Size == 8 ? GetWindowLongPtr64(hWnd, getWindowLongParam) : GetWindowLong32(hWnd, getWindowLongParam);
+        }
+
+        public static IntPtr SetWindowLong(IntPtr hWnd,
+                                           GetWindowLongParam getWindowLongParam,
+                                           int nValue)
+        {
+            return SetWindowLong(hWnd, getWindowLongParam, new IntPtr(nValue));
+        }
+
+        public static IntPtr SetWindowLong(IntPtr hWnd,
+                                           GetWindowLongParam getWindowLongParam,
+                                           IntPtr nValue)
+        {
+            return IntPtr.Size == 8 ? SetWindowLongPtr64(hWnd, getWindowLongParam, nValue) : SetWindowLong32(hWnd, getWindowLongParam, nValue);
+        }
 
         /// <summary>
         /// The delegate is marshalled to a native function pointer, so it must stay referenced for
         /// as long as the window uses it, or the garbage collector may reclaim it.
         /// </summary>
-        [DllImport(USER_DLL, SetLastError = true)]
-        public static extern IntPtr SetWindowLong(IntPtr hWnd,
-                                                  GetWindowLongParam getWindowLongParam,
-                                                  WndProcDelegate newWndProc);
+        public static IntPtr SetWindowLong(IntPtr hWnd,
+                                           GetWindowLongParam getWindowLongParam,
+                                           WndProcDelegate newWndProc)
+        {
+            return SetWindowLong(hWnd, getWindowLongParam, Marshal.GetFunctionPointerForDelegate(newWndProc));
+        }
 
         [DllImport(USER_DLL, SetLastError = true)]
         public static extern int SetWindowText(IntPtr hWnd,
@@ -467,10 +524,13 @@ namespace FenriNor.Interop
         /// </summary>
         [DllImport(KERNEL_DLL)]
         private static extern void GlobalMemoryStatus(ref MEMORYSTATUS lpBuffer);
+
+        [DllImport(KERNEL_DLL, EntryPoint = "GlobalMemoryStatus")]
+        private static extern void GlobalMemoryStatusNative(ref MEMORYSTATUS_NATIVE lpBuffer);
         #endregion
         public static string GetErrorMessage()
         {
-            return GetErrorMessage(WinApi.GetLastError());
+            return GetErrorMessage((uint)Marshal.GetLastWin32Error());
         }
 
         /// <summary>
@@ -481,7 +541,7 @@ namespace FenriNor.Interop
         public static string GetErrorMessage(uint error)
         {
             StringBuilder errorMessage = new StringBuilder(1024);
-            uint length = WinApi.FormatMessage(WinApi.FORMAT_MESSAGE_FROM_SYSTEM,
+            uint length = WinApi.FormatMessage(WinApi.FORMAT_MESSAGE_FROM_SYSTEM | WinApi.FORMAT_MESSAGE_IGNORE_INSERTS,
                                      IntPtr.Zero,
                                      error,
                                      0,
@@ -501,9 +561,10 @@ namespace FenriNor.Interop
             bool bClassMatch;
             bool bWindowNameMatch;
 
-            // A 255-character buffer of null characters, reused for every class name and window
-            // text read in the loop.
+            // A buffer for up to 255 characters, reused for every class name and window text read
+            // in the loop; sTest holds the latest text read.
             string sTest = string.Empty.PadLeft(255, '\0');
+            StringBuilder sBuffer = new StringBuilder(256);
 
             int iLength;
 
@@ -526,7 +587,8 @@ namespace FenriNor.Interop
                 }
                 else
                 {
-                    iLength = WinApi.GetClassName(childWindow, sTest, 255);
+                    iLength = WinApi.GetClassNameBuffer(childWindow, sBuffer, 255);
+                    sTest = sBuffer.ToString();
                     // Only the first iLength characters, the count the call reports, are compared,
                     // exactly and case-sensitively.
                     if (sTest.Substring(0, iLength) == sClassName)
@@ -541,7 +603,8 @@ namespace FenriNor.Interop
                 }
                 else
                 {
-                    iLength = WinApi.GetWindowText(childWindow, sTest, 255);
+                    iLength = WinApi.GetWindowTextBuffer(childWindow, sBuffer, 255);
+                    sTest = sBuffer.ToString();
 
                     if (sTest.Substring(0, iLength) == sWindowName)
                     {
@@ -623,10 +686,24 @@ namespace FenriNor.Interop
         /// </summary>
         public static MEMORYSTATUS GetMemoryStatus()
         {
+            MEMORYSTATUS_NATIVE native = new MEMORYSTATUS_NATIVE();
+            native.dwLength = (uint)Marshal.SizeOf(native);
+            WinApi.GlobalMemoryStatusNative(ref native);
             MEMORYSTATUS ms = new MEMORYSTATUS();
             ms.dwLength = (uint)Marshal.SizeOf(ms);
-            WinApi.GlobalMemoryStatus(ref ms);
+            ms.dwMemoryLoad = native.dwMemoryLoad;
+            ms.dwTotalPhys = ToUInt32Clamped(native.dwTotalPhys);
+            ms.dwAvailPhys = ToUInt32Clamped(native.dwAvailPhys);
+            ms.dwTotalPageFile = ToUInt32Clamped(native.dwTotalPageFile);
+            ms.dwAvailPageFile = ToUInt32Clamped(native.dwAvailPageFile);
+            ms.dwTotalVirtual = ToUInt32Clamped(native.dwTotalVirtual);
+            ms.dwAvailVirtual = ToUInt32Clamped(native.dwAvailVirtual);
             return ms;
+        }
+
+        private static uint ToUInt32Clamped(UIntPtr value)
+        {
+            return (uint)Math.Min(value.ToUInt64(), uint.MaxValue);
         }
     }
 }
