@@ -481,6 +481,12 @@ namespace FenriNor
                 s_typeMemberCache.Add(name, info);
             }
 
+            if (info == null)
+            {
+                value = null;
+                return false;
+            }
+
             value = info.GetValue(instance, null);
             return true;
         }
@@ -511,6 +517,12 @@ namespace FenriNor
                 s_typeMemberCache.Add(name, info);
             }
 
+            if (info == null)
+            {
+                value = null;
+                return false;
+            }
+
             value = info.GetValue(instance, null);
             return true;
         }
@@ -531,7 +543,8 @@ namespace FenriNor
             else
             {
                 info = type.GetProperty(propertyName, flags);
-                s_typeMemberCache.Add(name, info);
+                if (info != null)
+                    s_typeMemberCache.Add(name, info);
             }
 
             info.SetValue(instance, value, null);
@@ -553,7 +566,8 @@ namespace FenriNor
             else
             {
                 info = type.GetEvent(eventName, flags);
-                s_typeMemberCache.Add(name, info);
+                if (info != null)
+                    s_typeMemberCache.Add(name, info);
             }
 
             info.AddEventHandler(instance, handler);
