@@ -388,6 +388,8 @@ namespace FenriNor.Scanning
 				if (disposing)
 				{
 					this.Uninitialize(disposing);
+					this.Stop();
+					this.m_activeSoundTimer.Dispose();
 					foreach (Scanner scan in this.m_scanners)
 					{
 						scan.DataReceived -= this.OnScannerDataReceived;
