@@ -29,10 +29,10 @@ namespace ValmeVel.Barcode.Base.CodeQuality
                 // and "D:\Logs" both give "D:\Logs\ConflictResolutionLogs". A null value throws
                 // here.
                 conflictResolutionPath = value.TrimEnd(PATH_SEP.ToCharArray()) + PATH_SEP + "ConflictResolutionLogs";
-                // Leading separators are stripped too, so "\Logs" becomes
-                // "Logs\ConflictResolutionLogs", which resolves against the current directory
-                // rather than the drive root.
-                conflictResolutionPath = conflictResolutionPath.TrimStart(PATH_SEP.ToCharArray());
+                // Leading separators are stripped only when no folder was given, so an empty value
+                // gives "ConflictResolutionLogs", while "\Logs" and share paths keep their root.
+                if (value.TrimEnd(PATH_SEP.ToCharArray()).Length == 0)
+                    conflictResolutionPath = conflictResolutionPath.TrimStart(PATH_SEP.ToCharArray());
             }
         }
 
