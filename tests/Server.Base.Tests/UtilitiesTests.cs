@@ -28,6 +28,7 @@ namespace Server.Base.Tests
         [InlineData("")]
         [InlineData("0f8fad5b-d9cb-469f-a165-70867728950")]
         [InlineData("not a guid at all")]
+        [InlineData("{0f8fad5b-d9cb-469f-a165-70867728950e)")]
         public void GuidHelperRefusesOtherText(string input)
         {
             Guid result;

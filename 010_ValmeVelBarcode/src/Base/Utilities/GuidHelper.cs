@@ -17,7 +17,15 @@ namespace ValmeVel.Barcode.Base.Utilities
                 return false;
             }
 
-            result = new Guid(input);
+            try
+            {
+                result = new Guid(input);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                result = Guid.Empty;
+                return false;
+            }
             return true;
         }
     }
