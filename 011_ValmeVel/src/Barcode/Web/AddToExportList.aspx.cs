@@ -79,8 +79,8 @@ namespace ValmeVel.Barcode.Web
                     }
                     //2. Get All Editable Profile List
                     m_profileTable = new DataTable();
-                    // Errors inside are shown and logged there, leaving the table empty or partly
-                    // filled rather than throwing here.
+                    // Errors inside are shown and logged there, leaving the table empty rather
+                    // than throwing here.
                     GetAllEditableProfilesFromDB();
                     Session["ProfileTable"] = m_profileTable;
                     if (m_profileTable.Rows.Count > 0)
@@ -183,6 +183,7 @@ namespace ValmeVel.Barcode.Web
             }
             catch (Exception ex)
             {
+                m_profileTable.Clear();
                 string sErrorText = mResMgr.GetString("Error.GetAllEditableProfiles");
                 StatusPanel.AddMessage(sErrorText, StatusType.ERROR);
                 Logger.LogExceptionToBrarezaLog(sErrorText, ex);
