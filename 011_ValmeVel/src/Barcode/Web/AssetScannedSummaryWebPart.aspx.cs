@@ -109,7 +109,8 @@ namespace ValmeVel.Barcode.Web
             }
             catch (Exception exc)
             {
-                Logger.LogExceptionToBrarezaLog("error", exc);
+                Logger.LogExceptionToBrarezaLog("Failed to bind the asset scanned summary grid", exc);
+                this.lblInfo.Text = Brareza.Common.Escaping.Escape(exc.Message);
             }
         }
     }

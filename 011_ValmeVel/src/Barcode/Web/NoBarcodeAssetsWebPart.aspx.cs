@@ -60,6 +60,7 @@ namespace ValmeVel.Barcode.Web
             catch (Exception exc)
             {
                 Logger.LogExceptionToBrarezaLog("error", exc);
+                this.lblInfo.Text = Brareza.Common.Escaping.Escape(exc.Message);
             }
         }
     }
