@@ -150,6 +150,9 @@ namespace WebApplication.Tests
             string ticked = "__VIEWSTATE=" + ViewState(refreshed) + EditorFields + "&gridFields%24selected=" + Identity + "c2";
             ServerFixture.Post(page, cookies, ticked + "&gridAction=DOWN");
             string moved = ServerFixture.Post(page, cookies, ticked + "&gridAction=");
+            // The last field moved down stays last.
+            ServerFixture.Post(page, cookies, ticked + "&gridAction=DOWN");
+            Assert.Matches("<td>Asset Tag</td>.*<td>Name</td>", ServerFixture.Post(page, cookies, ticked + "&gridAction="));
             ServerFixture.Post(page, cookies, "__VIEWSTATE=" + ViewState(moved) + EditorFields + "&pageConfirmation%24apply=Apply");
             string reopened = ServerFixture.Get(page, new CookieContainer());
 

@@ -223,7 +223,7 @@ namespace ValmeVel.Barcode.Web
                         // The field is removed first, then reinserted one place earlier. For
                         // example, the field at index 3 moves to index 2 and the old index-2 field
                         // shifts to 3.
-                        _template.DataModel.Fields.Insert(gridPos1 - 1, f1);
+                        _template.DataModel.Fields.Insert(Math.Max(gridPos1 - 1, 0), f1);
                         gridFields.ClearGridDataCache();
                         gridFields.DataSource = _template.GetFields(_templateDetailsResMgr, out _missingFields);
                         gridFields.DataKeyField = "_Id";
@@ -247,7 +247,7 @@ namespace ValmeVel.Barcode.Web
                         _template.DataModel.Fields.RemoveAt(gridPos2);
                         // Reinserting at pos + 1 after removal moves the field one place down. For
                         // example, index 1 goes to index 2.
-                        _template.DataModel.Fields.Insert(gridPos2 + 1, f2);
+                        _template.DataModel.Fields.Insert(Math.Min(gridPos2 + 1, _template.DataModel.Fields.Count), f2);
                         gridFields.ClearGridDataCache();
                         gridFields.DataSource = _template.GetFields(_templateDetailsResMgr, out _missingFields);
                         gridFields.DataKeyField = "_Id";
