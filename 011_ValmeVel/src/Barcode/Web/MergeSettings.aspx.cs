@@ -103,7 +103,7 @@ namespace ValmeVel.Barcode.Web
             Item pageItem = Item.GetItem(typeof(MergeSettings).GUID) as Item;
             // Editing needs both a modifiable config item and write permission on this page's
             // item; without them every checkbox is read-only.
-            canWrite = (barcodeConfigItem.CanModify() && pageItem.CheckPermission(SecurityPermissionConstant.Write));
+            canWrite = (barcodeConfigItem != null && barcodeConfigItem.CanModify() && pageItem.CheckPermission(SecurityPermissionConstant.Write));
             foreach (var keyCheckBox in _keyCheckBoxes.Values)
             {
                 keyCheckBox.Enabled = canWrite;
@@ -136,6 +136,10 @@ namespace ValmeVel.Barcode.Web
         private void LoadSettingsValues()
         {
             EnsureChildControls();
+            if (barcodeConfigItem == null)
+            {
+                return;
+            }
             foreach (var rtkeyGuid in _keyCheckBoxes.Keys)
             {
                 // A checkbox is checked exactly when its Guid is in the saved auto-merge key list.
