@@ -188,8 +188,9 @@ namespace ValmeVel.Barcode.Web
 				if (_batches.Count > 0)
 				{
 					// The dates table doubles as the work queue; its row count sets totalTasks.
-					Session[SessionActiontable] = GetBatchUploadDates(_batches.Keys);
-					totalTasks = _batches.Count;
+					DataTable datesTable = GetBatchUploadDates(_batches.Keys);
+					Session[SessionActiontable] = datesTable;
+					totalTasks = datesTable.Rows.Count;
 				}
                 else
 				{
