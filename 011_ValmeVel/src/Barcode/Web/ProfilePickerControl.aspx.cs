@@ -315,9 +315,16 @@ namespace ValmeVel.Barcode.Web
                     {
                         while (reader.Read())
                         {
-                            // The SortedList is keyed by display name. Two items with the same
-                            // localized name make Add throw an ArgumentException.
-                            dataTable.Add(reader.GetString(1), reader.GetGuid(0));
+                            // The SortedList is keyed by display name. A repeated localized name
+                            // gets its GUID appended so each key stays unique.
+                            string name = reader.GetString(1);
+                            Guid guid = reader.GetGuid(0);
+                            if (dataTable.ContainsKey(name))
+                            {
+                                name = name + " (" + guid + ")";
+                            }
+
+                            dataTable.Add(name, guid);
                         }
 
                         return dataTable;
@@ -402,8 +409,16 @@ namespace ValmeVel.Barcode.Web
                     {
                         while (reader.Read())
                         {
-                            // Names are keys here too, so a duplicate localized name throws.
-                            dataTable.Add(reader.GetString(1), reader.GetGuid(0));
+                            // Names are keys here too, so a repeated localized name gets its GUID
+                            // appended.
+                            string name = reader.GetString(1);
+                            Guid guid = reader.GetGuid(0);
+                            if (dataTable.ContainsKey(name))
+                            {
+                                name = name + " (" + guid + ")";
+                            }
+
+                            dataTable.Add(name, guid);
                         }
 
                         return dataTable;
