@@ -144,7 +144,7 @@ namespace ValmeVel.Barcode.Web
 			row.Cells.Add(cell);
 
 			lb = new Label();
-			lb.Text = AssociationType.Name;
+			lb.Text = Escaping.Escape(AssociationType.Name);
 			cell.Controls.Add(lb);
 			row = new TableRow();
 			row.CssClass = "RowAltLight";
@@ -163,7 +163,7 @@ namespace ValmeVel.Barcode.Web
 
 			lb = new Label();
 			// Parent and child type names come from the localized "item.name" string and are
-			// escaped. The association's own name above is not.
+			// escaped. The association's own name above is escaped as well.
 			lb.Text = Escaping.Escape(StringManager.GetString(AssociationType.ParentResourceType, "item.name"));
 			cell.Controls.Add(lb);
 			row = new TableRow();
@@ -232,7 +232,7 @@ namespace ValmeVel.Barcode.Web
 			row.Cells.Add(cell);
 
 			lb = new Label();
-			lb.Text = ResourceType.Name;
+			lb.Text = Escaping.Escape(ResourceType.Name);
 			cell.Controls.Add(lb);
 
 			// Only resource types get the include checkbox. Its checked state mirrors membership
@@ -291,7 +291,7 @@ namespace ValmeVel.Barcode.Web
 			row.Cells.Add(cell);
 
 			lb = new Label();
-			lb.Text = dataClass.Name;
+			lb.Text = Escaping.Escape(dataClass.Name);
 			cell.Controls.Add(lb);
 			row = new TableRow();
 			row.CssClass = "RowAltLight";

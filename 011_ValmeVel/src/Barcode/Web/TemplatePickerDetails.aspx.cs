@@ -120,7 +120,7 @@ namespace ValmeVel.Barcode.Web
             tc = new TableCell();
             tr.Cells.Add(tc);
             lbl = new Label();
-            lbl.Text = associationType.Name;
+            lbl.Text = Escaping.Escape(associationType.Name);
             tc.Controls.Add(lbl);
 
             tr = new TableRow();
@@ -237,7 +237,7 @@ namespace ValmeVel.Barcode.Web
             tc = new TableCell();
             tr.Cells.Add(tc);
             lbl = new Label();
-            lbl.Text = dataClass.Name;
+            lbl.Text = Escaping.Escape(dataClass.Name);
             tc.Controls.Add(lbl);
 
             TableRow tr1 = new TableRow();
