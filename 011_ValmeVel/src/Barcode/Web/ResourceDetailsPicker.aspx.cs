@@ -149,10 +149,9 @@ namespace ValmeVel.Barcode.Web
 
 			_batchConflictManager = new BatchConflictManager(this.BEM);
 
-			// When resourceId is missing, Request returns null, which passes this test and makes
-			// the Guid constructor throw. When resourceId is empty, the provider stays null and
-			// GetDataTable below throws.
-			if(Request["resourceId"] != "")
+			// When resourceId is missing or empty, the provider stays null and the resource is
+			// shown as not available.
+			if(!string.IsNullOrEmpty(Request["resourceId"]))
 			{
 				Guid resourceId = new Guid(Request["resourceId"]);
 				_resourceDetailsGridDataProvider = new ResourceDetailsGridDataProvider(_batchConflictManager, resourceId);
@@ -161,6 +160,14 @@ namespace ValmeVel.Barcode.Web
 			{
 				if (hidConfirmAccept != null && hidConfirmAccept.Value=="Cancelled")
 					hidConfirmAccept.Value = "";
+			}
+
+			if (_resourceDetailsGridDataProvider == null)
+			{
+				dialogTitle.Text = mResMgr.GetString("resourceNotAvailable");
+				lblPageInfo.Text = mResMgr.GetString("PageBlurb");
+				btnClose.Text = mResMgr.GetString("btnClose");
+				return;
 			}
 
 			DataTable dt = _resourceDetailsGridDataProvider.GetDataTable();
@@ -195,6 +202,8 @@ namespace ValmeVel.Barcode.Web
 				try
 				{
 					Guid resGUID = new Guid(Request["resourceId"]);
+					// Clearing the focus key here means it is set only by the name checks below.
+					Session.Remove("FocusToName");
 					ResourceItem mergedResource = _batchConflictManager.GetMergedResourceItem(_batchGuid, resGUID);
 					if(mergedResource != null)
 					{
@@ -256,9 +265,6 @@ namespace ValmeVel.Barcode.Web
 				resourceDetailsEditor.AssociationChangesWithConflict.Clear();
 				resourceDetailsEditor.AssociationChangesWithNoConflict.Clear();
 
-				// Clearing the focus key here means it is set only by the name-conflict check
-				// below. This also drops the value set for a changed name in OnPreRender.
-				Session.Remove("FocusToName");
 				if (batchId != Guid.Empty)
 				{
 					// Starting with an empty guid lets the first row through the change filter
