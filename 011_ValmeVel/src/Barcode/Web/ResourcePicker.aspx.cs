@@ -98,9 +98,10 @@ namespace ValmeVel.Barcode.Web
 			}
 			catch (Exception x)
 			{
-				// Failures are only logged. The dialog still reports "confirmed" and closes, and
-				// "UserProfileManager" keeps its earlier value.
+				// Failures are logged and the dialog stays open without reporting "confirmed".
 				Logger.LogExceptionToBrarezaLog(mResMgr.GetString("error.AddResourcesToProfile"), x);
+				Session["ResourcePickerState"] = "canceled";
+				return;
 			}
 
 			Session["ResourcePickerState"] = "confirmed";
