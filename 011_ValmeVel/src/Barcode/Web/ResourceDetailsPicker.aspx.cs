@@ -87,6 +87,9 @@ namespace ValmeVel.Barcode.Web
 			get
 			{
 				BatchEvaluationManager _BEM;
+				Application.Lock();
+				try
+				{
 				if(Application[Asstd.BatchEvaluationManager] == null)
 				{
 					_BEM = new BatchEvaluationManager();
@@ -95,6 +98,11 @@ namespace ValmeVel.Barcode.Web
 				else
 				{
 					_BEM = (BatchEvaluationManager)Application[Asstd.BatchEvaluationManager];
+				}
+				}
+				finally
+				{
+					Application.UnLock();
 				}
 				return _BEM;
 			}

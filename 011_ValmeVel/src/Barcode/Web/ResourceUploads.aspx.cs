@@ -105,6 +105,9 @@ namespace ValmeVel.Barcode.Web
 
                 // Make the BEM application variable that was only created
                 //  at this moment, so that it is never null in many other places.
+                Application.Lock();
+                try
+                {
                 if ( Application[Constants.Asstd.BatchEvaluationManager] == null )
                 {
                     evaluationManager = new BatchEvaluationManager();
@@ -113,6 +116,11 @@ namespace ValmeVel.Barcode.Web
                 else
                 {
                     evaluationManager = (BatchEvaluationManager) Application[Constants.Asstd.BatchEvaluationManager];
+                }
+                }
+                finally
+                {
+                    Application.UnLock();
                 }
                 return evaluationManager;
 
