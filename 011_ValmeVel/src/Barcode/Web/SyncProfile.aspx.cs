@@ -226,7 +226,7 @@ namespace ValmeVel.Barcode.Web
                 }
                 catch (ArgumentException)
                 {
-                    return null;
+                    return "en";
                 }
             }
             return "en";
