@@ -328,10 +328,15 @@ namespace ValmeVel.Barcode.Web
 				{
 					while (reader.Read())
 					{
-					    // SortedList is keyed by display name, so two data classes with the same
-					    // localised name make Add throw. The list is ordered by name, and the
+					    // SortedList is keyed by display name, so a repeated localised name gets
+					    // its Guid appended to stay unique. The list is ordered by name, and the
 					    // value is the Guid used as the node value.
-					    list.Add(reader.GetString(1), reader.GetGuid(0));
+					    string name = reader.GetString(1);
+					    if (list.ContainsKey(name))
+					    {
+					        name = name + " (" + reader.GetGuid(0) + ")";
+					    }
+					    list.Add(name, reader.GetGuid(0));
 					}
 					return list;
 				}
@@ -404,9 +409,14 @@ namespace ValmeVel.Barcode.Web
 				{
 					while (reader.Read())
 					{
-					    // Same keying as the data class list: a repeated display name makes Add
-					    // throw.
-					    list.Add(reader.GetString(1), reader.GetGuid(0));
+					    // Same keying as the data class list: a repeated display name gets its
+					    // Guid appended.
+					    string name = reader.GetString(1);
+					    if (list.ContainsKey(name))
+					    {
+					        name = name + " (" + reader.GetGuid(0) + ")";
+					    }
+					    list.Add(name, reader.GetGuid(0));
 					}
 					return list;
 				}
