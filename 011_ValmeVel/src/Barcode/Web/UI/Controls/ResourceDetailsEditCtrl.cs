@@ -391,7 +391,7 @@ namespace ValmeVel.Barcode.Web.UI.Controls {
             // A forward association is mandatory when at least one link is required. A reverse one
             // is judged by its maximum cardinality of 1 instead, and is then listed under its
             // reverse display name.
-            if ( isforward && assocType.MinimumCardinality == 1 ) {
+            if ( isforward && assocType.MinimumCardinality >= 1 ) {
                 isMandatory = true;
             }
             else if (!isforward && assocType.MaximumCardinality == 1) {
@@ -872,9 +872,10 @@ namespace ValmeVel.Barcode.Web.UI.Controls {
                             assocTypeControl.ID = assocTypeControl.ID + "_rev";
                         }
                     }
-
-                    // We don't want to see raw reverse associations.
-                    assocTypeControl.Visible = false;
+                    else {
+                        // We don't want to see raw reverse associations.
+                        assocTypeControl.Visible = false;
+                    }
                 }
 
                 attributeControls.Controls.Add(assocTypeControl);
