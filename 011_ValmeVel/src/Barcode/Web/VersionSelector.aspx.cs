@@ -94,14 +94,22 @@ namespace ValmeVel.Barcode.Web
             get
             {
                 BatchEvaluationManager manager;
-                if (Application[Constants.Asstd.BatchEvaluationManager] == null)
+                Application.Lock();
+                try
                 {
-                    manager = new BatchEvaluationManager();
-                    Application[Constants.Asstd.BatchEvaluationManager] = manager;
+                    if (Application[Constants.Asstd.BatchEvaluationManager] == null)
+                    {
+                        manager = new BatchEvaluationManager();
+                        Application[Constants.Asstd.BatchEvaluationManager] = manager;
+                    }
+                    else
+                    {
+                        manager = (BatchEvaluationManager)(Application[Constants.Asstd.BatchEvaluationManager]);
+                    }
                 }
-                else
+                finally
                 {
-                    manager = (BatchEvaluationManager)(Application[Constants.Asstd.BatchEvaluationManager]);
+                    Application.UnLock();
                 }
 
                 return manager;
@@ -491,7 +499,6 @@ namespace ValmeVel.Barcode.Web
                 {
                     Logger.LogExceptionToBrarezaLog(exEvaluateResource.Message, exEvaluateResource);
                     string msg = mResMgr.GetString("errorEvaluation");
-                    statusPanel.AddMessage(msg, StatusType.Error);
                     // The message is kept in session state because this runs on a separate thread,
                     // and the request thread reads it back after the wait to choose between
                     // closing the dialog and showing an error.
