@@ -78,6 +78,10 @@ namespace ValmeVel
                         RedirectToAccessDenied();
                     }
                 }
+                catch (System.Threading.ThreadAbortException)
+                {
+                    throw;
+                }
                 catch (Exception taEx)
                 {
                     Logger.LogExceptionToBrarezaLog("Error performing Item Permission Check:" + taEx.Message, taEx);
@@ -87,7 +91,7 @@ namespace ValmeVel
             } 
             catch (System.Threading.ThreadAbortException taEx)
             {
-                // Thread aborts raised by the page-level redirect end up here and are only logged,
+                // Thread aborts raised by the page-level or item-level redirect end up here and are only logged,
                 // letting the redirect finish.
                 Logger.LogInfoToBrarezaLog(String.Format("SUPPRESSED: Thread was aborted! Unable to check license and permissions. {0}", taEx.Message));
             }
