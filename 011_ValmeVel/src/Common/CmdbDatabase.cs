@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using Brareza.NS;
 using Brareza.NS.Installation;
 
@@ -130,10 +131,10 @@ namespace ValmeVel.Common
         //----------------------------------------------------------------------
         public void ExecuteSqlScript( string scriptText )
         {
-            // Batches are split on a line break followed by GO, so GO must begin a line; a GO on
+            // Batches are split on a line break followed by GO alone on its line, so GO must begin a line; a GO on
             // the script's first line is not matched.
-            var separator = new []{ string.Format( "{0}GO", Environment.NewLine ) };
-            var sqlCommandLines = scriptText.Split( separator, StringSplitOptions.RemoveEmptyEntries );
+            var separator = string.Format( "{0}GO(?=[ \\t]*(?:\\r?\\n|$))", Regex.Escape( Environment.NewLine ) );
+            var sqlCommandLines = Regex.Split( scriptText, separator );
 
             foreach ( var commandLine in sqlCommandLines )
             {
