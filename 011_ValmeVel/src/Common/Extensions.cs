@@ -72,7 +72,7 @@ namespace ValmeVel.Common
                     }
                     else
                     {
-                        return (T)defaultvalue;
+                        return (T)(object)Convert.ToDouble(defaultvalue);
                     }
                 }
                 else
@@ -219,7 +219,7 @@ namespace ValmeVel.Common
         /// <param name="value">Object to be serialized in  ViewState collection</param>
         public static void SaveToViewState(this StateBag viewstate, string key, object value)
         {
-            if (value.GetType() == typeof(double))
+            if (value != null && value.GetType() == typeof(double))
             {
                 viewstate[key] = ((double)value).ToString("R");
             }
