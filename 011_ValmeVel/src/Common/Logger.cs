@@ -20,6 +20,7 @@ namespace ValmeVel.Common
         private LogLevel Level;
         private LogLevel DefaultLevel;
         private static Logger instance = null;
+        private static readonly object writeLock = new object();
 
         public static Logger Instance
         {
@@ -133,14 +134,17 @@ namespace ValmeVel.Common
         {
             try
             {
-                if (!Directory.Exists(Path.GetDirectoryName(Filename)))
-                    Directory.CreateDirectory(Path.GetDirectoryName(Filename));
-                using (StreamWriter w = File.AppendText(Filename))
+                lock (writeLock)
                 {
-                    if (text != "")
-                        w.WriteLine(text);
-                    w.Flush();
-                    w.Close();
+                    if (!Directory.Exists(Path.GetDirectoryName(Filename)))
+                        Directory.CreateDirectory(Path.GetDirectoryName(Filename));
+                    using (StreamWriter w = new StreamWriter(Filename, append))
+                    {
+                        if (text != "")
+                            w.WriteLine(text);
+                        w.Flush();
+                        w.Close();
+                    }
                 }
             }
             catch
