@@ -26,7 +26,7 @@ namespace ValmeVel.Common
 
         public static string GetFullRootUrl()
         {
-            return System.Web.HttpContext.Current.Request.Url.AbsoluteUri.Replace(System.Web.HttpContext.Current.Request.Url.AbsolutePath, string.Empty);
+            return System.Web.HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority);
         }
 
         public static string LicenseManagerDownloadLicenseFileUrl
