@@ -132,10 +132,6 @@ namespace ValmeVel.Controls
 
             downloadToolbarButton = new Brareza.WebControls.ToolbarButtonControl();
             toolbar.ToolbarButtons.Add(downloadToolbarButton);
-
-            // Assigned in OnInit, before ViewState is loaded, so this handler is the one the
-            // property held before the host page applied any value or postback state.
-            GridControl.ClientSideOnDeleteButtonClick = ClientSideOnDeleteSelectedClick;
         }
 
         private void CreateDeleteToolBarButton()
@@ -247,6 +243,9 @@ namespace ValmeVel.Controls
             this.CreateImportToolBarButton();
             this.CreateDeleteToolBarButton();
             this.CreateDownLoadToolBarButton();
+
+            // Assigned in OnLoad, after ViewState is loaded and the host page has applied its value.
+            GridControl.ClientSideOnDeleteButtonClick = ClientSideOnDeleteSelectedClick;
 
             base.OnLoad(e);
         }
