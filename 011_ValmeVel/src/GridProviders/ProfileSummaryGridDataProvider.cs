@@ -13,6 +13,7 @@ namespace ValmeVel.GridProviders
         /// The map is static, so the counts are shared by every instance and request.
         /// </summary>
         static private Dictionary<Guid, int> profileToResourceCountMap = new Dictionary<Guid, int>();
+        static private readonly object profileMapLock = new object();
 
         public override DataTable GetDataTable()
         {
@@ -27,10 +28,13 @@ namespace ValmeVel.GridProviders
                 // "..." is shown until GetProfileToResourceCountMap has filled the count for this
                 // profile.
                 string numRes = "...";
-                if (profileToResourceCountMap.ContainsKey(profile.Guid))
+                lock (profileMapLock)
                 {
-                    int count = profileToResourceCountMap[profile.Guid];
-                    numRes = count.ToString();
+                    if (profileToResourceCountMap.ContainsKey(profile.Guid))
+                    {
+                        int count = profileToResourceCountMap[profile.Guid];
+                        numRes = count.ToString();
+                    }
                 }
 
                 dataTable.Rows.Add(new object[]{
@@ -46,14 +50,17 @@ namespace ValmeVel.GridProviders
 
         public Dictionary<Guid, int> GetProfileToResourceCountMap()
         {
-            // Clearing and filling are not synchronised, so a concurrent GetDataTable may see a
-            // partial map and show "..." for some profiles.
-            profileToResourceCountMap.Clear();
-            foreach (BarcodeSyncProfile profile in SyncProfileManager.GetProfileList())
+            // Clearing and filling are done under a lock, so a concurrent GetDataTable never reads
+            // the map while it is being changed; the caller gets a copy to enumerate.
+            lock (profileMapLock)
             {
-                profileToResourceCountMap[profile.Guid] = profile.CompleteResourceCount;
+                profileToResourceCountMap.Clear();
+                foreach (BarcodeSyncProfile profile in SyncProfileManager.GetProfileList())
+                {
+                    profileToResourceCountMap[profile.Guid] = profile.CompleteResourceCount;
+                }
+                return new Dictionary<Guid, int>(profileToResourceCountMap);
             }
-            return profileToResourceCountMap;
         }
     }
 }
