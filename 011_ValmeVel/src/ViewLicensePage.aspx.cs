@@ -206,7 +206,7 @@ namespace ValmeVel
             {
                 foreach (var keyValuePair in result)
                 {
-                    sb.AppendFormat("{0}:'{1}', ", keyValuePair.Key, keyValuePair.Value);
+                    sb.AppendFormat("{0}:'{1}', ", keyValuePair.Key, HttpUtility.JavaScriptStringEncode(keyValuePair.Value));
                 }                
             }
             sb.Append(" } ");
@@ -227,7 +227,6 @@ namespace ValmeVel
             {
                 dictResult.Add("success", "false");
                 dictResult.Add("error", ex.ToString());
-                throw;
             }
             return dictResult;
         }
@@ -258,7 +257,6 @@ namespace ValmeVel
             {
                 result.Add("success", "false");
                 result.Add("error", ex.ToString());
-                throw;
             }
             return result;
         }
