@@ -1,5 +1,5 @@
 /*
- * The client's synchronisation against the running server (011_ValmeVel/server/start, started here
+ * The client's synchronisation against the running server (ValmeVel/server/start, started here
  * when nothing answers): the licence request of the login and of a run, which ends at the server's database, and,
  * begun behind the device licence request, the upload and download task lists sent through
  * SyncServer, each command answered by the server and its failure at the platform database
@@ -40,7 +40,7 @@ namespace Barcoder.Sync.Tests
         /// </summary>
         public sealed class Server : IDisposable
         {
-            static readonly string Start = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../011_ValmeVel/server/start"));
+            static readonly string Start = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../ValmeVel/server/start"));
             readonly bool m_started;
 
             public Server()

@@ -1,6 +1,6 @@
 /*
  * A resource type's View_ and Edit_ screens and custom templates' screens as the server makes
- * them with 003's stylesheets from the download templates, stored on the client as a download
+ * them with ValmeVel.Barcode.Synchronization's stylesheets from the download templates, stored on the client as a download
  * stores them, and run by the client's ViewState, EditState and Quick*State on a started client:
  * all tabs shown and related records opened once, Edit from View, fields, rows, owners, cost
  * centers and links changed by pickers and scans and saved with the resource's ChangeLog entry,
@@ -82,7 +82,7 @@ namespace Barcoder.ViewEdit.Tests
                 + "\" own=\"" + TestClient.Sales + "\" md5=\"0123456789abcdef0123456789abcdef\">" + Sync.Pack(data) + "</r>";
         }
 
-        // The server's transform of a download template with one of 003's stylesheets.
+        // The server's transform of a download template with one of ValmeVel.Barcode.Synchronization's stylesheets.
         static string Generate(string stylesheet, string input, params object[] parameters)
         {
             Type helper = typeof(ValmeVel.Barcode.Synchronization.CommandContext).Assembly.GetType("ValmeVel.Barcode.Synchronization.Command.Helper");

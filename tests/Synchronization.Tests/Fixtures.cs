@@ -31,7 +31,7 @@ namespace Synchronization.Tests
 
         public static void AddDownload(IMinimalDictionary session)
         {
-            ConsoleItems.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../011_ValmeVel/web/App_Data/Items"));
+            ConsoleItems.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../ValmeVel/web/App_Data/Items"));
             var profile = new BarcodeSyncProfile { Guid = Profile, Name = "Stock take" };
             profile.Model.ResourceTypes.Add(Computer);
             profile.Model.Associations.Add(Location);

@@ -1,5 +1,5 @@
 /*
- * The web application as the README starts it: 011_ValmeVel/server/start (nginx and
+ * The web application as the README starts it: ValmeVel/server/start (nginx and
  * fastcgi-mono-server4 on 127.0.0.1, on ports of their own here), stopped when the tests end; and
  * the requests a browser or the handheld client sends it: a page GET with a cookie session, a
  * SOAP 1.1 call; and what the platform's event log gained since the start.
@@ -26,7 +26,7 @@ namespace WebApplication.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "Barcoder.slnx")))
                 dir = Path.GetDirectoryName(dir);
-            start = Path.Combine(dir, "011_ValmeVel", "server", "start");
+            start = Path.Combine(dir, "ValmeVel", "server", "start");
             logStart = File.Exists(Brareza.NS.Logging.EventLog.LogFile) ? new FileInfo(Brareza.NS.Logging.EventLog.LogFile).Length : 0;
             Run(string.Empty);
         }

@@ -1,6 +1,6 @@
 /*
  * Stands in for the asset solution's constants (Brareza.AssetContractCommon): the Guids of its
- * products, resource types, data classes and association types. Where the device (004) names the
+ * products, resource types, data classes and association types. Where the device (Brareza.Barcoder) names the
  * same type, data class or association, the value is the device's, so that server and device
  * agree; the others are this stand-in's own. The server reads them by name only
  * (ValmeVel.Barcode.Base.SharedData.Guids).

@@ -1,5 +1,0 @@
--- Table BCELSLicenseFile: imported licence files (LINQ to SQL LicenseFile in 011 DAL/Entities.cs; LicenseFileCRUD).
-CREATE TABLE dbo.BCELSLicenseFile (
-    BCELSLicenseFileId int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Binary] image NOT NULL,
-    InstalledDate datetime NULL)

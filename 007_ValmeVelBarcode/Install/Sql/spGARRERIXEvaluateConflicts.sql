@@ -1,5 +1,0 @@
--- Procedure spGARRERIXEvaluateConflicts: evaluates the conflicts of every committed batch (BatchConflictManager.EvaluateAllBatches, from 011 Global.asax; spGARRERIXEvaluateConflictsForBatch).
-CREATE PROCEDURE dbo.spGARRERIXEvaluateConflicts
-AS
-SET NOCOUNT ON
-EXEC dbo.spGARRERIXEvaluateConflictsForResource NULL
