@@ -1,6 +1,6 @@
 /*
  * A database file in a folder of its own, opened as DataManager opens the client's store, with
- * the ChangeLog table of the client's schema (notes S2b, A3.4). Deleted with the folder.
+ * the ChangeLog table of the client's schema. Deleted with the folder.
  */
 using System;
 using System.Data.SqlServerCe;
