@@ -90,15 +90,15 @@ namespace Brareza.Barcoder
             // The name column gets zero width and the type column gets the rest. A client width of
             // 240 gives 237 for dgtbTypeName.
             int dataWidth = dataGrid.ClientSize.Width - 3;
-            int colwidth1 = 0;
-            int colwidth2 = 0;
+            int nameWidth = 0;
+            int typeNameWidth = 0;
 
-            colwidth1 = 0;
-            colwidth2 = dataWidth - colwidth1;
+            nameWidth = 0;
+            typeNameWidth = dataWidth - nameWidth;
 
             ((DataGridTableStyle)this["tsResult"]).MappingName = mappingName;
-            ((DataGridTextBoxColumn)this["dgtbName"]).Width = colwidth1;
-            ((DataGridTextBoxColumn)this["dgtbTypeName"]).Width = colwidth2;
+            ((DataGridTextBoxColumn)this["dgtbName"]).Width = nameWidth;
+            ((DataGridTextBoxColumn)this["dgtbTypeName"]).Width = typeNameWidth;
         }
 
         private void GetControls()
