@@ -606,15 +606,15 @@ namespace Brareza.Barcoder
 		private void SetOwnerReferenceMode(Reference reference)
 		{
 			// Only Association instances are handled; any other reference is left alone.
-			Association reference2 = reference as Association;
-			if (reference2 != null)
+			Association association = reference as Association;
+			if (association != null)
 			{
-				Resource resource = reference2.Resource;
+				Resource resource = association.Resource;
 				// When department owners change and the resource also has user owners, the
 				// combined owner view switches to department mode; the mirror case switches it to
 				// user mode. A resource with only one of the two associations keeps its current
 				// mode.
-				if ((reference2.Id == Association.DepartmentOwners) &&
+				if ((association.Id == Association.DepartmentOwners) &&
 					(resource.Associations.ContainsKey(Association.UserOwners)))
 				{
 					OwnerReferences owners = resource.Owners;
@@ -623,7 +623,7 @@ namespace Brareza.Barcoder
 					// might still try using the old binding context. Force refresh of binding context.
 					owners.RefreshBindingContext();
 				}
-				else if ((reference2.Id == Association.UserOwners) &&
+				else if ((association.Id == Association.UserOwners) &&
 					(resource.Associations.ContainsKey(Association.DepartmentOwners)))
 				{
 					OwnerReferences owners = resource.Owners;
