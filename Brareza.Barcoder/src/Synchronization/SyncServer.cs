@@ -81,34 +81,34 @@ namespace Brareza.Barcoder.Synchronization
             {
                 configStr = Configuration();
             }
-            catch (System.Net.WebException ex1)
+            catch (System.Net.WebException webEx)
             { 
                 // Maps the transport status to a user message. TLS failures, refused connections
                 // and name resolution failures each get their own text. A protocol error whose
                 // message contains 401 becomes an AuthenticationException, and any other status
                 // gets the generic authentication-failed message.
-                switch(ex1.Status)
+                switch(webEx.Status)
                 {
                     case WebExceptionStatus.TrustFailure:
                     case WebExceptionStatus.SecureChannelFailure:
-                        throw new SynchronizationException(Resources.Sync_Error_TrustFailure, ex1);
+                        throw new SynchronizationException(Resources.Sync_Error_TrustFailure, webEx);
 
                     case WebExceptionStatus.ConnectFailure:
-                        throw new SynchronizationException(Resources.Sync_Error_ConnectivityError_Problem, ex1);
+                        throw new SynchronizationException(Resources.Sync_Error_ConnectivityError_Problem, webEx);
 
                     case WebExceptionStatus.NameResolutionFailure:
-                        throw new SynchronizationException(Resources.Sync_Error_UnableToResolveServer, ex1);
+                        throw new SynchronizationException(Resources.Sync_Error_UnableToResolveServer, webEx);
 
                     case WebExceptionStatus.ProtocolError:
-                        if (ex1.Message.Contains("401"))
+                        if (webEx.Message.Contains("401"))
                         {
-                            throw new AuthenticationException(ex1);
+                            throw new AuthenticationException(webEx);
                         }
 
-                        throw new SynchronizationException(Resources.Sync_Message_SyncAuthenticationFailed, ex1);
+                        throw new SynchronizationException(Resources.Sync_Message_SyncAuthenticationFailed, webEx);
 
                     default:
-                        throw new SynchronizationException(Resources.Sync_Message_SyncAuthenticationFailed, ex1);
+                        throw new SynchronizationException(Resources.Sync_Message_SyncAuthenticationFailed, webEx);
                 }
             }
 
@@ -129,9 +129,9 @@ namespace Brareza.Barcoder.Synchronization
 
                 m_encoding = ParseEncoding(node.InnerText);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                throw new SynchronizationException(Resources.Sync_Message_ErrorParsingConfiguration, ex2);
+                throw new SynchronizationException(Resources.Sync_Message_ErrorParsingConfiguration, ex);
             }
         }
     
