@@ -366,7 +366,7 @@ namespace Brareza.Barcoder
             result.Add(GetToolStripItem(Properties.Resources.TemplateMenu_Search, false, "46ba4806-0f25-4dc6-b4f0-26bf8c2d3a65", "Brareza.Barcoder.Images.search.jpg"));
             result.Add(GetToolStripItem(Properties.Resources.TemplateMenu_Audit, false, "8f4b15b6-0cf5-4d19-985f-88e8c97f550f", "Brareza.Barcoder.Images.audit.jpg"));
 
-            ToolStripItem tempItem = null;
+            ToolStripItem childItem = null;
             string curId;
             int i;
             // Each row is placed by comparing its GroupId, ignoring case, with the Names of the
@@ -395,11 +395,11 @@ namespace Brareza.Barcoder
                             result[i].DropDownItems.Add(row["Name"].ToString());
                             // The item just added is fetched back by index so its Name, Text and
                             // Tag can be set.
-                            tempItem = result[i].DropDownItems[result[i].DropDownItems.Count - 1];
-                            tempItem.Name = row["Id"].ToString();
-                            tempItem.Text = row["Name"].ToString();
-                            tempItem.Tag = row["XPD"].ToString();
-                            SetChildStyle(tempItem);
+                            childItem = result[i].DropDownItems[result[i].DropDownItems.Count - 1];
+                            childItem.Name = row["Id"].ToString();
+                            childItem.Text = row["Name"].ToString();
+                            childItem.Tag = row["XPD"].ToString();
+                            SetChildStyle(childItem);
                         }
                     }
                 }
