@@ -305,7 +305,7 @@ ORDER BY Folder.ParentId, Folder.Name";
 
 
 
-        private const string SQL_SELECT_CHILD_FOLDERS111 =
+        private const string SQL_SELECT_CHILD_FOLDERS_JOINED =
 @"
 SELECT     Folder.Id, Folder.Name, Folder.ParentId, COUNT(Resource.Id) AS ResourceCount, COUNT(Child.Id) AS ChildCount
 FROM         Folder AS Folder LEFT OUTER JOIN
@@ -315,7 +315,7 @@ FROM         Folder AS Folder LEFT OUTER JOIN
 WHERE     (Folder.ParentId = @ParentId)
 GROUP BY Folder.ParentId, Folder.Name, Folder.Id";
 
-        private const string SQL_SELECT_CHILD_FOLDERS11 =
+        private const string SQL_SELECT_CHILD_FOLDERS_UNION =
 @"select * from (SELECT     Folder.Id, Folder.Name, Folder.ParentId, COUNT(Child.ParentId) AS ResourceCount, COUNT(Folder.Id) AS childcount
 FROM         Folder INNER JOIN
                       Folder AS Child ON Folder.Id = Child.ParentId LEFT OUTER JOIN
