@@ -2312,8 +2312,8 @@ FROM [Resource] as R
 
                                 rec.SetValue(0, new Guid(li.GetAttribute("c0")));
                                 rec.SetValue(1, new Guid(li.GetAttribute("c1")));
-                                rec.SetValue(2, li.GetAttribute("c2") == string.Empty ? (int)0 : int.Parse(x = li.GetAttribute("c2")));
-                                rec.SetValue(3, li.GetAttribute("c3") == string.Empty ? (int)0 : int.Parse(x = li.GetAttribute("c3")));
+                                rec.SetValue(2, li.GetAttribute("c2") == string.Empty ? 0 : int.Parse(x = li.GetAttribute("c2")));
+                                rec.SetValue(3, li.GetAttribute("c3") == string.Empty ? 0 : int.Parse(x = li.GetAttribute("c3")));
                                 rec.SetValue(4, li.GetAttribute("c4") == string.Empty ? DBNull.Value : (object)new Guid(x = li.GetAttribute("c4")));
                                 rec.SetString(5, li.GetAttribute("c5") ?? string.Empty);
                                 rec.SetValue(6, li.GetAttribute("c6") == string.Empty ? DBNull.Value : (object)DateTime.Parse(x = li.GetAttribute("c6")));
