@@ -144,7 +144,7 @@ namespace Brareza.Barcoder
             if (args.Data != null)
             {
                 //Bind the event and other incoming data to the state.
-                this.BindData((object)args.Data);
+                this.BindData(args.Data);
 
                 // Subscribing and starting the scanner happen only when args.Data is non-null, the
                 // same condition under which BindData runs. Raw scans are handed to the adapter
