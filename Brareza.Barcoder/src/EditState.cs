@@ -1343,7 +1343,7 @@ namespace Brareza.Barcoder
         /// </summary>
         protected void OwnershipPercentage_Validating(object sender, CustomValidator.ValidationCancelEventArgs e)
         {
-            BindingSource source = (BindingSource)((DataGridView)(object)e.ControlToValidate).DataSource;
+            BindingSource source = (BindingSource)((DataGridView)e.ControlToValidate).DataSource;
             double total = 0;
 
             // Make sure there's more than one row.
