@@ -232,8 +232,7 @@ namespace Brareza.Barcoder
             string barcodeValidatorProxy = "DC_" + DataClass.ID_BARCODE + "_c1_ValidatorProxy";
             if (Resources.ContainsKey(barcodeValidatorProxy))
             {
-                ValidatorProxy barcodeProxy = (ValidatorProxy)this[barcodeValidatorProxy];
-                return barcodeProxy;
+                return (ValidatorProxy)this[barcodeValidatorProxy];
             }
             return null;
         }

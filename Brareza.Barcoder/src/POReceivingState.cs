@@ -881,8 +881,7 @@ namespace Brareza.Barcoder
 		{
 			if (this.Resources.ContainsKey("Barcode_ValidatorProxy"))
 			{
-				ValidatorProxy result = (ValidatorProxy) this["Barcode_ValidatorProxy"];
-				return result;
+				return (ValidatorProxy) this["Barcode_ValidatorProxy"];
 			}
 			return null;
 		}

@@ -248,8 +248,7 @@ namespace Brareza.Barcoder
         /// Calls the getVersion method on program, which return version.
         public String GetVersion()
         {
-            String s = Program.Version;
-            return s;
+            return Program.Version;
         }
         public string Culture
         {

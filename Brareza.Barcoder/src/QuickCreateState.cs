@@ -470,8 +470,7 @@ namespace Brareza.Barcoder
 		{
 			if (this.Resources.ContainsKey("Barcode_ValidatorProxy"))
 			{
-				ValidatorProxy barcodeValidator = (ValidatorProxy)this["Barcode_ValidatorProxy"];
-				return barcodeValidator;
+				return (ValidatorProxy)this["Barcode_ValidatorProxy"];
 			}
 			else
 			{

@@ -52,8 +52,7 @@ namespace Brareza.Barcoder
                         // wins.
                         if (d.Value.ToString() == value)
                         {
-                            string resString = d.Key.ToString();
-                            return resString;
+                            return d.Key.ToString();
                         }
 
                     }
@@ -124,8 +123,7 @@ namespace Brareza.Barcoder
                 ResourceManager manager = new ResourceManager("Brareza.Barcoder.Properties.Resources", typeof(Brareza.Barcoder.Properties.Resources).Assembly);
                 // GetString also follows the parent-culture fallback; a key with no entry anywhere
                 // yields null rather than an empty string.
-                string s = manager.GetString(StringRef, cultureInfo);
-                return s;
+                return manager.GetString(StringRef, cultureInfo);
             }
             else
             {
