@@ -66,7 +66,7 @@ namespace Brareza.Barcoder
                 m_data = args.Data as Data;
 
                 if(m_data != null)
-                    m_pageResult = Program.DataManager.GetPageResults(m_data.Results, 0, 50); // Page 1
+                    m_pageResult = Program.DataManager.GetPageResults(m_data.Results, 0, (int)MAX_PAGE_ITEMS); // Page 1
             }
 
             base.Enter(args);
