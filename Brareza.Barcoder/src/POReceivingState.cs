@@ -1130,17 +1130,17 @@ namespace Brareza.Barcoder
             {
 
                 //Data class section value
-                string TextBox = "DC_" + dataClassId.ToString().Replace("-", "") + "_" + dataClassColumn + "_value";
-                string TextBoxTag = "DC_" + dataClassId.ToString().Replace("-", "") + "_" + dataClassColumn + "_label";
+                string valueControlName = "DC_" + dataClassId.ToString().Replace("-", "") + "_" + dataClassColumn + "_value";
+                string labelControlName = "DC_" + dataClassId.ToString().Replace("-", "") + "_" + dataClassColumn + "_label";
                 
-				string AdvanceContextItem = selectedRow[ColumnName] == DBNull.Value ? "" : selectedRow[ColumnName].ToString();
-                DirectScanTextBox ControlText = (DirectScanTextBox)this[TextBox];
-                CheckBox ControlLabel = (CheckBox)this[TextBoxTag];
+				string columnValue = selectedRow[ColumnName] == DBNull.Value ? "" : selectedRow[ColumnName].ToString();
+                DirectScanTextBox ControlText = (DirectScanTextBox)this[valueControlName];
+                CheckBox ControlLabel = (CheckBox)this[labelControlName];
 
-                if (!String.IsNullOrEmpty(AdvanceContextItem))
+                if (!String.IsNullOrEmpty(columnValue))
                 {     
                      ControlLabel.Checked = true;  // Select
-                    ControlText.Text = AdvanceContextItem;
+                    ControlText.Text = columnValue;
                 }
                 else
                 {
