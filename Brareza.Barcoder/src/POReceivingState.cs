@@ -1045,10 +1045,10 @@ namespace Brareza.Barcoder
 			try 
 			{ 
 				// Both radio buttons raise this; only the one becoming checked acts.
-				RadioButton chkSender = (RadioButton)sender;                
-                if(chkSender !=null)
+				RadioButton radioSender = (RadioButton)sender;                
+                if(radioSender !=null)
 				{    
-					if (chkSender.Checked)
+					if (radioSender.Checked)
 					{
 						// The caption names the field the second textbox holds, so barcode mode
 						// shows the serial-number caption.
@@ -1060,7 +1060,7 @@ namespace Brareza.Barcoder
 						// A name ending in "Serial" switches to serial mode: scans search serial
 						// numbers, the barcode validator is enabled, and the checkbox is locked
 						// on.
-						if(chkSender.Name.EndsWith("Serial"))
+						if(radioSender.Name.EndsWith("Serial"))
 						{
 							this.EnableBarcodeValidator = true;
 							toRadioButtonLabel = Brareza.Barcoder.Properties.Resources.Receiving_Caption_BarcodeWithColon;
