@@ -21,20 +21,20 @@ namespace FenriNor.Forms
 			{
 				switch (value[0])
 				{
-					case (char)TypeParser.EMBEDDED_RESOURCE_PREFIX:
+					case TypeParser.EMBEDDED_RESOURCE_PREFIX:
 						handled = true;
 						uint argb = uint.Parse(value.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture);
 						// Text of up to seven characters gets full alpha added: "#FF0000" becomes
 						// 0xFFFF0000, opaque red, while "#80FF0000" keeps its 0x80 alpha.
 						return Color.FromArgb((int)((value.Length > 7) ? argb : 0xFF000000 + argb));
-					case (char)TypeParser.STATIC_MEMBER_PREFIX:
+					case TypeParser.STATIC_MEMBER_PREFIX:
 						type = SystemColorType;
 						value = value.Substring(1);
 						// Reuses the member lookup below, but against SystemColors, so "$Control"
 						// gives SystemColors.Control.
 						goto default;
-					case (char)TypeParser.CONTROLLER_PREFIX:
-					case (char)TypeParser.SHARED_RESOURCE_PREFIX:
+					case TypeParser.CONTROLLER_PREFIX:
+					case TypeParser.SHARED_RESOURCE_PREFIX:
 						// Let resolvers parse it...
 						break;
 					default:

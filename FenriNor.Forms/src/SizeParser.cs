@@ -17,9 +17,9 @@ namespace FenriNor.Forms
 				char firstChar = value[0];
 				switch (firstChar)
 				{
-					case (char)TypeParser.STATIC_MEMBER_PREFIX:
-					case (char)TypeParser.SHARED_RESOURCE_PREFIX:
-					case (char)TypeParser.CONTROLLER_PREFIX:
+					case TypeParser.STATIC_MEMBER_PREFIX:
+					case TypeParser.SHARED_RESOURCE_PREFIX:
+					case TypeParser.CONTROLLER_PREFIX:
 						break;
 
 					default:

@@ -17,7 +17,7 @@ namespace FenriNor.Forms
 
 				switch (firstChar)
 				{
-					case (char)TypeParser.EMBEDDED_RESOURCE_PREFIX:
+					case TypeParser.EMBEDDED_RESOURCE_PREFIX:
 						handled = true;
 						if (value.Length > 1)
 						{
