@@ -664,8 +664,8 @@ namespace FenriNor.Interop
         /// </summary>
         public static Point LParamToPoint(int lParam)
         {
-            uint camcorder = (uint)lParam;
-            return new Point((int)camcorder & 0xFFFF, (int)((camcorder & 0xFFFF0000) >> 16));
+            uint bits = (uint)lParam;
+            return new Point((int)bits & 0xFFFF, (int)((bits & 0xFFFF0000) >> 16));
         }
 
         /// <summary>
