@@ -84,15 +84,15 @@ namespace FenriNor.Forms
             Control control = (Control)target;
 
             // Get the ZOrderMode, which denotes whether the control should be brought to the front of it's parent
-            string zbyDesign = null;
+            string attributeValue = null;
             Dictionary<String, String> render = args.Extensions;
             ZOrderMode mode = ZOrderMode.None;
 
-            if (render != null && render.Count > 0 && render.TryGetValue(ZORDER_ATTRIBUTE_NAME, out zbyDesign))
+            if (render != null && render.Count > 0 && render.TryGetValue(ZORDER_ATTRIBUTE_NAME, out attributeValue))
             {
                 // Without the attribute the mode is None, so the control keeps the z-order
                 // position that Add gave it.
-                mode = Enum<ZOrderMode>.Parse(zbyDesign);
+                mode = Enum<ZOrderMode>.Parse(attributeValue);
             }
 
 
@@ -130,18 +130,18 @@ namespace FenriNor.Forms
             Margin margin = Margin.Empty;
             if (render != null && render.Count > 0)
             {
-                if (render.TryGetValue(MARGIN_ATTRIBUTE_NAME, out zbyDesign))
+                if (render.TryGetValue(MARGIN_ATTRIBUTE_NAME, out attributeValue))
                 {
-                    margin = Margin.Parse(zbyDesign);
+                    margin = Margin.Parse(attributeValue);
                     // The left margin shifts both the control and the running X; the top margin
                     // was already applied in BeginLayout.
                     control.Left += margin.Left;
                     args.Location.X += margin.Left;
                 }
 
-                if (render.TryGetValue(SIZE_ATTRIBUTE_NAME, out zbyDesign))
+                if (render.TryGetValue(SIZE_ATTRIBUTE_NAME, out attributeValue))
                 {
-                    SizeMode sizeMode = Enum<SizeMode>.Parse(zbyDesign);
+                    SizeMode sizeMode = Enum<SizeMode>.Parse(attributeValue);
                     if (sizeMode != SizeMode.Implicit)
                     {
                         Size size = ((Control)args.Property.Instance).ClientSize;
