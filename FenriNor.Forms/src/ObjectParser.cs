@@ -71,15 +71,15 @@ namespace FenriNor.Forms
 							typeName = value.Substring(1, propertyDelimiter - 1);
 						}
 
-						Type tstaticResolver;
+						Type staticType;
 
 						// A type name that cannot be resolved is an error rather than a literal
 						// string.
-						if ((tstaticResolver = Reflector.GetType(typeName)) == null)
+						if ((staticType = Reflector.GetType(typeName)) == null)
 							throw new MissingMemberException(string.Format("Unknown type '{0}'.", typeName));
 
 						// The instance passed is null, so only a static member can be read here.
-						return GetNestedMemberValue(tstaticResolver, value.Substring(propertyDelimiter + 1), null, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+						return GetNestedMemberValue(staticType, value.Substring(propertyDelimiter + 1), null, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
 
 					case '!':
 						// A bare "!" yields the controller itself.
