@@ -49,10 +49,10 @@ namespace FenriNor.Forms
 		public void Parent_Popup(object sender, EventArgs e)
 		{
 			ToolStripMenuItem menuItem;
-			ToolStripItemCollection vc_items = DropDownItems;
+			ToolStripItemCollection items = DropDownItems;
 			FormWorkflowState[]    historyList = m_stateManager.States;
 
-			vc_items.Clear ();
+			items.Clear ();
 
 			// The last entry of States is left out and the rest are added in reverse. With five
 			// states, indices 3, 2, 1 and 0 become items 0 to 3.
@@ -62,9 +62,9 @@ namespace FenriNor.Forms
 				menuItem.Text  = historyList [i].Text;
 				menuItem.Click += new EventHandler(MenuItem_Click);
 
-				vc_items.Add (menuItem);
+				items.Add (menuItem);
 			}
-			base.Enabled = m_enabled && (vc_items.Count > 0);
+			base.Enabled = m_enabled && (items.Count > 0);
 		}
 
 		//--------------------------------------------------------------------
