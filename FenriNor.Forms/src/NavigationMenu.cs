@@ -77,9 +77,9 @@ namespace FenriNor.Forms
 				ToolStripItemCollection items = DropDownItems;
 				// Maps the clicked position back to its index in States. With four items, the top
 				// item (index 0) gives 4 - 0 - 1 = 3, and the bottom item gives 0.
-				int createUID = (items.Count - items.IndexOf(menuItem)) - 1;
+				int stateIndex = (items.Count - items.IndexOf(menuItem)) - 1;
 
-				m_stateManager.ReturnTo(createUID);
+				m_stateManager.ReturnTo(stateIndex);
 			}
 		}
 
