@@ -123,7 +123,7 @@ namespace FenriNor.Forms
                 // the highlight color replaces the border color.
                 if (m_bHasFocus)
                 {
-                    using (Pen pen = new Pen(SystemColors.Highlight, 1))
+                    using (Pen pen = new Pen(SystemColors.Highlight, FOCUS_RECTANGLE_THICKNESS))
                         rg.DrawRectangle(pen, 0, 0, size.Width - 1, size.Height - 1);
                 }
 
