@@ -172,7 +172,7 @@ namespace FenriNor.Forms
         protected override void OnNotifyMessage(Message m)
         {
             // We do not want to react on any Erase Background messages, because that causes the listview to flicker
-            if (m.Msg != 0x14) // WM_ERASEBKGND
+            if (m.Msg != (int)FenriNor.Interop.WindowMessage.EraseBackground) // WM_ERASEBKGND
             {
                 // Every message other than the background erase is passed on to the base handler
                 // unchanged.
