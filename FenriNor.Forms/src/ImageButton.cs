@@ -129,15 +129,15 @@ namespace FenriNor.Forms
 
                 if (Text.Length > 0)
                 {
-                    GraphicsHelper.MeasureTextResult preferredHeight = GraphicsHelper.MeasureText(Text, Font, rg, size, GraphicsHelper.MeasureTextFlags.AutoEllipsis);
+                    GraphicsHelper.MeasureTextResult result = GraphicsHelper.MeasureText(Text, Font, rg, size, GraphicsHelper.MeasureTextFlags.AutoEllipsis);
                     // Vertical start that centers the whole text block, capped so it never goes
                     // negative. A height of 40 with a measured height of 16 gives y = 12; a block
                     // taller than the control starts at 0.
-                    Int32 y = (Int32)(((float)size.Height - Math.Min((float)preferredHeight.PreferredSize.Height, (float)size.Height)) / 2.0f);
+                    Int32 y = (Int32)(((float)size.Height - Math.Min((float)result.PreferredSize.Height, (float)size.Height)) / 2.0f);
                     Brush brush = new SolidBrush(Enabled ? ForeColor : SystemColors.GrayText);
                     try
                     {
-                        foreach (GraphicsHelper.LineBreak lb in preferredHeight.Lines)
+                        foreach (GraphicsHelper.LineBreak lb in result.Lines)
                         {
                             // Each line is centered on its own width, with 2 px held back from the
                             // control width; y then advances by that line's height.
