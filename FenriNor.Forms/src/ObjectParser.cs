@@ -173,7 +173,7 @@ namespace FenriNor.Forms
 											{
 												try
 												{
-													instance = prop.GetValue(instance, new object[] { (object)indexElement });
+													instance = prop.GetValue(instance, new object[] { indexElement });
 													useIndexer = true;
 													indexPropInfo = null;
 												}
@@ -188,7 +188,7 @@ namespace FenriNor.Forms
 
 							if (indexPropInfo != null)
 							{
-								instance = indexPropInfo.GetValue(instance, new object[] { (object)int.Parse(indexElement) });
+								instance = indexPropInfo.GetValue(instance, new object[] { int.Parse(indexElement) });
 							}
 							else if (useIndexer == false)
 							{

@@ -556,7 +556,7 @@ namespace FenriNor.Forms.Validation {
       private void ValidateIndex(int i, bool allowEqualEnd) {
             int max = (allowEqualEnd)? (m_count): (m_count -1);
             if (i < 0 || i > max)
-            throw new ArgumentOutOfRangeException("Index was out of range.  Must be non-negative and less than the size of the collection.", (object)i, "Specified argument was out of the range of valid values.");
+            throw new ArgumentOutOfRangeException("Index was out of range.  Must be non-negative and less than the size of the collection.", i, "Specified argument was out of the range of valid values.");
       }
       /// <summary>
       /// Doubles the current length, or uses 16 when the length is 0, but never goes below min.
