@@ -126,7 +126,7 @@ namespace FenriNor.Forms.Application
         protected internal bool Render(string stateName, object data)
         {
             RenderResult rendered = RenderResult.Failed;
-            FormWorkflowState w = null;
+            FormWorkflowState state = null;
             using (new WaitCursor())
             {
                 // The renderer can call InitializeState during this call; when entering succeeds
@@ -134,10 +134,10 @@ namespace FenriNor.Forms.Application
                 rendered = m_renderer.Render(m_appManager.GetStateDefinition(stateName), stateName, data, m_display);
                 if (rendered == RenderResult.Completed)
                 {
-                    w = Current;
-                    if (w != null)
+                    state = Current;
+                    if (state != null)
                     {
-                        w.UIInstantiated();
+                        state.UIInstantiated();
                         // This is queued rather than called, so it runs only after this method and
                         // its wait cursor are done and the loop reaches it.
                         DeferredCommandManager.GetInstance().Add(Current.UILayoutCompleted);
