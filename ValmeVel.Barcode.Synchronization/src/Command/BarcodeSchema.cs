@@ -161,7 +161,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                                 column.SetAttribute("displayName", StringManager.GetString(languages, "column." + attr.columnName, ci));
                             }
 
-                            // ABM-7230 set with default value in case its set so it can be used when offline capturing.
+                            // Set with default value in case its set so it can be used when offline capturing.
                             if (attr.HasDefaultValueSpecified && !attr.IsDefaultValueNull)
                             {
                                 // Default values are written onto the schema column, not the

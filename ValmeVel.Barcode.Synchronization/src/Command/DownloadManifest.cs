@@ -128,7 +128,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
         /// <summary>
         /// When performing an offline capturing of asset, we need to have the exact list of resource types that the profile has.
         /// But if we perform a delta sync and send the whole list of resource types, this will cause problems because
-        /// certain resources will lose their create permission (bug #2172.)
+        /// certain resources will lose their create permission.
         /// So in order to fix this issue, we make sure to send resource types for which we downloaded resources.
         /// 
         /// Although overall it will send more resource types, but this should make sure that resources still have create permissions.
@@ -174,7 +174,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
         /// </summary>
         private static void AddProcurementResourceTypes(BarcodeSyncProfile downloadProfile, Set<Guid> uniqueResourceTypeGuids)
         {
-            // ABM-7005 A purchase order receiving profile needs to also download
+            // A purchase order receiving profile needs to also download
             // the receiving slip resource, and stock room, in order to accomplish
             // receiving of any purchase order in the system
             if (downloadProfile.Model.SelectedStandardTemplates.Contains(
