@@ -37,7 +37,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
 
             int startIndex = 0;
 
-            int endIndex = allChunks.IndexOf('|');
+            int endIndex = allChunks.IndexOf(CommandConstants.ChunkDelimiter);
 
             // the chunks come from the device, so no external resources are resolved
             m_requestedXml.XmlResolver = null;
@@ -64,7 +64,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 // A trailing delimiter makes startIndex equal the length, which ends the loop. The
                 // search index is clamped to stay in range for IndexOf. For example, "a|b" gives
                 // the chunks "a" and "b".
-                endIndex = allChunks.IndexOf('|', (startIndex >= allChunks.Length ? (allChunks.Length - 1) : startIndex));
+                endIndex = allChunks.IndexOf(CommandConstants.ChunkDelimiter, (startIndex >= allChunks.Length ? (allChunks.Length - 1) : startIndex));
             }
         }
     }

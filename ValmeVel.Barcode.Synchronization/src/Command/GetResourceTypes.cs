@@ -87,13 +87,13 @@ namespace ValmeVel.Barcode.Synchronization.Command
                     count++;
 
                     // Send the resource types in chunks of ten
-                    if (count == 10)
+                    if (count == CommandConstants.DownloadResourceTypesChunkSize)
                     {
                         // Chunks are separated by '|'; a separator goes only between chunks, so 25
                         // types give "c1|c2|c3" with 10, 10 and 5 types.
                         if (chunks.Length != 0)
                         {
-                            chunks.Append('|');
+                            chunks.Append(CommandConstants.ChunkDelimiter);
                         }
                         chunks.Append(Chunk.Encode(resourceTypesNode.OuterXml));
 
@@ -112,7 +112,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 {
                     if (chunks.Length != 0)
                     {
-                        chunks.Append('|');
+                        chunks.Append(CommandConstants.ChunkDelimiter);
                     }
                     chunks.Append(Chunk.Encode(resourceTypesNode.OuterXml));
                 }

@@ -69,7 +69,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                     {
                         if (result.Length != 0)
                         {
-                            result.Append('|');
+                            result.Append(CommandConstants.ChunkDelimiter);
                         }
                         result.Append(Chunk.Encode(tsNode.OuterXml));
 
@@ -87,7 +87,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 {
                     if (result.Length != 0)
                     {
-                        result.Append('|');
+                        result.Append(CommandConstants.ChunkDelimiter);
                     }
                     result.Append(Chunk.Encode(tsNode.OuterXml));
                 }

@@ -39,7 +39,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
             var encodedChunkedXML = dataNode.InnerText;
 
             var startPos = 0;
-            var endPos = encodedChunkedXML.IndexOf('|');
+            var endPos = encodedChunkedXML.IndexOf(CommandConstants.ChunkDelimiter);
 
             // Data is made of pipe-separated encoded chunks, each decoded and processed in turn; a
             // trailing pipe ends the loop with no empty chunk.
@@ -59,7 +59,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 startPos = endPos + 1;
                 // The clamp stops IndexOf from starting past the end; when the pipe is the final
                 // character this can find that same pipe again.
-                endPos = encodedChunkedXML.IndexOf('|', (startPos >= encodedChunkedXML.Length ? encodedChunkedXML.Length - 1 : startPos));
+                endPos = encodedChunkedXML.IndexOf(CommandConstants.ChunkDelimiter, (startPos >= encodedChunkedXML.Length ? encodedChunkedXML.Length - 1 : startPos));
             }
         }
 

@@ -168,7 +168,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
 			// The '|' goes between chunks only, never at the start, so the receiver can split on
 			// it.
 			if (rss64String.Length > 0)
-				rss64String.Append('|');
+				rss64String.Append(CommandConstants.ChunkDelimiter);
 			if (createRoot)
 				rssString.Insert(0, "<rs>").Append("</rs>");
 			rss64String.Append(Chunk.Encode(rssString.ToString()));

@@ -36,7 +36,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
 
             //Loop through each chunk while getting the data
             int nStart = 0;
-            int nIndex = sData.IndexOf('|');
+            int nIndex = sData.IndexOf(CommandConstants.ChunkDelimiter);
             while (nStart < sData.Length)
             {
                 // The final chunk has no trailing '|', so it runs to the end of the string.
@@ -56,7 +56,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 nStart = nIndex + 1;
                 // Clamping the start index keeps IndexOf in range once the last separator has been
                 // consumed, which ends the loop.
-                nIndex = sData.IndexOf('|', nStart >= sData.Length ? sData.Length - 1 : nStart);
+                nIndex = sData.IndexOf(CommandConstants.ChunkDelimiter, nStart >= sData.Length ? sData.Length - 1 : nStart);
             }
         }
 

@@ -139,7 +139,7 @@ namespace ValmeVel.Barcode.Synchronization.Command.Helpers
                                         // resources become chunks of 10, 10 and 5.
                                         xmlBuilder.Append(xmlDocResource.OuterXml);
                                         nCount++;
-                                        if (nCount == 10)
+                                        if (nCount == CommandConstants.DownloadResourcesChunkSize)
                                         {
                                             SyncHelper.AppendChunk(xmlBuilder, xml);
                                             nCount = 0;
