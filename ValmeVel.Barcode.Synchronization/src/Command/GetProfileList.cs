@@ -50,15 +50,15 @@ namespace ValmeVel.Barcode.Synchronization.Command
 					    // device lists profiles alphabetically.
 					    foreach (DataRow drProfile in dtProfiles.Select("", "Name ASC"))
 					    {
-						    var xCategory = profilesDoc.CreateElement("profile");
-						    xCategory.AppendChild(profilesDoc.CreateCDataSection(drProfile ["Name"].ToString()));
-						    xProfiles.AppendChild(xCategory);
+						    var xProfile = profilesDoc.CreateElement("profile");
+						    xProfile.AppendChild(profilesDoc.CreateCDataSection(drProfile ["Name"].ToString()));
+						    xProfiles.AppendChild(xProfile);
 
 						    var attGuid = profilesDoc.CreateAttribute("guid");
 						    // ChildItemGuid holds the profile item's own Guid, taken from the
 						    // table built in GetProfileDB.
 						    attGuid.Value = drProfile ["ChildItemGuid"].ToString();
-						    xCategory.Attributes.Append(attGuid);
+						    xProfile.Attributes.Append(attGuid);
 					    }
 				    }
 

@@ -376,8 +376,8 @@ namespace ValmeVel.Barcode.Synchronization.Command
             // Presentation columns are sorted by displayOrder only when every column has that
             // attribute. Otherwise the output columns are sorted by schema id after they are
             // built.
-            bool displaySortNoSupport = dataClassNode.SelectSingleNode("dataClassPresentation/columns/column[not(@displayOrder)]") == null;
-            if (displaySortNoSupport)
+            bool hasDisplayOrder = dataClassNode.SelectSingleNode("dataClassPresentation/columns/column[not(@displayOrder)]") == null;
+            if (hasDisplayOrder)
                 SortChildNodes(dataClassNode.SelectSingleNode("dataClassPresentation/columns"), "displayOrder", XmlSortOrder.Ascending, XmlDataType.Number);
 
             XmlNodeList cols = dataClassNode.SelectNodes("dataClassPresentation/columns/column");
@@ -448,7 +448,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
 
 				columnNode.SetAttribute("ctrl", displayListType);
             }
-            if (!displaySortNoSupport)
+            if (!hasDisplayOrder)
                 SortChildNodes(colsNode, "id", XmlSortOrder.Ascending, XmlDataType.Number);
         }
 

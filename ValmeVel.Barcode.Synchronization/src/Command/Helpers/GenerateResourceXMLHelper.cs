@@ -405,10 +405,10 @@ namespace ValmeVel.Barcode.Synchronization.Command.Helpers
                                 // always produce the same XML.
                                 foreach (XmlElement xmlElement in propertyList)
                                 {
-                                    var colSize = xmlElement.GetAttribute("sqlType");
+                                    var colSqlType = xmlElement.GetAttribute("sqlType");
                                     var colShortName = xmlElement.GetAttribute("shortName");
                                     var colName = xmlElement.GetAttribute("name");
-                                    var dbValue = GetRowColumnValue(drDataClass, colName, colSize);
+                                    var dbValue = GetRowColumnValue(drDataClass, colName, colSqlType);
 
                                     var dcElement = rootDoc.CreateElement("c");
                                     dcElement.SetAttribute("id", colShortName);
