@@ -56,12 +56,12 @@ namespace ValmeVel.Barcode.Synchronization.Command
 					// type buckets.
 					if(SMPEnvironment.IsProcurementFeatureAvailable())
 					{
-						XmlElement guidNode = doc.CreateElement("t");
-						guidNode.SetAttribute("guid", ResourceType.Purchase.ToString());
-						permissionsNode.AppendChild(guidNode);
-						XmlElement guidNode2 = doc.CreateElement("t");
-						guidNode2.SetAttribute("guid", ResourceType.Invoice.ToString());
-						permissionsNode.AppendChild(guidNode2);
+						XmlElement purchaseNode = doc.CreateElement("t");
+						purchaseNode.SetAttribute("guid", ResourceType.Purchase.ToString());
+						permissionsNode.AppendChild(purchaseNode);
+						XmlElement invoiceNode = doc.CreateElement("t");
+						invoiceNode.SetAttribute("guid", ResourceType.Invoice.ToString());
+						permissionsNode.AppendChild(invoiceNode);
 						
 						//Load all receivable line items of both types in one go
 						DataTable allLineItems = profile.GetReceivableLineItems(dbContext, true);
@@ -77,11 +77,11 @@ namespace ValmeVel.Barcode.Synchronization.Command
 							//Check if it's a PO or Invoice and move it to the correct bucket
 							if((Guid)drLineItem["Type"] == ResourceType.Purchase)
 							{
-								guidNode.AppendChild(lineItemNode);
+								purchaseNode.AppendChild(lineItemNode);
 							}
 							else
 							{
-								guidNode2.AppendChild(lineItemNode);
+								invoiceNode.AppendChild(lineItemNode);
 							}
 						}
 				    }
