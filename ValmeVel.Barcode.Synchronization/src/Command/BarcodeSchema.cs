@@ -290,10 +290,10 @@ namespace ValmeVel.Barcode.Synchronization.Command
         public XmlDocument GetHierarchyTypeResource(XmlDocument barcodeSchemaDoc)
         {
             // produce the Hierarchy Type Resource string using XSL Transformation file(s)
-            XmlDocument resourceHierarchyDoc = Helper.TransformXml(barcodeSchemaDoc, "ABMDownloadTxNSSchemaToResourceHierarchy.xsl",(XsltArgumentList)null );
+            XmlDocument resourceHierarchyDoc = Helper.TransformXml(barcodeSchemaDoc, "ABMDownloadTxNSSchemaToResourceHierarchy.xsl", null);
             // Two transformations run in sequence. The second takes the output of the first, so
             // their order is fixed.
-            XmlDocument doc2 = Helper.TransformXml(resourceHierarchyDoc, "ABMDownloadTxResourceHierarcyToTblHierarchyResourceType.xsl",(XsltArgumentList)null);
+            XmlDocument doc2 = Helper.TransformXml(resourceHierarchyDoc, "ABMDownloadTxResourceHierarcyToTblHierarchyResourceType.xsl", null);
 
             return doc2;
         }
