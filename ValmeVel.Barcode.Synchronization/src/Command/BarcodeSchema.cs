@@ -293,9 +293,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
             XmlDocument resourceHierarchyDoc = Helper.TransformXml(barcodeSchemaDoc, "ABMDownloadTxNSSchemaToResourceHierarchy.xsl", null);
             // Two transformations run in sequence. The second takes the output of the first, so
             // their order is fixed.
-            XmlDocument doc2 = Helper.TransformXml(resourceHierarchyDoc, "ABMDownloadTxResourceHierarcyToTblHierarchyResourceType.xsl", null);
-
-            return doc2;
+            return Helper.TransformXml(resourceHierarchyDoc, "ABMDownloadTxResourceHierarcyToTblHierarchyResourceType.xsl", null);
         }
 
         /// <summary>

@@ -86,8 +86,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                     if (!SetDownloadProcess(processGuidAttributeValue, profileGuid))
                         throw new ApplicationException("Inconsistant process/profile Ids uploaded");
 
-                    var nodeType = "rs/t";
-                    var nodesToProcess = m_requestedXml.SelectNodes(nodeType);
+                    var nodesToProcess = m_requestedXml.SelectNodes("rs/t");
 
                     foreach (XmlElement node in nodesToProcess)
                         ProcessResources(new Guid(node.GetAttribute("guid")), node.SelectNodes("r"), context);

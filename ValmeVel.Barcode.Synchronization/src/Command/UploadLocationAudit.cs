@@ -101,8 +101,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
             bool bAdded = AuditUploadDAL.AddAuditDetailRow(context, resourceId, locationId, lastScanDate, userName, sScanId);
             if (!bAdded)
             {
-                string ex = Resource.UploadLocationAuditExceptionFailedToAddLocationAudit;
-                throw new Exception(ex);
+                throw new Exception(Resource.UploadLocationAuditExceptionFailedToAddLocationAudit);
             }
         }
 

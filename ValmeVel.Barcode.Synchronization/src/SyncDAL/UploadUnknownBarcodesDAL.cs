@@ -41,8 +41,7 @@ namespace ValmeVel.Barcode.Synchronization.SyncDAL
             {
                 // Every failure is wrapped in one localized message, with the original kept as the
                 // inner exception.
-                string exceptionString = Resource.UploadUnknownBarcodesExceptionFailedToAddUnknownAudit;
-                throw new Exception(exceptionString, ex);
+                throw new Exception(Resource.UploadUnknownBarcodesExceptionFailedToAddUnknownAudit, ex);
             }
         }
     }
