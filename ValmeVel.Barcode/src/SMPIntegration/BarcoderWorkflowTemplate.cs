@@ -51,19 +51,19 @@ namespace ValmeVel.Barcode.SMPIntegration
         public DataTable GetFields(BrarezaResourceManager resMgr, out List<Guid> missingFields)
         {
             missingFields = new List<Guid>();
-            DataTable tmpTable = new DataTable();
-            tmpTable.Columns.Add("_Id");
-            tmpTable.Columns.Add("TypeId");
-            tmpTable.Columns.Add("ShortName");
-            tmpTable.Columns.Add("FieldName");
-            tmpTable.Columns.Add("DataClassAssociationName");
-            tmpTable.Columns.Add("DataType");
+            DataTable fieldsTable = new DataTable();
+            fieldsTable.Columns.Add("_Id");
+            fieldsTable.Columns.Add("TypeId");
+            fieldsTable.Columns.Add("ShortName");
+            fieldsTable.Columns.Add("FieldName");
+            fieldsTable.Columns.Add("DataClassAssociationName");
+            fieldsTable.Columns.Add("DataType");
 
             foreach (TemplateDataField field in DataModel.Fields)
             {
                 // Names are looked up first in the fallback localization and then in the data
                 // class's own strings.
-                var nameSoup = new GuidCollection { Brareza.NS.Configuration.Core.NSLocalizationFallbackGuid };
+                var stringSourceGuids = new GuidCollection { Brareza.NS.Configuration.Core.NSLocalizationFallbackGuid };
                 string shortName = "";
                 string fieldName = "";
                 string dataClassAssocName = "";
@@ -76,9 +76,9 @@ namespace ValmeVel.Barcode.SMPIntegration
                     if (fieldItem != null)
                     {
                         ResourceDataClass dataClass = fieldItem as ResourceDataClass;
-                        nameSoup.Add(dataClass.Guid);
+                        stringSourceGuids.Add(dataClass.Guid);
                         DataClassAttribute dca = dataClass.Attributes[dataClass.GetColumnPosFromShortName(field.ColumnName)];
-                        fieldName = StringManager.GetString(nameSoup, "column." + dca.columnName);
+                        fieldName = StringManager.GetString(stringSourceGuids, "column." + dca.columnName);
                         shortName = dca.shortName;
                         dataClassAssocName = dataClass.Name;
                         dataType = SMPEnvironment.GetTypeNameFromDataClass(dataClass as EditableResourceDataClass, dca.columnName, dca.shortName);
@@ -108,10 +108,10 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     // The id joined with the short name gives a row key, so two columns from the
                     // same data class stay distinct.
-                    tmpTable.Rows.Add(field.Id.ToString() + shortName, field.Id.ToString(), shortName, fieldName, dataClassAssocName, dataType);
+                    fieldsTable.Rows.Add(field.Id.ToString() + shortName, field.Id.ToString(), shortName, fieldName, dataClassAssocName, dataType);
                 }
             }
-            return tmpTable;
+            return fieldsTable;
         }
 
         public Guid TemplateGroup

@@ -490,13 +490,13 @@ namespace ValmeVel.Barcode.SyncConflicts
             XmlElement messageElem = nseDoc.CreateElement("message");
             nseDoc.AppendChild(messageElem);
 
-            XmlElement useridElem = nseDoc.CreateElement("to");
-            useridElem.InnerText = Guids.BarcodeSolution.BarcodeInventoryHandler.ToString();
-            messageElem.AppendChild(useridElem);
+            XmlElement toElem = nseDoc.CreateElement("to");
+            toElem.InnerText = Guids.BarcodeSolution.BarcodeInventoryHandler.ToString();
+            messageElem.AppendChild(toElem);
 
-            XmlElement usernameElem = nseDoc.CreateElement("priority");
-            usernameElem.InnerText = "0";
-            messageElem.AppendChild(usernameElem);
+            XmlElement priorityElem = nseDoc.CreateElement("priority");
+            priorityElem.InnerText = "0";
+            messageElem.AppendChild(priorityElem);
 
             XmlElement msgIdElem = nseDoc.CreateElement("msgId");
             msgIdElem.InnerText = Guid.NewGuid().ToString();
@@ -616,11 +616,11 @@ namespace ValmeVel.Barcode.SyncConflicts
             }
         }
 
-        private static XmlElement CreareAssociationElement(XmlDocument doc, int parentResourceRefGuid, Guid associationTypeGuid)
+        private static XmlElement CreareAssociationElement(XmlDocument doc, int parentResourceRef, Guid associationTypeGuid)
         {
             XmlElement associationElem = doc.CreateElement("resourceAssociation");
             associationElem.SetAttribute("typeGuid", associationTypeGuid.ToString());
-            associationElem.SetAttribute("parentResourceRef", parentResourceRefGuid.ToString());
+            associationElem.SetAttribute("parentResourceRef", parentResourceRef.ToString());
             return associationElem;
         }
 
@@ -989,7 +989,7 @@ namespace ValmeVel.Barcode.SyncConflicts
         private static IEnumerable<DataSet> GetBatchUploadDetailsByResources(Guid batchId, IEnumerable<Guid> resources, int maxResourcesPerNSE)
         {
             var batchUploadDetails = new List<DataSet>();
-            var d = new DataSet("BatchUploadDetails");
+            var allUploadDetails = new DataSet("BatchUploadDetails");
 
             using (var context = DatabaseContext.GetContext())
             {
@@ -1004,7 +1004,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                     parameter.Value = CommonUtilities.SetGuidToString(resources);
                     command.Parameters.Add(parameter);
                     var adapter = new SqlDataAdapter(command);
-                    adapter.Fill(d);
+                    adapter.Fill(allUploadDetails);
                 }
                 catch (Exception ex)
                 {
@@ -1018,7 +1018,7 @@ namespace ValmeVel.Barcode.SyncConflicts
             {
                 #region Split the given <resources> into some <NSE> and Upload.
 
-                var totalResourceCount = d.Tables[0].Rows.Count;
+                var totalResourceCount = allUploadDetails.Tables[0].Rows.Count;
                 // Builds count/max + 1 chunks, each covering rows [max*i, max*(i+1)). For example,
                 // 250 rows with max 100 gives three chunks: 0–99, 100–199 and 200–249. With 200
                 // rows the third chunk has no rows. The row-count filter in AcceptBatchByResource
@@ -1036,7 +1036,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                     // Table 5 BarcodeDataClassColumnValueHash_InProgress
                     // Table 6 BarcodeAssociationValue_InProgress
 
-                    var subDataSet = d.Clone();
+                    var subDataSet = allUploadDetails.Clone();
                     var workingDataClasses = new Set<Guid>();
                     var workingDataClassInstance = new List<KeyValuePair<Guid, int>>();
 
@@ -1044,12 +1044,12 @@ namespace ValmeVel.Barcode.SyncConflicts
                     // the final row instead of reading past it.
                     for (var j = maxResourcesPerNSE * i; j < maxResourcesPerNSE * (i + 1) && j < totalResourceCount; j++ )
                     {
-                        var batchResourcesInProgress = d.Tables[0].Rows[j];
+                        var batchResourcesInProgress = allUploadDetails.Tables[0].Rows[j];
                         subDataSet.Tables[0].ImportRow(batchResourcesInProgress);
 
                         // Import BarcodeDataClassColumnValue_InProgress and BarcodeDataClassColumnValueHash_InProgress
                         foreach (var batchDataClassColumnValueInProgress in
-                            d.Tables[1].Select("ResourceGuid = '" + batchResourcesInProgress["ResourceGuid"] + "'"))
+                            allUploadDetails.Tables[1].Select("ResourceGuid = '" + batchResourcesInProgress["ResourceGuid"] + "'"))
                         {
                             var currentDataClassGuid = new Guid(batchDataClassColumnValueInProgress["DataClassGuid"].ToString());
                             // RowId is narrowed to int here, so the Table 5 rows built below carry
@@ -1069,14 +1069,14 @@ namespace ValmeVel.Barcode.SyncConflicts
 
                         // BarcodeAssociation_InProgress
                         foreach (var batchAssociationInProgress in
-                            d.Tables[2].Select("ResourceGuid = '" + batchResourcesInProgress["ResourceGuid"] + "'"))
+                            allUploadDetails.Tables[2].Select("ResourceGuid = '" + batchResourcesInProgress["ResourceGuid"] + "'"))
                         {
                             subDataSet.Tables[2].ImportRow(batchAssociationInProgress);
                         }
 
                         // BarcodeAssociationValue_InProgress
                         foreach (var batchAssociationValue in
-                            d.Tables[6].Select("ResourceGuid = '" + batchResourcesInProgress["ResourceGuid"] + "'"))
+                            allUploadDetails.Tables[6].Select("ResourceGuid = '" + batchResourcesInProgress["ResourceGuid"] + "'"))
                         {
                             subDataSet.Tables[6].ImportRow(batchAssociationValue);
                         }
@@ -1091,7 +1091,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                     }
 
                     // Fill in Table[4] BarcodeBatch_InProgress
-                    foreach (DataRow batchInProgress in d.Tables[4].Rows)
+                    foreach (DataRow batchInProgress in allUploadDetails.Tables[4].Rows)
                     {
                         subDataSet.Tables[4].ImportRow(batchInProgress);
                     }
@@ -1115,7 +1115,7 @@ namespace ValmeVel.Barcode.SyncConflicts
             {
                 // The unsplit set is returned as filled by the stored procedure, with the table
                 // layout listed above.
-                batchUploadDetails.Add(d);
+                batchUploadDetails.Add(allUploadDetails);
             }
             return batchUploadDetails;
         }
@@ -1129,13 +1129,13 @@ namespace ValmeVel.Barcode.SyncConflicts
             var messageElem = nseDoc.CreateElement("message");
             nseDoc.AppendChild(messageElem);
 
-            var useridElem = nseDoc.CreateElement("to");
-            useridElem.InnerText = Guids.BarcodeSolution.BarcodeInventoryHandler.ToString();
-            messageElem.AppendChild(useridElem);
+            var toElem = nseDoc.CreateElement("to");
+            toElem.InnerText = Guids.BarcodeSolution.BarcodeInventoryHandler.ToString();
+            messageElem.AppendChild(toElem);
 
-            var usernameElem = nseDoc.CreateElement("priority");
-            usernameElem.InnerText = "0";
-            messageElem.AppendChild(usernameElem);
+            var priorityElem = nseDoc.CreateElement("priority");
+            priorityElem.InnerText = "0";
+            messageElem.AppendChild(priorityElem);
 
             var msgIdElem = nseDoc.CreateElement("msgId");
             msgIdElem.InnerText = Guid.NewGuid().ToString();

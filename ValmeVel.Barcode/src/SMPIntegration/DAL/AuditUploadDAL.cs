@@ -29,8 +29,8 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             // The adapter uses the caller's connection, so it runs in whatever state and
             // transaction that connection is already in.
             adapter.Connection = (SqlConnection)context.Connection;
-            int ret1 = adapter.Update(auditData.Inv_Barcode_Audit);
-            bool ret = ret1 == 1;
+            int updatedRowCount = adapter.Update(auditData.Inv_Barcode_Audit);
+            bool ret = updatedRowCount == 1;
             return ret;
         }
     }
