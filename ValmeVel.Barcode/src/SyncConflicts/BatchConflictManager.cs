@@ -456,8 +456,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                             {
                                 if (!dataClassColumn.isNullable)
                                 {
-                                    var dbEmptyGuid = Guid.Empty;
-                                    c.InnerText = dbEmptyGuid.ToString();
+                                    c.InnerText = Guid.Empty.ToString();
                                 }
                                 else
                                 {
@@ -1384,8 +1383,7 @@ namespace ValmeVel.Barcode.SyncConflicts
                             {
                                 if (!dataClass.Attributes[i].isNullable)
                                 {
-                                    var dbEmptyGuid = Guid.Empty;
-                                    columnValueWrite = dbEmptyGuid.ToString();
+                                    columnValueWrite = Guid.Empty.ToString();
                                     // A non-nullable guid column stores Guid.Empty and skips the
                                     // datetime check.
                                     break;

@@ -30,8 +30,7 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
             // transaction that connection is already in.
             adapter.Connection = (SqlConnection)context.Connection;
             int updatedRowCount = adapter.Update(auditData.Inv_Barcode_Audit);
-            bool ret = updatedRowCount == 1;
-            return ret;
+            return updatedRowCount == 1;
         }
     }
 }
