@@ -210,7 +210,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                 #region Audits
                 // Maps each message resource ref to the data class and association type guids it
                 // touched, giving one audit row per resource.
-                Dictionary<string, Set<Guid>> candStoT = new Dictionary<string, Set<Guid>>();
+                Dictionary<string, Set<Guid>> auditTypesByResourceRef = new Dictionary<string, Set<Guid>>();
 
                 //Reverse association to get the typeGuids
                 foreach (XmlNode dataClassNode in dataClassNodes)
@@ -218,9 +218,9 @@ namespace ValmeVel.Barcode.SMPIntegration
                     foreach (string resRef in (from dcResNode in dataClassNode.SelectNodes("data/resource").Cast<XmlNode>()
                                                select dcResNode.Attributes["resourceRef"].Value))
                     {
-                        if (!candStoT.ContainsKey(resRef))
-                            candStoT.Add(resRef, new Set<Guid>());
-                        candStoT[resRef].Add(new Guid(dataClassNode.Attributes["guid"].Value));
+                        if (!auditTypesByResourceRef.ContainsKey(resRef))
+                            auditTypesByResourceRef.Add(resRef, new Set<Guid>());
+                        auditTypesByResourceRef[resRef].Add(new Guid(dataClassNode.Attributes["guid"].Value));
                     }
                 }
 
@@ -229,9 +229,9 @@ namespace ValmeVel.Barcode.SMPIntegration
                 {
                     string parentResRef = associNode.Attributes["parentResourceRef"].Value;
 
-                    if (!candStoT.ContainsKey(parentResRef))
-                        candStoT.Add(parentResRef, new Set<Guid>());
-                    candStoT[parentResRef].Add(new Guid(associNode.Attributes["typeGuid"].Value));
+                    if (!auditTypesByResourceRef.ContainsKey(parentResRef))
+                        auditTypesByResourceRef.Add(parentResRef, new Set<Guid>());
+                    auditTypesByResourceRef[parentResRef].Add(new Guid(associNode.Attributes["typeGuid"].Value));
                 }
 
                 using (DatabaseContext dbc = DatabaseContext.GetContext())
@@ -249,7 +249,7 @@ namespace ValmeVel.Barcode.SMPIntegration
                         // parameter values change on each pass.
                         auditCmd.Prepare();
 
-                        foreach (KeyValuePair<string, Set<Guid>> auditTupple in candStoT)
+                        foreach (KeyValuePair<string, Set<Guid>> auditTupple in auditTypesByResourceRef)
                         {
                             userParam.Value = userId;
                             machineParam.Value = deviceName;
