@@ -98,7 +98,7 @@ namespace ValmeVel.Barcode.SMPIntegration
 
                     // Only resources of this type that also appear in the used-barcode data class
                     // are queued for the procurement backfill.
-                    if (resourceType != null && resourceType.ToLower() == "df2f98f8-b408-4776-88e0-5418d917e833" && nseUsedBarcodeNode != null)
+                    if (resourceType != null && resourceType.ToLower() == ValmeVel.Barcode.Base.SharedData.Guids.ResourceType.ReceivingSlip.ToString() && nseUsedBarcodeNode != null)
                     {
                         // The reference is spliced into the XPath as is, so a ref holding a single
                         // quote breaks the query.
