@@ -411,8 +411,7 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 {
                     var adapter = new ConflictingBatchesForResourceTableAdapter();
                     adapter.Connection = (System.Data.SqlClient.SqlConnection)context.Connection;
-                    BatchConflictManagerDataSet.ConflictingBatchesForResourceDataTable retDatTable = adapter.GetData(resourceId);
-                    return retDatTable;
+                    return adapter.GetData(resourceId);
                 }
             }
             catch (Exception exc)

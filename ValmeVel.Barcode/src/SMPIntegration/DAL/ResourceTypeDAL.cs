@@ -23,11 +23,9 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 ResourceUploadDAL.ValidateCulture(culture);
                 ResourceTypeHeirachyItemTableAdapter ta = new ResourceTypeHeirachyItemTableAdapter();
                 ta.Connection = dc.Connection;
-                ResourceTypeDataSet.ResourceTypeHeirachyItemDataTable dataTable = ta.GetData(resourceTypeGuid, culture);
-
                 // GetData has already filled the table, so it stays usable after the context is
                 // disposed.
-                return dataTable;
+                return ta.GetData(resourceTypeGuid, culture);
             }
         }
 
@@ -39,9 +37,7 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 ResourceUploadDAL.ValidateCulture(culture);
                 BarcodeAssetHierarchyTreeTableAdapter ta = new BarcodeAssetHierarchyTreeTableAdapter();
                 ta.Connection = dc.Connection;
-                ResourceTypeDataSet.BarcodeAssetHierarchyTreeDataTable dataTable = ta.GetData(resourceTypeGuid, trustee, culture);
-
-                return dataTable;
+                return ta.GetData(resourceTypeGuid, trustee, culture);
             }
         }
 
@@ -53,9 +49,7 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                 ResourceUploadDAL.ValidateCulture(culture);
                 ResourceTypeKeysListTableAdapter ta = new ResourceTypeKeysListTableAdapter();
                 ta.Connection = dc.Connection;
-                ResourceTypeDataSet.ResourceTypeKeysListDataTable dataTable = ta.GetData(culture);
-
-                return dataTable;
+                return ta.GetData(culture);
             }
         }
 
