@@ -97,11 +97,11 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
         private static void DeleteDetailOfLineItemFromRecordingSlip(BCESSMPDBEntities db, Guid batchGuid, Guid resourceGuid)
         {
             string resourceGuidStr = resourceGuid.ToString();
-            BarcodeResource retVal = db.BarcodeResource.FirstOrDefault(x => x.ResourceGuid == resourceGuid);
+            BarcodeResource barcodeResource = db.BarcodeResource.FirstOrDefault(x => x.ResourceGuid == resourceGuid);
             // Detail is removed only for resources present in the main table that are not
             // receiving slips themselves.
-            Boolean resultbool = retVal != null && retVal.ResourceTypeGuid != Base.SharedData.Guids.ResourceType.ReceivingSlip;
-            if (resultbool)
+            Boolean removeDetail = barcodeResource != null && barcodeResource.ResourceTypeGuid != Base.SharedData.Guids.ResourceType.ReceivingSlip;
+            if (removeDetail)
             {
                 var dbRecSlip_LineItems = GetBatchRelatedLineItems(db, batchGuid);
                 List<RecSlip_LineItemsDetail> récSlip_LineItemsDetail = dbRecSlip_LineItems.ToList();
@@ -116,8 +116,8 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
                         var retRecSlip_LineItemsDetail = dbRecSlip_LineItems.Where(x => x.ResourceGuid == parentReceivingSlipGuid);
                         // These column values are marked Deleted before the parent check, which
                         // relies on finding them in the context's Deleted entries.
-                        var ret = db.BarcodeDataClassColumnValue.Where(x => x.DataClassInstanceId == selectedLineItem.InstanceID);
-                        foreach (var item in ret.ToList())
+                        var lineItemColumnValues = db.BarcodeDataClassColumnValue.Where(x => x.DataClassInstanceId == selectedLineItem.InstanceID);
+                        foreach (var item in lineItemColumnValues.ToList())
                         {
                             db.DeleteObject(item);
                         }
@@ -245,10 +245,10 @@ namespace ValmeVel.Barcode.SMPIntegration.DAL
         {
             using (BCESSMPDBEntities db = Database.NewUOW())
             {
-                var retVal = db.BarcodeResource.FirstOrDefault(x => x.ResourceGuid == ResourceGuid);
-                if (retVal != null)
+                var barcodeResource = db.BarcodeResource.FirstOrDefault(x => x.ResourceGuid == ResourceGuid);
+                if (barcodeResource != null)
                 {
-                    if (retVal.ResourceTypeGuid == Base.SharedData.Guids.ResourceType.ReceivingSlip)
+                    if (barcodeResource.ResourceTypeGuid == Base.SharedData.Guids.ResourceType.ReceivingSlip)
                     {
                         return true;
                     }
