@@ -167,11 +167,11 @@ namespace ValmeVel.Barcode.SyncProfiles
         {
             return new Guid[]
             {
-                new Guid("d546ed5b-9dce-4cfa-a865-806ae839f3e8"),
-                new Guid("e8a94b54-e2a5-4c88-be78-d1d750c031a5"),
-                new Guid("5a191d19-538f-4ae0-8805-9595e7b0fd76"),
+                ValmeVel.Barcode.Base.SharedData.Guids.DataClass.ReceivingSlipDetails,
+                ValmeVel.Barcode.Base.SharedData.Guids.DataClass.ReceivedLineItems,
+                ValmeVel.Barcode.Base.SharedData.Guids.DataClass.ParentLines,
                 new Guid("60b43197-35f3-45a3-a8a7-999370cbd1b9"),
-                new Guid("3cf98cb3-07b7-4ea8-aa4c-175205d921d5")
+                ValmeVel.Barcode.Base.SharedData.Guids.DataClass.Comment
             };
         }
 
@@ -179,7 +179,7 @@ namespace ValmeVel.Barcode.SyncProfiles
         {
             return new Guid[]
             {
-                    new Guid("ead0bd83-5458-43ad-80f4-4586e3da5215")
+                    ValmeVel.Barcode.Base.SharedData.Guids.Association.StockRoomsLocation
             };
         }
 
