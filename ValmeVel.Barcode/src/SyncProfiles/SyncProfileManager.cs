@@ -39,9 +39,9 @@ namespace ValmeVel.Barcode.SyncProfiles
                 {
                     command.CommandType = CommandType.StoredProcedure;
 
-                    var cultureGuid = command.Parameters.Add("@Culture", SqlDbType.VarChar, 10);
+                    var cultureParameter = command.Parameters.Add("@Culture", SqlDbType.VarChar, 10);
                     // The parameter holds up to 10 characters, for culture names such as en-US.
-                    cultureGuid.Value = Thread.CurrentThread.CurrentUICulture.Name;
+                    cultureParameter.Value = Thread.CurrentThread.CurrentUICulture.Name;
 
                     using (var reader = command.ExecuteReader())
                     {
