@@ -36,7 +36,7 @@ using ValmeVel.GridProviders;
 namespace ValmeVel.Barcode.Web
 {
 	/// <summary>
-	/// 07-11-2006, OS-1102, Second Passage: Parse all batches in the BEM table, and
+	/// Parse all batches in the BEM table, and
 	/// for each resource update / add it 
 	/// </summary>
 	[Guid("a219e88a-86f7-469e-beaa-3b9a89434d5d")]
@@ -301,7 +301,6 @@ namespace ValmeVel.Barcode.Web
 				// because accepting already dealt with them.
 				bool DeleteFromBatch = !accept;
 
-				// 06-08-2007: OS-1618 Using new batch system
                 _batchConflictManager.DeleteAllResourcesInBatch(batchId, _batches[batchId], DeleteFromBatch);
 
 				// On reject, some slips must still be accepted automatically. Once accepted, those
@@ -327,10 +326,9 @@ namespace ValmeVel.Barcode.Web
 				Session[PostData] = _batches;
 				Session[SessionActiontable] = batchTable;
 
-				// 08-23-2006, OS-1025, First Passage: preform aditional step after all batches are processed.
+				// Perform an additional step after all batches are processed.
 				if (batchTable.Rows.Count == 0)
 				{
-					// 08-03-2006, OS-983 Second Passage
 					// Reevaluate conflicts of all the batches after processing all the batches.
                     _batchConflictManager.BEM.AppendBatches(conflictedBatches);
                     Session["BEM.ConflictingBatches"] = null;
@@ -415,12 +413,11 @@ namespace ValmeVel.Barcode.Web
 					{
 						if (!_batches[batchId].Contains(lineItemCode))
 						{
-                            // 10-26-2007, JIRA BAR.
 							if (!Item.ItemExists(lineItemCode))
 								items.Add(lineItemCode);
 							else 
 							{
-								// 10-26-2007, JIRA BAR-26.  There is already this resource in the barcode db, so we must 
+								// There is already this resource in the barcode db, so we must 
 								// raise this flag so that the batch gets deleted from the BCESBEM table about.
 								if (!slipsThatshouldBeAcceptedAutomatically.Contains(itemCode))
 								{
@@ -435,7 +432,7 @@ namespace ValmeVel.Barcode.Web
 				}
 				else
 				{
-					// 09-05-2006, OS-1049 - To avoid enable/disable inventory we must work around which recieving slips are to be 
+					// To avoid enable/disable inventory we must work around which recieving slips are to be 
 					// processed in 'single' record and which are to be processed 'in-comlpete'
 					Guid recSlip = BatchConflictManager.GetReceivingSlipFromLineItem(batchId, itemCode);
 					// 09-08-2006: If 'all' the line items in the list are present
@@ -443,7 +440,7 @@ namespace ValmeVel.Barcode.Web
 					// To prevent the refresh on the new line item in case of duplicates
 					// we use the logic that if the bundle is accepted
 					Set<Guid> lineItems = GetOnlyNoneAcceptedLineItems(recSlip);
-                    // 09-07-2007, JIRA BAR-189: If rec slip is the incomplete kind, then its dude will be added twice,
+                    // If rec slip is the incomplete kind, then its dude will be added twice,
                     // and then later attempted to delete from BEM db - this new check assures that it happens once
 					if (recSlip != Guid.Empty && !slipsThatshouldBeAcceptedAutomatically.Contains(recSlip)) 
 					{
@@ -468,7 +465,7 @@ namespace ValmeVel.Barcode.Web
 		{
 			Set<Guid> lineItems = new Set<Guid>();
 			Set<Guid> slips = new Set<Guid>();
-            // 10-18-2007, JIRA BAR-26: We are now suppllied a list that tells us the items that
+            // We are now suppllied a list that tells us the items that
             // are to be removed from 'items to be accepted', since they were accepted already.
 			if (shouldBeRemovedAsTheyAreAcceptedAlready == null)
                 shouldBeRemovedAsTheyAreAcceptedAlready = new Set<Guid>();
@@ -485,7 +482,7 @@ namespace ValmeVel.Barcode.Web
 				{
 					// Get the receiving slip numbers from the batch line, so we can get the other line items from the batch
 					Guid recSlip = BatchConflictManager.GetReceivingSlipFromLineItem(batchId, itemCode);
-					// 09-07-2007, JIRA  BAR-189: If any records are found under the rec. slip (that are already acccepted), 
+					// If any records are found under the rec. slip (that are already acccepted), 
 					// then remove these too from the 'accept' list (Cant add the actual rec. slip to the list, doesn't work w/ sync)
 					if (recSlip != Guid.Empty && !slips.Contains(recSlip))
 					{

@@ -133,7 +133,6 @@ namespace ValmeVel.Barcode.Web
 				return;
 			}
 
-			// 01-28-2008, JIRA 43
 			HelpControlExtensionHelper.SetupHelp(helpControl, "resourcedetailspicker_aspx");
 
 			base.OnInit (e);
