@@ -54,7 +54,7 @@ namespace ValmeVel.Common
                     }
                     else
                     {
-                        return (T)(object)defaultvalue;
+                        return (T)defaultvalue;
                     }
                 }
                 else

@@ -643,7 +643,7 @@ namespace ValmeVel.Barcode.Web.UI.Controls {
                 if (dcCtrl == null) {
                     return dcCtrl;
                 }
-                dcCtrl.ResourceItem = (ResourceItem)ResourceItem;
+                dcCtrl.ResourceItem = ResourceItem;
                 dcCtrl.ReadOnly = setReadOnly || ReadOnly;
 
                 // If the item is new or dataclass presentation isn't supported, we don't want to load the dataclass presentation because we 
@@ -851,7 +851,7 @@ namespace ValmeVel.Barcode.Web.UI.Controls {
                 else {
                     assockTypeEditCtrl.ReadOnly = setReadOnly || ReadOnly;
                 }
-                assockTypeEditCtrl.ResourceItem = (ResourceItem)ResourceItem;
+                assockTypeEditCtrl.ResourceItem = ResourceItem;
                 assockTypeEditCtrl.ResourceAssociationType = assocType;
                 // Change events are forwarded to whatever handlers AssociationChanged holds at
                 // this moment. Handlers attached later are not hooked up.
