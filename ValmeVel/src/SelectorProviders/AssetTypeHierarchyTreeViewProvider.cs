@@ -114,8 +114,7 @@ namespace ValmeVel.SelectorProviders
         }
         public IList<ITreeViewNode> GetTreeNodes(int depth)
         {
-            List<ITreeViewNode> nodes = new List<ITreeViewNode> { Tree };
-            return nodes;
+            return new List<ITreeViewNode> { Tree };
         }
 
         public void MoveTreeNode(string nodeId, string targetId)
