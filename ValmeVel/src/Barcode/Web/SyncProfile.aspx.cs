@@ -249,15 +249,15 @@ namespace ValmeVel.Barcode.Web
                 // "tab$tab2$pick". An underscore inside a control's own ID would be replaced as
                 // well.
                 string TextBoxName = genericPickerInvoices.ClientID.Replace("_", "$");
-                string myObj = "obj";
+                string variablePrefix = "obj";
                 // A random six-character suffix gives each picker's script its own variable name,
                 // such as "obj" followed by six hex digits, so several snippets can be joined into
                 // one function.
-                Guid tempObj = Guid.NewGuid();
-                string temp=myObj + tempObj.ToString().Substring(0, 6);
+                Guid randomGuid = Guid.NewGuid();
+                string variableName=variablePrefix + randomGuid.ToString().Substring(0, 6);
                 // Only arguments {0} and {1} appear in the format string; the extra arguments are
                 // ignored.
-                return string.Format(@"var {0} = document.getElementsByName('{1}$ssc$textBox')[0];{0}.focus();",temp,TextBoxName,temp,temp);
+                return string.Format(@"var {0} = document.getElementsByName('{1}$ssc$textBox')[0];{0}.focus();",variableName,TextBoxName,variableName,variableName);
             }
             return null;
         }
