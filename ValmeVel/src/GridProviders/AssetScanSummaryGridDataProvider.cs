@@ -59,8 +59,8 @@ namespace ValmeVel.GridProviders
                     // Rows are filtered in the procedure by the current user's trustee
                     // memberships, passed as one comma-separated list.
                     cmd.Parameters.Add("@Trustee", SqlDbType.NVarChar).Value = string.Join(",", SecurityTrusteeManager.GetCurrentUserMemberships());
-                    SqlDataAdapter saLocTree = (SqlDataAdapter)c.CreateDataAdapter(cmd);
-                    saLocTree.Fill(_dataTable);
+                    SqlDataAdapter adapter = (SqlDataAdapter)c.CreateDataAdapter(cmd);
+                    adapter.Fill(_dataTable);
                 }
             }
             return _dataTable;
