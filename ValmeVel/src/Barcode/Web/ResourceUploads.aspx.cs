@@ -752,11 +752,11 @@ namespace ValmeVel.Barcode.Web
                 foreach ( DataRow dataRow in foundCurrentRows )
                 {
                     // This seems like a hackjob.. but it works
-                    var batchItemsIdLongcat = dataRow["_batchResGuid"].ToString().Split( '_' );
+                    var batchAndItemIds = dataRow["_batchResGuid"].ToString().Split( '_' );
                     //"5927f6a7-41f4-417f-88c8-5315023e7643_1bcf0536-e9a3-419a-aba6-1b9083ba59ad"
 
-                    var batchId = new Guid( batchItemsIdLongcat[0] );
-                    Guid? conflictResolutionGuid = new Guid( batchItemsIdLongcat[1] );
+                    var batchId = new Guid( batchAndItemIds[0] );
+                    Guid? conflictResolutionGuid = new Guid( batchAndItemIds[1] );
                     // Several rows can share a batch, so items are collected into that batch's
                     // set. Set ignores a duplicate item.
                     if ( batchResultItems.ContainsKey( batchId ) )
