@@ -147,9 +147,8 @@ namespace ValmeVel.Barcode.Web
             bool hasRequiredPermissions = Utils.CheckHasRequiredPermissions(SecurityContextManager.GetAuthenticationNameFromContext(), rtResource, allResourceActions);
             if (!hasRequiredPermissions)
             {
-                // The access-denied page reads this session value. 0 is the message selector
-                // passed to it.
-                Session[Constants.Asstd.AccessDeniedMessageName] = 0;
+                // The access-denied page reads this session value to choose its message.
+                Session[Constants.Asstd.AccessDeniedMessageName] = (int)Constants.Asstd.ErrorState.NoPermissionToViewPage;
                 // Response.Redirect(url) ends the response by default, so the return below is
                 // normally not reached. It keeps the method from continuing if the redirect does
                 // not end the request.
