@@ -358,14 +358,14 @@ namespace ValmeVel.Services
         // Retrieves the command xml node out of the xml
         private static ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands GetCommandFromXml(XmlNode xmlNode)
         {
-            XmlNode tmpNode = xmlNode.SelectSingleNode("sync/action");
+            XmlNode actionNode = xmlNode.SelectSingleNode("sync/action");
 
-            if (Enum.IsDefined(typeof(ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands), tmpNode.InnerXml))
+            if (Enum.IsDefined(typeof(ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands), actionNode.InnerXml))
             {
-                return (ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands)Enum.Parse(typeof(ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands), tmpNode.InnerXml);
+                return (ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands)Enum.Parse(typeof(ValmeVel.Barcode.Synchronization.Command.SyncCommandFactory.Commands), actionNode.InnerXml);
             }
 
-            throw new NotImplementedException(string.Format("The command type {0} could not be found!", tmpNode.InnerXml));
+            throw new NotImplementedException(string.Format("The command type {0} could not be found!", actionNode.InnerXml));
         }
     }
 }
