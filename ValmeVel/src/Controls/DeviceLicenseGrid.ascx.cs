@@ -120,8 +120,8 @@ namespace ValmeVel.Controls
                 string sortExpression = string.Format("{0} {1}", GridControl.SortBy, (GridControl.SortOrder == Brareza.WebControls.GridControl.SortOrderEnum.Ascending ? "ASC" : "DESC"));
 
                 //Reassigning Default sort order to grid
-                FieldInfo gidfielinfo = GridControl.GetType().GetField(("Grid"), BindingFlags.NonPublic | BindingFlags.Instance);
-                Grid gridData = (Grid)gidfielinfo.GetValue(GridControl);
+                FieldInfo gridFieldInfo = GridControl.GetType().GetField(("Grid"), BindingFlags.NonPublic | BindingFlags.Instance);
+                Grid gridData = (Grid)gridFieldInfo.GetValue(GridControl);
                 gridData.Sort = sortExpression;
 
                 ((DataSet)GridControl.DataSource).Tables[0].DefaultView.Sort = sortExpression;
