@@ -230,6 +230,19 @@ namespace ValmeVel.Common
         }
         
         /// <summary>
+        /// Adds the Guid to a list keyed by display name. A name already in the list gets the Guid
+        /// appended, so two items with the same localized name both stay.
+        /// </summary>
+        public static void AddByDisplayName(this System.Collections.SortedList list, string name, Guid guid)
+        {
+            if (list.ContainsKey(name))
+            {
+                name = name + " (" + guid + ")";
+            }
+            list.Add(name, guid);
+        }
+
+        /// <summary>
         /// Generic method for generation DataTable from target type usually bussines object with containt multiple CodeIdDescription objecs.
         /// </summary>
         /// <typeparam name="T">Type of objects stored in IEnumerable list</typeparam>

@@ -25,6 +25,7 @@ namespace ValmeVel.Barcode.Web
     using ValmeVel.Barcode.Common;
     using ValmeVel.Barcode.SMPIntegration;
     using ValmeVel.Barcode.SyncProfiles;
+    using ValmeVel.Common;
     using Brareza.WebControls;
 
     public class ProfilePickerControl : BarcodeSolutionPage
@@ -317,14 +318,7 @@ namespace ValmeVel.Barcode.Web
                         {
                             // The SortedList is keyed by display name. A repeated localized name
                             // gets its GUID appended so each key stays unique.
-                            string name = reader.GetString(1);
-                            Guid guid = reader.GetGuid(0);
-                            if (dataTable.ContainsKey(name))
-                            {
-                                name = name + " (" + guid + ")";
-                            }
-
-                            dataTable.Add(name, guid);
+                            dataTable.AddByDisplayName(reader.GetString(1), reader.GetGuid(0));
                         }
 
                         return dataTable;
@@ -411,14 +405,7 @@ namespace ValmeVel.Barcode.Web
                         {
                             // Names are keys here too, so a repeated localized name gets its GUID
                             // appended.
-                            string name = reader.GetString(1);
-                            Guid guid = reader.GetGuid(0);
-                            if (dataTable.ContainsKey(name))
-                            {
-                                name = name + " (" + guid + ")";
-                            }
-
-                            dataTable.Add(name, guid);
+                            dataTable.AddByDisplayName(reader.GetString(1), reader.GetGuid(0));
                         }
 
                         return dataTable;

@@ -14,6 +14,7 @@ using ComponentArt.Web.UI;
 using ValmeVel.Barcode;
 using ValmeVel.Barcode.Base.SharedData;
 using ValmeVel.Barcode.SMPIntegration;
+using ValmeVel.Common;
 using ValmeVel.Properties;
 using TemplateDataField = ValmeVel.Barcode.Templates.TemplateDataField;
 using Item = Brareza.NS.ItemManagement.Item;
@@ -331,12 +332,7 @@ namespace ValmeVel.Barcode.Web
 					    // SortedList is keyed by display name, so a repeated localised name gets
 					    // its Guid appended to stay unique. The list is ordered by name, and the
 					    // value is the Guid used as the node value.
-					    string name = reader.GetString(1);
-					    if (list.ContainsKey(name))
-					    {
-					        name = name + " (" + reader.GetGuid(0) + ")";
-					    }
-					    list.Add(name, reader.GetGuid(0));
+					    list.AddByDisplayName(reader.GetString(1), reader.GetGuid(0));
 					}
 					return list;
 				}
@@ -411,12 +407,7 @@ namespace ValmeVel.Barcode.Web
 					{
 					    // Same keying as the data class list: a repeated display name gets its
 					    // Guid appended.
-					    string name = reader.GetString(1);
-					    if (list.ContainsKey(name))
-					    {
-					        name = name + " (" + reader.GetGuid(0) + ")";
-					    }
-					    list.Add(name, reader.GetGuid(0));
+					    list.AddByDisplayName(reader.GetString(1), reader.GetGuid(0));
 					}
 					return list;
 				}
