@@ -860,8 +860,7 @@ namespace Brareza.Barcoder {
         }
 
         /// <summary>
-        /// Inverse of GetStateString, except that d, an empty string and unknown values all read
-        /// back as Unchanged.
+        /// Inverse of GetStateString; an empty string and unknown values read back as Unchanged.
         /// </summary>
         protected PersistenceState GetStateValue(string state) {
             switch (state) {
@@ -869,6 +868,8 @@ namespace Brareza.Barcoder {
                     return PersistenceState.New;
                 case "m":
                     return PersistenceState.Modified;
+                case "d":
+                    return PersistenceState.Deleted;
                 default:
                     return PersistenceState.Unchanged;
             }

@@ -113,6 +113,9 @@ namespace FenriNor.Forms
 				if (indexStart == -1)
 				{
 					instance = GetMemberValue(type, memberName, instance, flags);
+					// A null member ends the path, so "Tag" or "Tag.Name" on a null Tag gives null.
+					if (instance == null)
+						return null;
 					type = instance.GetType();
 				}
 				else

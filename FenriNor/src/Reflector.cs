@@ -152,8 +152,8 @@ namespace FenriNor
         /// The resource set is chosen in one of two ways. With a spec, its namespace part becomes
         /// the ResourceManager base name. Without one, resourceName is split at its last dot:
         /// "App.Strings.Title" gives base "App.Strings" and key "Title", while "Title" alone gives
-        /// an empty base and key "Title". The assembly searched is always the entry assembly; the
-        /// assembly name from the spec appears only in error messages.
+        /// an empty base and key "Title". With a spec, the assembly is loaded by the display name
+        /// built from it; without one, the entry assembly is searched.
         /// </summary>
         public static string GetStringResource(string resourceName, string assemblyNamespace)
         {
@@ -161,7 +161,7 @@ namespace FenriNor
             if (assemblyNamespace != null && assemblyNamespace.Length > 0)
             {
                 assemblyDefaultNamespace = GetFullyQualifiedNamespace(assemblyNamespace, out assemblyName);
-                assembly = GetEntryAssembly();
+                assembly = System.Reflection.Assembly.Load(assemblyName);
             }
             else
             {

@@ -1,6 +1,7 @@
 /*
- * The value parsers on each prefix they know: '#' resources, '##' escapes, '$' static members and
- * system values, '^' display resources, '!' the controller, '@' files, and the plain forms.
+ * The value parsers on each prefix they know: '#' resources, from the host's assembly or the one a
+ * namespace names, '##' escapes, '$' static members and system values, '^' display resources and
+ * their members, a null one ending the path, '!' the controller, '@' files, and the plain forms.
  */
 using System;
 using System.Drawing;
@@ -24,7 +25,7 @@ namespace FenriNor.Forms.Tests
         {
             // The manager makes the host's assembly the one '#' and '@' values are read from.
             new FormsApplicationManager(new TestHost());
-            m_reader = XmlReader.Create(new StringReader("<r xmlns:t='FenriNor.Forms.Tests[FenriNor.Forms.Tests]' xmlns:s='FenriNor.Forms.Tests.Strings[FenriNor.Forms.Tests]'/>"));
+            m_reader = XmlReader.Create(new StringReader("<r xmlns:t='FenriNor.Forms.Tests[FenriNor.Forms.Tests]' xmlns:s='FenriNor.Forms.Tests.Strings[FenriNor.Forms.Tests]' xmlns:scan='FenriNor.Scanning.Resources.Strings[FenriNor.Scanning]'/>"));
             m_reader.MoveToContent();
             m_context = new RenderContext(m_reader, m_controller, m_display);
             m_display.Resources["box"] = new TextBox { Text = "boxed", Location = new Point(3, 4) };
@@ -45,11 +46,13 @@ namespace FenriNor.Forms.Tests
         {
             Assert.Equal("Enter a whole number:", Parse(typeof(string), "#FenriNor.Forms.Tests.Strings.Greeting"));
             Assert.Equal("Enter a whole number:", Parse(typeof(string), "#s:Greeting"));
+            Assert.Equal("ScanManager is not initialized.", Parse(typeof(string), "#scan:ScanManagerNotInitializedException"));
             Assert.Equal("#Greeting", Parse(typeof(string), "##Greeting"));
             Assert.Equal("plain", Parse(typeof(string), "plain"));
             Assert.Equal("from controller", Parse(typeof(string), "!Value"));
             Assert.Same(m_controller, Parse(typeof(object), "!"));
             Assert.Equal("boxed", Parse(typeof(object), "^box.Text"));
+            Assert.Null(Parse(typeof(object), "^box.Tag"));
             Assert.Null(Parse(typeof(object), "$Null"));
             Assert.Equal(int.MaxValue, Parse(typeof(object), "$System.Int32.MaxValue"));
             Assert.Same(TestState.Log, Parse(typeof(object), "$t:TestState.Log"));

@@ -1,9 +1,11 @@
 /*
  * The test XPD rendered by the framework's own renderer: the controller is created and entered,
  * the controls are built, bound, styled and wired to it; moving between screens gives each state
- * the reason its code tests, and UILayoutCompleted waits for the message loop.
+ * the reason its code tests, and UILayoutCompleted waits for the message loop; an exit that the
+ * lower of two screens refuses leaves it in use.
  */
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using FenriNor.Application;
 using Xunit;
@@ -88,6 +90,28 @@ namespace FenriNor.Forms.Tests
                         Move("Third", "leave", StateTransitionReason.Return),
                         Move("Second", "enter", StateTransitionReason.Resume), "Second instantiated",
                         Move("Second", "leave", StateTransitionReason.Exiting) }, Log);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnExitThatTheLowerScreenRefusesLeavesItInUse()
+        {
+            UiThread.Run(() =>
+            {
+                using (var host = new TestHost())
+                {
+                    var app = UiThread.Start(host, "Form");
+                    bool exited = true;
+                    // The second screen runs until its display closes, so the exit comes from its
+                    // message loop, as a menu's would.
+                    host.BeginInvoke((System.Action)(() => { Refusing = "Form"; exited = app.Exit(); }));
+                    app.Run("Second");
+                    Refusing = null;
+
+                    Assert.False(exited);
+                    Assert.True(host.Controls.OfType<Display>().Single().Enabled);
+                    Assert.True(app.Exit());
                 }
             });
         }

@@ -32,6 +32,11 @@ namespace FenriNor.Forms.Tests
             return state + " " + move + " " + (int)reason;
         }
 
+        /// <summary>
+        /// The name of a state that refuses to be left, or null.
+        /// </summary>
+        public static string Refusing;
+
         public string Value { get; set; }
         public bool Clicked { get; private set; }
 
@@ -48,6 +53,7 @@ namespace FenriNor.Forms.Tests
         protected override void Leave(StateLeaveArgs args)
         {
             Log.Add(Move(Name, "leave", args.Reason));
+            args.Cancel = Name == Refusing;
         }
 
         protected override void UIInstantiated()

@@ -1,8 +1,10 @@
 /*
  * The validators declared in the test XPD: typing into the text box runs its ValidatorProxy, which
  * shows the error icon and joins the failing validators' messages, and ContainerValidatorProxy
- * finds the invalid field inside its container.
+ * finds the invalid field inside its container. A proxy set up as designer code does places its
+ * icon once the controls are placed, and lets its display control go when disposed.
  */
+using System.ComponentModel;
 using System.Windows.Forms;
 using FenriNor.Forms.Validation;
 using Xunit;
@@ -48,6 +50,30 @@ namespace FenriNor.Forms.Tests
                     ContainerValidatorProxy.Validate(panel);
                     Assert.True(ContainerValidatorProxy.IsValid(panel));
                     app.Exit();
+                }
+            });
+        }
+
+        [Fact]
+        public void AProxySetUpAsDesignerCodeDoesPlacesItsIconAndLetsItsDisplayControlGo()
+        {
+            UiThread.Run(() =>
+            {
+                using (var panel = new Panel())
+                {
+                    var box = new TextBox();
+                    var label = new Label();
+                    var proxy = new ValidatorProxy();
+                    ((ISupportInitialize)proxy).BeginInit();
+                    proxy.ControlToValidate = box;
+                    proxy.ControlToDisplay = label;
+                    panel.Controls.Add(box);
+                    panel.Controls.Add(label);
+                    ((ISupportInitialize)proxy).EndInit();
+                    Assert.Equal(3, panel.Controls.Count);
+
+                    proxy.Dispose();
+                    label.PerformLayout();
                 }
             });
         }

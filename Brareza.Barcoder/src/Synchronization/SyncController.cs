@@ -177,8 +177,9 @@ namespace Brareza.Barcoder.Synchronization {
 
         /// <summary>
         /// Runs the memory check, the optional upload, the optional download, and then either
-        /// acknowledges a cancel or records the downloaded profile as the previous one. It returns
-        /// true on every path, including when the user declines at the memory warning.
+        /// acknowledges a cancel or, when no task failed, records the downloaded profile as the
+        /// previous one. It returns true on every path, including when the user declines at the
+        /// memory warning.
         /// </summary>
         public bool Synchronize(SyncOperations operation) {
             // Reset our progress counters
@@ -227,17 +228,21 @@ namespace Brareza.Barcoder.Synchronization {
             m_parameters["UploadAuditBatchSize"] = m_iUploadBatchSize * 5;
 
 
+            // A task that fails without a cancel ends the run there: it is not reported complete,
+            // the download does not purge what was not uploaded, and the previous profile stays.
+            bool completed = true;
+
             // SyncOperations is tested as bit flags, and the upload phase runs only when the Upload
             // bit is present in operation.
             if (!m_isCancelled && ((int) operation & (int) SyncOperations.Upload) > 0) {
-                SyncUp();
+                completed = SyncUp();
 
                 if (m_isCancelled) {
                     OnUploadStatusChanged(null, new SyncStatusChangedEventArgs(global::Brareza.Barcoder.Properties.Resources.Sync_Message_CancelledStatus));
                     // A position of -1 with a length of 1 is how this class reports a cancelled
                     // phase.
                     OnUploadProgressChanged(new SyncProgressChangedEventArgs(-1, 1));
-                } else {
+                } else if (completed) {
                     OnUploadStatusChanged(null, new SyncStatusChangedEventArgs(global::Brareza.Barcoder.Properties.Resources.Sync_Message_UploadComplete));
                     // Reports the position equal to the total so the bar ends full even if tasks
                     // raised fewer progress events than their lengths.
@@ -249,17 +254,17 @@ namespace Brareza.Barcoder.Synchronization {
             m_parameters["ProfileName"] = m_downloadProfile.Name;
             m_parameters["DownloadBatchSize"] = m_iDownloadBatchSize;
 
-            if (!m_isCancelled && ((int) operation & (int) SyncOperations.Download) > 0) {
+            if (completed && !m_isCancelled && ((int) operation & (int) SyncOperations.Download) > 0) {
                 // A delta download is chosen only when the target profile has the same id on the
                 // same server as the previous sync. A change of either forces the full path
                 // through PurgeDataTask and DownloadResourceManifestTask.
                 bool deltaDownload = m_downloadProfile.ServerName == m_previousProfile.ServerName && m_downloadProfile.ProfileId == m_previousProfile.ProfileId;
-                SyncDown(deltaDownload);
+                completed = SyncDown(deltaDownload);
 
                 if (m_isCancelled) {
                     OnDownloadStatusChanged(null, new SyncStatusChangedEventArgs(global::Brareza.Barcoder.Properties.Resources.Sync_Message_CancelledStatus));
                     OnDownloadProgressChanged(new SyncProgressChangedEventArgs(-1, 1));
-                } else {
+                } else if (completed) {
                     OnDownloadStatusChanged(null, new SyncStatusChangedEventArgs(global::Brareza.Barcoder.Properties.Resources.Sync_Message_DownloadComplete));
                     OnDownloadProgressChanged(new SyncProgressChangedEventArgs(m_NumBatchesToDownload, m_NumBatchesToDownload));
                 }
@@ -272,9 +277,10 @@ namespace Brareza.Barcoder.Synchronization {
                 // Clearing the flag here lets the same controller run again after a cancel.
                 m_isCancelled = false;
                 OnCancelAcknowledged();
-            } else {
-                // Only a run that was not cancelled advances the previous profile, so the next run
-                // decides between delta and full download against the profile just fetched.
+            } else if (completed) {
+                // Only a run that was neither cancelled nor failed advances the previous profile,
+                // so the next run decides between delta and full download against the profile just
+                // fetched.
                 m_previousProfile.ProfileId = m_downloadProfile.ProfileId;
                 m_previousProfile.Name = m_downloadProfile.Name;
             }

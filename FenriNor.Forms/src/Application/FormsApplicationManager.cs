@@ -159,7 +159,8 @@ namespace FenriNor.Forms.Application
 		public virtual bool Exit(bool forceShutdown)
 		{
 			// Exits from the top down. The first manager that refuses stops the loop and returns
-			// false, leaving it and those beneath on the stack. After one full drain, m_isExited
+			// false, leaving it and those beneath on the stack, with its display enabled again as
+			// Return does. After one full drain, m_isExited
 			// makes later calls return true without raising Exited again.
 			if (!m_isExited)
 			{
@@ -168,7 +169,10 @@ namespace FenriNor.Forms.Application
 				{
 					manager = m_stateManagers.Peek();
 					if (!manager.Exit(forceShutdown))
+					{
+						manager.Display.Enabled = true;
 						return false;
+					}
 					else
 						m_stateManagers.Pop();
 				}

@@ -100,9 +100,13 @@ namespace FenriNor.Forms.Validation
                 {
                     m_displayControl.Layout += new LayoutEventHandler(m_control_Layout);
                     // The new display control must already have a Parent, because the indicator is
-                    // added there; BringToFront keeps the icon above overlapping siblings.
-                    m_displayControl.Parent.Controls.Add(m_indicator);
-                    m_indicator.BringToFront();
+                    // added there; BringToFront keeps the icon above overlapping siblings. While
+                    // initializing, the control may not be placed yet, so EndInit adds it.
+                    if (!m_initializing)
+                    {
+                        m_displayControl.Parent.Controls.Add(m_indicator);
+                        m_indicator.BringToFront();
+                    }
                 }
             }
         }
@@ -331,6 +335,8 @@ namespace FenriNor.Forms.Validation
                 if (disposing)
                 {
                     ControlToValidate = null;
+                    // A display control chosen separately is not released by the line above.
+                    ControlToDisplay = null;
 
                     m_indicator = null;
                 }
@@ -352,6 +358,7 @@ namespace FenriNor.Forms.Validation
         void ISupportInitialize.EndInit()
         {
             m_initializing = false;
+            ControlToDisplay = m_displayControl;
         }
     }
 }

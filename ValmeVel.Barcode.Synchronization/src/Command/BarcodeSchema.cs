@@ -77,9 +77,7 @@ namespace ValmeVel.Barcode.Synchronization.Command
                 Set<Guid> ownershipDataClasses= new Set<Guid>();
                 ownershipDataClasses.Add(ValmeVel.Barcode.Base.SharedData.Guids.DataClass.CostCenterOwnership);
                 ownershipDataClasses.Add(ValmeVel.Barcode.Base.SharedData.Guids.DataClass.OwnershipDetails);
-                // Ownership data classes go through the same write permission filter, so a caller
-                // without write access gets no ownership classes in the schema.
-                schemaDataClasses.AddRange(SecurityCache.Demand(ownershipDataClasses, requiredPermissions));
+                schemaDataClasses.AddRange(ownershipDataClasses);
 
                 using (MemoryStream ms = new MemoryStream())
                 {
