@@ -160,8 +160,8 @@ namespace FenriNor.Forms.Application
 		{
 			// Exits from the top down. The first manager that refuses stops the loop and returns
 			// false, leaving it and those beneath on the stack, with its display enabled again as
-			// Return does. After one full drain, m_isExited
-			// makes later calls return true without raising Exited again.
+			// Return does. After one full drain, m_isExited makes later calls return true without
+			// raising Exited again.
 			if (!m_isExited)
 			{
 				FormWorkflowStatesManager manager = null;
